@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using SolraVio.Common;
+using SolraVio.Models;
+using SolraVio.Interface;
+using SolraVio.AwesomiumUtils;
+
+namespace SolraVio.UI.CustomControls
+{
+    public partial class CoverViewer : UserControl
+    {
+        /// <summary>
+        /// All of the layout and bindings live in the XAML.
+        /// </summary>
+        public CoverViewer()
+        {
+            InitializeComponent();
+        }
+    }
+}

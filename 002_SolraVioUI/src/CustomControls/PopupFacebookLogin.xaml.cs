@@ -1,0 +1,65 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using SolraVio.UI;
+using SolraVio.UI.Conditions;
+using System.Windows.Controls.Primitives;
+using SolraVio.Common;
+using System.Windows.Threading;
+using SolraVio.PlaylistParser;
+using SolraVio.Interface;
+using Awesomium.Core;
+using Awesomium.Core.Data;
+using Awesomium.Windows.Controls;
+
+namespace SolraVio.UI.CustomControls
+{
+    public partial class PopupFacebookLogin : Window
+    {
+        /// <summary>
+        /// Closes itself once the page title turns into the plain site title, which is taken as the
+        /// sign that login finished.
+        /// </summary>
+        public PopupFacebookLogin()
+        {
+            InitializeComponent();
+            webViewer.LoadCompleted += new EventHandler(webViewer_LoadCompleted);
+            webViewer.BeginLoading += new BeginLoadingEventHandler(webViewer_BeginLoading);
+        }
+
+        private void webViewer_BeginLoading(object sender, BeginLoadingEventArgs e)
+        {
+            WebControl w = sender as WebControl;
+            // Keeps the earlier window title while the plain site title is showing, so it is never
+            // displayed just before the window closes.
+            if (w.Title != "Facebook")
+            {
+                this.Title = w.Title;
+            }
+        }
+
+        void webViewer_LoadCompleted(object sender, EventArgs e)
+        {
+            WebControl w = sender as WebControl;
+            if (w.Title == "Facebook")
+            {
+                this.Close();
+            }
+            else
+            {
+                this.Title = w.Title;
+            }
+        }
+
+        /// <summary>
+        /// Returns the same window so that creating, loading and Show can be chained in one
+        /// statement.
+        /// </summary>
+        internal PopupFacebookLogin UrlToOpen(string urltoOpen)
+        {
+            webViewer.LoadURL(urltoOpen);
+            return this;
+        }
+    }
+}
