@@ -4,7 +4,6 @@ using Common.Commands;
 using Common.Mediator;
 using Common.Tools;
 using SolraVio.Misc;
-using WebServices;
 using Xunit;
 
 namespace SolraVio.Tests
@@ -77,8 +76,7 @@ namespace SolraVio.Tests
         [Fact]
         public void GetPreviewTurnsAnImageAtAUrlIntoABitmap()
         {
-            using (var server = Server.StartOnFreePort())
-            using (var bitmap = NetOperation.GetPreview(server.BaseUrl + "files/covers/blank.png"))
+            using (var bitmap = NetOperation.GetPreview(TestServices.Start().BaseUrl + "files/covers/blank.png"))
             {
                 Assert.Equal(4, bitmap.Width);
                 Assert.Equal(3, bitmap.Height);
