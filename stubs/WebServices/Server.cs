@@ -36,6 +36,7 @@ namespace WebServices
         {
             BaseUrl = "http://127.0.0.1:" + port + "/";
             _parts["/files/"] = ServeFile;
+            _parts["/musicinfo/"] = MusicInfoService.Handle;
         }
 
         public static int Main(string[] args)
