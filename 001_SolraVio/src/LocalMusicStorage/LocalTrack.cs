@@ -1,0 +1,98 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Threading;
+using NLog;
+
+namespace SolraVio.LocalMusicStorage
+{
+    /// <summary>
+    /// An audio file on disk. Its tags are read with TagLib on a pool thread; until then, and when
+    /// the file has no title, the name is the file name. PropertyChanged "All" is raised once name,
+    /// artist, album and duration are known.
+    /// </summary>
+    public class LocalTrack : INotifyPropertyChanged
+    {
+        private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
+
+        private readonly string _filePath;
+        private string _name;
+        private string _artistName;
+        private string _albumName;
+        private TimeSpan _duration;
+
+        public LocalTrack(string filePath)
+        {
+            if (filePath == null)
+                throw new ArgumentNullException("filePath");
+
+            _filePath = filePath;
+            _name = Path.GetFileNameWithoutExtension(filePath);
+            ThreadPool.QueueUserWorkItem(o => ReadTags());
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string FilePath
+        {
+            get { return _filePath; }
+        }
+
+        public string Name
+        {
+            get { return _name; }
+        }
+
+        /// <summary>
+        /// Null when the file names no artist.
+        /// </summary>
+        public string ArtistName
+        {
+            get { return _artistName; }
+        }
+
+        /// <summary>
+        /// Null when the file names no album.
+        /// </summary>
+        public string AlbumName
+        {
+            get { return _albumName; }
+        }
+
+        public TimeSpan Duration
+        {
+            get { return _duration; }
+        }
+
+        /// <summary>
+        /// A file that cannot be read keeps its file name and a zero duration; "All" is raised
+        /// either way, so that waiting callers go on.
+        /// </summary>
+        private void ReadTags()
+        {
+            try
+            {
+                using (var file = TagLib.File.Create(_filePath))
+                {
+                    if (!string.IsNullOrEmpty(file.Tag.Title))
+                        _name = file.Tag.Title;
+                    _artistName = file.Tag.FirstPerformer;
+                    _albumName = file.Tag.Album;
+                    _duration = file.Properties.Duration;
+                }
+            }
+            catch (Exception e)
+            {
+                _logger.Warn("Tags of {0} not read: {1}", _filePath, e.Message);
+            }
+            OnPropertyChanged("All");
+        }
+
+        private void OnPropertyChanged(string propertyName)
+        {
+            var handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
