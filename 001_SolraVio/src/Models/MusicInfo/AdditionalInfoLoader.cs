@@ -26,14 +26,18 @@ namespace SolraVio.Models.MusicInfo
         }
 
         /// <summary>
-        /// Queues the album's track list for loading, unless it is full or already asked for.
-        /// Urgent requests run before the ones waiting.
+        /// Queues the album's track list for loading, unless it is full or already asked for. An
+        /// urgent request runs before the ones waiting, even when the album is already among them.
         /// </summary>
         public void Load(Album album, bool urgent = false)
         {
-            if (album.IsFull || !Request(album))
+            if (album.IsFull || (!Request(album) && !urgent))
                 return;
-            _queue.Add(() => LoadAlbum(album), urgent);
+            _queue.Add(() =>
+            {
+                if (!album.IsFull)
+                    LoadAlbum(album);
+            }, urgent);
         }
 
         /// <summary>
