@@ -6,6 +6,8 @@ namespace SolraVio.Models.MusicInfo
     /// <summary>
     /// The one store of music-info models shared by the searcher, the loader and the playlists: an
     /// artist, album or track found twice is the same object. Names are matched ignoring case.
+    /// An artist's Albums and UnrelatedTracks are added to under the store's lock, so their
+    /// handlers must not wait for other threads.
     /// </summary>
     public class Storage
     {
@@ -67,9 +69,9 @@ namespace SolraVio.Models.MusicInfo
                     return album;
                 album = new Album(name, artist);
                 _albums.Add(key, album);
+                if (artist != null)
+                    artist.Albums.Add(album);
             }
-            if (artist != null)
-                artist.Albums.Add(album);
             var handler = AlbumAdded;
             if (handler != null)
                 handler(this, album);
@@ -95,9 +97,9 @@ namespace SolraVio.Models.MusicInfo
                 }
                 track = new Track(name, artist, album, duration);
                 _tracks.Add(key, track);
+                if (album == null && artist != null)
+                    artist.UnrelatedTracks.Add(track);
             }
-            if (album == null && artist != null)
-                artist.UnrelatedTracks.Add(track);
             return track;
         }
     }
