@@ -1,0 +1,96 @@
+using System;
+using System.Globalization;
+using System.IO;
+using Common.Models;
+using Common.Services;
+using Common.Services.ContentProcessing;
+using FmUpdater;
+using Xunit;
+
+namespace SolraVio.Tests
+{
+    public class CommonLibraryTests
+    {
+        private const string DefaultSettingsResource = "Common.Resources.DefaultSettings.default_update_settings.json";
+
+        [Fact]
+        public void UpdateCheckReportsTheNewerVersionWithItsInformationForAnOlderProgram()
+        {
+            AppUpdater.ServiceUrl = TestServices.Start().BaseUrl + "update/";
+
+            var status = AppUpdater.CheckForUpdate(AppType.AlsaTix, new Version(2, 3, 9, 0), new CultureInfo("de-DE"));
+
+            Assert.Equal(UpdateStatus.UpdateAvailable, status);
+            Assert.Equal("2.4.1.0", AppUpdater.UpdateInformation.AppVersion);
+            Assert.Equal("https://downloads.example/alsatix/AlsaTixSetup.exe", AppUpdater.UpdateInformation.DownloadURL);
+            Assert.Equal("https://www.example/alsatix/changelog?lang=de", AppUpdater.UpdateInformation.ChangelogURL);
+            Assert.Equal("05/03/14", AppUpdater.UpdateInformation.ReleaseDate);
+        }
+
+        [Fact]
+        public void UpdateCheckFindsNoUpdateForTheCurrentVersion()
+        {
+            AppUpdater.ServiceUrl = TestServices.Start().BaseUrl + "update/";
+
+            var status = AppUpdater.CheckForUpdate(AppType.AlsaTix, new Version(2, 4, 1, 0), new CultureInfo("en-US"));
+
+            Assert.Equal(UpdateStatus.NoUpdateAvailable, status);
+        }
+
+        [Fact]
+        public void UpdateCheckReportsAnErrorWhenTheServiceCannotBeReached()
+        {
+            AppUpdater.ServiceUrl = "http://127.0.0.1:1/update/";
+
+            var status = AppUpdater.CheckForUpdate(AppType.AlsaTix, new Version(1, 0, 0, 0), new CultureInfo("en-US"));
+
+            Assert.Equal(UpdateStatus.Error, status);
+        }
+
+        [Fact]
+        public void WebSettingsComeFromTheRemoteSourceWhenItsContentIsValid()
+        {
+            var remote = new RemoteContentRetriever(TestServices.Start().BaseUrl + "update/settings/norbetra");
+            var determinator = new ContentDeterminator(remote, new LocalContentRetriever(DefaultSettingsResource),
+                                                       new WebSettingsValidator());
+
+            var settings = new WebSettings(determinator.GetContent());
+
+            Assert.Equal("false", settings.Settings["Start_Product_Update"]);
+        }
+
+        [Theory]
+        [InlineData("update/latest?app=AlsaTix")]
+        [InlineData(null)]
+        public void WebSettingsFallBackToTheEmbeddedDefaultOnInvalidOrUnreachableRemoteContent(string path)
+        {
+            string url = path == null ? "http://127.0.0.1:1/settings" : TestServices.Start().BaseUrl + path;
+            var determinator = new ContentDeterminator(new RemoteContentRetriever(url),
+                                                       new LocalContentRetriever(DefaultSettingsResource),
+                                                       new WebSettingsValidator());
+
+            var settings = new WebSettings(determinator.GetContent());
+
+            Assert.Equal("true", settings.Settings["Start_Product_Update"]);
+        }
+
+        [Fact]
+        public void SavedApplicationSettingsAreReadBack()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "settings.xml");
+            var settings = ApplicationSettings.Load(file);
+            settings.IsMaximized = true;
+            settings.Culture = "de-DE";
+            settings.ChangelogURL = "https://www.example/alsatix/changelog";
+
+            settings.Save();
+            var loaded = ApplicationSettings.Load(file);
+
+            Assert.Equal(settings.UserID, loaded.UserID);
+            Assert.True(loaded.IsMaximized);
+            Assert.Equal("de-DE", loaded.Culture);
+            Assert.Equal("https://www.example/alsatix/changelog", loaded.ChangelogURL);
+            Directory.Delete(Path.GetDirectoryName(file), true);
+        }
+    }
+}
