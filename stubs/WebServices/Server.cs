@@ -37,6 +37,7 @@ namespace WebServices
             BaseUrl = "http://127.0.0.1:" + port + "/";
             _parts["/files/"] = ServeFile;
             _parts["/musicinfo/"] = MusicInfoService.Handle;
+            _parts["/update/"] = UpdateService.Handle;
             _parts["/sync/"] = new SyncService().Handle;
         }
 
