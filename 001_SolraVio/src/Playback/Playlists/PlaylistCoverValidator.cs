@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -67,7 +68,7 @@ namespace SolraVio.Playback.Playlists
             }
         }
 
-        private void Enqueue(System.Collections.IEnumerable tracks)
+        private void Enqueue(IEnumerable tracks)
         {
             lock (_queue)
             {
