@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using SolraVio.Common;
+using Common;
 using SolraVio.Models;
 using SolraVio.Interface;
 using SolraVio.AwesomiumUtils;

@@ -5,7 +5,7 @@ using System.Windows.Media.Animation;
 using SolraVio.UI;
 using SolraVio.UI.Conditions;
 using System.Windows.Controls.Primitives;
-using SolraVio.Common;
+using Common;
 using System.Windows.Threading;
 using SolraVio.PlaylistParser;
 using SolraVio.Interface;

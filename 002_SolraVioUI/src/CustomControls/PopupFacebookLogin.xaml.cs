@@ -5,12 +5,11 @@ using System.Windows.Media.Animation;
 using SolraVio.UI;
 using SolraVio.UI.Conditions;
 using System.Windows.Controls.Primitives;
-using SolraVio.Common;
+using Common;
 using System.Windows.Threading;
 using SolraVio.PlaylistParser;
 using SolraVio.Interface;
 using Awesomium.Core;
-using Awesomium.Core.Data;
 using Awesomium.Windows.Controls;
 
 namespace SolraVio.UI.CustomControls

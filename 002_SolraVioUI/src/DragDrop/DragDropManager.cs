@@ -12,6 +12,7 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Threading;
 using System.Windows.Media.Imaging;
+using SolraVio.UI.DragDrop.DragDropTwoListsManager;
 
 namespace SolraVio.UI.DragDrop
 {

@@ -12,6 +12,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Common.Properties;
+using SolraVio.UI.DragDrop.DragDropTwoListsManager;
 
 namespace SolraVio.UI.DragDrop
 {
@@ -71,7 +72,7 @@ namespace SolraVio.UI.DragDrop
         /// With a handler attached, ListBoxDrop computes the indexes but leaves the moving or
         /// inserting to the handler and returns its Effects to the drag source.
         /// </summary>
-        public event EventHandler<ProcessDropEventArgsWrapListBox<TItemType>> ProcessDrop;
+        public event EventHandler<ProcessDropEventArgs<TItemType>> ProcessDrop;
 
         /// <summary>
         /// Initialize a new instance of the DragDropManager class.
@@ -341,7 +342,7 @@ namespace SolraVio.UI.DragDrop
 
             if (ProcessDrop != null)
             {
-                var eventArgs = new ProcessDropEventArgsWrapListBox<TItemType>(listBoxItemsSource, collection, oldIndex, newIndex, e.AllowedEffects);
+                var eventArgs = new ProcessDropEventArgs<TItemType>(listBoxItemsSource, collection, oldIndex, newIndex, e.AllowedEffects);
                 ProcessDrop(this, eventArgs);
                 e.Effects = eventArgs.Effects;
                 return;

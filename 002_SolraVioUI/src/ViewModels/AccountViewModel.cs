@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Input;
 using Common.Commands;
-using Common.Classes;
 using Common.ViewModels;
 using SolraVio.PlaylistSync.AccountManagement;
 using SolraVio.PlaylistSync.ServiceClient;

@@ -26,7 +26,6 @@ using Common.Services;
 using Common.Services.ContentProcessing;
 using Common.Tools;
 using Common.ViewModels;
-using FlawlessCode;
 using FmUpdater;
 using SolraVio.Miscellaneous;
 using SolraVio.Models;
@@ -38,6 +37,9 @@ using SolraVio.UI.Enums;
 using SolraVio.UI.PlaylistSyncUtils;
 using SolraVio.UI.Views;
 using NLog;
+using SolraVio.UI.Resx;
+using SimMetricsApi = SimMetrics.Net.API;
+using SimMetricsMetricUtilities = SimMetrics.Net.Metric;
 
 
 namespace SolraVio.UI.ViewModels
@@ -901,7 +903,7 @@ namespace SolraVio.UI.ViewModels
 
         void ClearAll()
         {
-            ActiveCollection = CollectionKind.Unknown;
+            ActiveCollection = CollectionKind.None;
             SearchResults.Clear();
             Albums.Clear();
             Artists.Clear();
@@ -2048,7 +2050,7 @@ namespace SolraVio.UI.ViewModels
             PlayerViewModel.AutoPlaylistFinsihed += OnAutoPlaylistFinished;
 
             // This runs before the first search, so automatic activation starts off.
-            ActiveCollection = CollectionKind.Unknown;
+            ActiveCollection = CollectionKind.None;
 
             _additionalInfoLoader.AlbumProcessed += OnAdditionalInfoLoaderAlbumProcessed;
 

@@ -2,8 +2,6 @@ using SolraVio.Models.MusicInfo;
 using Common.ViewModels;
 using Common.Commands;
 using System.Windows;
-using SolraVio.PlaylistSync.LocalPlaylistManagement;
-using SolraVio.PlaylistSync.Models;
 using SolraVio.UI.Properties;
 
 namespace SolraVio.UI.ViewModels

@@ -27,6 +27,9 @@ using SolraVio.PlaylistParser;
 using SolraVio.Tools;
 using SolraVio.UI.PlaylistSyncUtils;
 using SolraVio.UI.Settings;
+using SolraVio.UI.Resx;
+using SimMetricsApi = SimMetrics.Net.API;
+using SimMetricsMetricUtilities = SimMetrics.Net.Metric;
 
 namespace SolraVio.UI.ViewModels
 {
@@ -171,7 +174,7 @@ namespace SolraVio.UI.ViewModels
         private void SetupUniversalPlayerAsYoutubePlayer(UniversalPlayer universalPlayer)
         {
             if (_youTubeSearcher == null) {
-                _youTubeSearcher = new FileFinder(SourceSite.YoutubeCom, YouTubeContentProviderId);
+                _youTubeSearcher = new FileFinder(SourceSite.YOUTUBE, YouTubeContentProviderId);
             }
 
             if (!_contentSearchers.Contains(_youTubeSearcher)) {
@@ -280,7 +283,7 @@ namespace SolraVio.UI.ViewModels
                 if (webPlayer != null) {
 
                     if (_youTubeSearcher == null) {
-                        _youTubeSearcher = new FileFinder(SourceSite.YoutubeCom, YouTubeContentProviderId);
+                        _youTubeSearcher = new FileFinder(SourceSite.YOUTUBE, YouTubeContentProviderId);
                     }
 
                     if (!_contentSearchers.Contains(_youTubeSearcher)) {

@@ -211,7 +211,7 @@ namespace SolraVio.UI.Views
 
 		private static void AppendSelectedTabStatistic(CollectionKind newCollectionKind)
 		{
-			if (newCollectionKind == CollectionKind.Unknown)
+			if (newCollectionKind == CollectionKind.None)
 			{
 				return;
 			}

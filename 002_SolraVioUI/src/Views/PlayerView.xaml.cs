@@ -34,6 +34,8 @@ namespace SolraVio.UI.Views
 				UserDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/AlsaTix",
 			});
 			InitializeComponent();
+			_player = new DelayedPlayerLoader();
+			_player.PlayerTargetRequest += OnPlayerTargetRequest;
 
 			Mediator<ViewModelMessage>.Instance.Register(
 				OnPlaylistComboBoxUpdateLayout, ViewModelMessage.PlaylistComboBoxUpdateLayout
