@@ -24,6 +24,11 @@ namespace SolraVio.PlaylistSync.PlaylistsSyncService
             get { return _accountManager.IsLoggedIn; }
         }
 
+        public string AccountName
+        {
+            get { return _accountManager.UserLogin; }
+        }
+
         public List<RemotePlaylist> GetPlaylists(out int revision)
         {
             var reply = _connectionProvider.Post("playlists/get", new { token = _accountManager.SessionToken });

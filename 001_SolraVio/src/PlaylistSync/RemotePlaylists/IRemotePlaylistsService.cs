@@ -13,6 +13,11 @@ namespace SolraVio.PlaylistSync.RemotePlaylists
         bool IsAvailable { get; }
 
         /// <summary>
+        /// Login of the account the playlists belong to.
+        /// </summary>
+        string AccountName { get; }
+
+        /// <summary>
         /// Gets the account's playlists with their revision.
         /// </summary>
         List<RemotePlaylist> GetPlaylists(out int revision);

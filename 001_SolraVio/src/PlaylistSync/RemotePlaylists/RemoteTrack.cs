@@ -29,23 +29,33 @@ namespace SolraVio.PlaylistSync.RemotePlaylists
         public string FilePath { get; set; }
 
         /// <summary>
-        /// Whether the other holds the same track.
+        /// Whether the other is the same track: the same file, or the same name, artist and album
+        /// (a local file's tags and a track's duration may be read later).
         /// </summary>
         public bool Matches(RemoteTrack other)
         {
-            return other != null && Name == other.Name && ArtistName == other.ArtistName
-                   && AlbumName == other.AlbumName && Duration == other.Duration && FilePath == other.FilePath;
+            if (other == null)
+                return false;
+            if (FilePath != null || other.FilePath != null)
+                return FilePath == other.FilePath;
+
+            return Same(Name, other.Name) && Same(ArtistName, other.ArtistName) && Same(AlbumName, other.AlbumName);
+        }
+
+        private static bool Same(string first, string second)
+        {
+            return (first ?? string.Empty) == (second ?? string.Empty);
         }
 
         public XElement ToXml()
         {
             return new XElement("Track",
-                                new XAttribute("Name", Name ?? string.Empty),
-                                new XAttribute("Artist", ArtistName ?? string.Empty),
-                                new XAttribute("Album", AlbumName ?? string.Empty),
+                                Attribute("Name", Name),
+                                Attribute("Artist", ArtistName),
+                                Attribute("Album", AlbumName),
                                 new XAttribute("Year", AlbumYear),
                                 new XAttribute("Duration", Duration),
-                                new XAttribute("File", FilePath ?? string.Empty));
+                                Attribute("File", FilePath));
         }
 
         public static RemoteTrack FromXml(XElement element)
@@ -57,13 +67,16 @@ namespace SolraVio.PlaylistSync.RemotePlaylists
                 AlbumName = (string)element.Attribute("Album"),
                 AlbumYear = (int)element.Attribute("Year"),
                 Duration = (TimeSpan)element.Attribute("Duration"),
-                FilePath = NullIfEmpty((string)element.Attribute("File"))
+                FilePath = (string)element.Attribute("File")
             };
         }
 
-        private static string NullIfEmpty(string value)
+        /// <summary>
+        /// The attribute, or none for a null value: a null reads back as null.
+        /// </summary>
+        private static XAttribute Attribute(string name, string value)
         {
-            return string.IsNullOrEmpty(value) ? null : value;
+            return value != null ? new XAttribute(name, value) : null;
         }
     }
 }
