@@ -16,7 +16,7 @@ namespace SolraVio.UI
     {
         private ApplicationSettings _settings;
 
-        private void OnStartup(object sender, StartupEventArgs e)
+        private void App_Startup(object sender, StartupEventArgs e)
         {
             _settings = ApplicationSettings.Load();
             GlobalDispatcher.Instance.Dispatcher = Dispatcher;
@@ -25,6 +25,7 @@ namespace SolraVio.UI
             var viewModel = new MainViewModel(mainView, _settings);
             ViewRegistry.Instance.Register(viewModel, mainView);
             mainView.DataContext = viewModel;
+            mainView.Loaded += (loadedSender, args) => viewModel.WindowLoadedCommand.Execute(null);
 
             // The last normal bounds are used also for a maximised window, so un-maximising
             // returns to them.
@@ -40,7 +41,7 @@ namespace SolraVio.UI
             mainView.Show();
         }
 
-        private void OnExit(object sender, ExitEventArgs e)
+        private void App_Exit(object sender, ExitEventArgs e)
         {
             Mediator<ViewModelMessage>.Instance.NotifyColleagues(ViewModelMessage.ApplicationClosing);
             _settings.Save();

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 
@@ -7,9 +8,9 @@ namespace SolraVio.UI.Converters
 {
     /// <summary>
     /// Shows an element for true (for false when Inverse is set). A hidden element is Collapsed
-    /// when the parameter is "collapsed", else Hidden.
+    /// when the parameter is "collapsed", else Hidden. In a MultiBinding all values must be true.
     /// </summary>
-    public class BoolToVisibilityConverter : IValueConverter
+    public class BoolToVisibilityConverter : IValueConverter, IMultiValueConverter
     {
         public bool Inverse { get; set; }
 
@@ -25,7 +26,17 @@ namespace SolraVio.UI.Converters
                 : Visibility.Hidden;
         }
 
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            return Convert(values.All(value => value is bool && (bool)value), targetType, parameter, culture);
+        }
+
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return null;
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
             return null;
         }

@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using SolraVio.UI.ViewModels;
 
 namespace SolraVio.UI.CustomControls
 {
@@ -13,6 +15,14 @@ namespace SolraVio.UI.CustomControls
         public AccountView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// A password box cannot be bound, so its text is handed to the view model here.
+        /// </summary>
+        private void OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((AccountViewModel)DataContext).UserPassword = ((PasswordBox)sender).Password;
         }
     }
 }
