@@ -39,6 +39,7 @@ namespace WebServices
             _parts["/musicinfo/"] = MusicInfoService.Handle;
             _parts["/update/"] = UpdateService.Handle;
             _parts["/sync/"] = new SyncService().Handle;
+            _parts["/video/"] = VideoSiteService.Handle;
         }
 
         public static int Main(string[] args)

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using SolraVio.Interface;
+using SolraVio.Misc;
+
+namespace SolraVio.Downloader.AudioExtractor
+{
+    /// <summary>
+    /// Finds videos of a track on the video site (ServiceUrls.VideoSite) by its artist and name.
+    /// Each video becomes a token with the watch-page Url, the duration in seconds and a Rank: the
+    /// share of the title's words that are words of the artist and track name. Events come on a
+    /// pool thread.
+    /// </summary>
+    public class FileFinder : ISearcher
+    {
+        private readonly object _contentProviderId;
+        private int _request;
+        private bool _isSearching;
+
+        public FileFinder(SourceSite site, string contentProviderId)
+        {
+            if (site != SourceSite.YOUTUBE)
+                throw new NotSupportedException("Only the video site is searched, not " + site);
+
+            _contentProviderId = contentProviderId;
+        }
+
+        public event SearchCompletedEventHandler Completed;
+
+        public event EventHandler ErrorOccured;
+
+        public event EventHandler Cancelled;
+
+        public bool IsSearching
+        {
+            get { return _isSearching; }
+        }
+
+        /// <summary>
+        /// A search started while another runs replaces it.
+        /// </summary>
+        public void StartSearch(Track track)
+        {
+            int request = Interlocked.Increment(ref _request);
+            _isSearching = true;
+            ThreadPool.QueueUserWorkItem(o => Search(request, track));
+        }
+
+        public void CancelSearch()
+        {
+            Interlocked.Increment(ref _request);
+            if (!_isSearching)
+                return;
+            _isSearching = false;
+            var handler = Cancelled;
+            if (handler != null)
+                handler(this, EventArgs.Empty);
+        }
+
+        private void Search(int request, Track track)
+        {
+            List<ITrackToken> tokens;
+            try
+            {
+                string query = (track.RelatedArtist != null ? track.RelatedArtist.ArtistName + " " : string.Empty) + track.TrackName;
+                var queryWords = new HashSet<string>(Words(query));
+                string json;
+                using (var client = new WebClient { Encoding = Encoding.UTF8 })
+                    json = client.DownloadString(ServiceUrls.VideoSite + "search?q=" + Uri.EscapeDataString(query));
+
+                tokens = JObject.Parse(json)["items"].Select(item =>
+                {
+                    var titleWords = Words((string)item["title"]);
+                    return (ITrackToken)new TrackToken
+                    {
+                        Url = ServiceUrls.VideoSite + "watch?v=" + Uri.EscapeDataString((string)item["id"]),
+                        Duration = (long)item["duration"],
+                        ContentProviderId = _contentProviderId,
+                        Rank = titleWords.Length == 0 ? 0 : (double)titleWords.Count(queryWords.Contains) / titleWords.Length
+                    };
+                }).ToList();
+            }
+            catch (Exception e)
+            {
+                if (request != _request)
+                    return;
+                _isSearching = false;
+                var errorHandler = ErrorOccured;
+                if (errorHandler != null)
+                    errorHandler(this, new ErrorEventArgs(e));
+                return;
+            }
+
+            if (request != _request)
+                return;
+            _isSearching = false;
+            var handler = Completed;
+            if (handler != null)
+                handler(this, tokens);
+        }
+
+        private static string[] Words(string text)
+        {
+            return Regex.Matches((text ?? string.Empty).ToLowerInvariant(), @"\w+").Cast<Match>().Select(m => m.Value).ToArray();
+        }
+    }
+}
