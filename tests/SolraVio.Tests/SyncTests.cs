@@ -1,89 +1,94 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Input;
 using SolraVio.Models;
 using SolraVio.Models.MusicInfo;
 using SolraVio.Playback.Playlists;
-using SolraVio.PlaylistSync.AccountManagement;
-using SolraVio.PlaylistSync.PlaylistsSyncService;
 using SolraVio.PlaylistSync.RemotePlaylists;
-using SolraVio.PlaylistSync.ServiceClient;
-using SolraVio.PlaylistSync.SyncLogic;
-using SolraVio.PlaylistSync.SyncLogic.Actions;
-using SolraVio.PlaylistSync.SyncLogic.PlaylistActions;
+using SolraVio.UI.PlaylistSyncUtils;
+using SolraVio.UI.Settings;
+using SolraVio.UI.ViewModels;
 using Xunit;
 
 namespace SolraVio.Tests
 {
+    /// <summary>
+    /// Account and playlist sync through SyncManager and AccountViewModel, against the stand-in.
+    /// SyncManager keeps its action log at the program's place; a log found there is put aside
+    /// for the test and put back after it.
+    /// </summary>
     public class SyncTests : IDisposable
     {
         private const string Password = "secret";
 
+        private static readonly string LogFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
+                                                              "Dravoto", "AlsaTix", "Playlists", "ActionLog.xml");
+
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "SolraVioSyncTests", Guid.NewGuid().ToString("N"));
         private readonly string _login = Guid.NewGuid().ToString("N").Substring(0, 8) + "@mail.example";
-        private readonly List<Stack> _stacks = new List<Stack>();
+        private readonly List<SyncManager> _managers = new List<SyncManager>();
 
         public SyncTests()
         {
             TestServices.Start();
+            if (File.Exists(LogFile))
+                File.Move(LogFile, LogFile + ".test-aside");
         }
 
         public void Dispose()
         {
-            foreach (var stack in _stacks)
-                stack.Controller.Stop();
+            foreach (var manager in _managers)
+                manager.SyncController.Stop();
+            File.Delete(LogFile);
+            if (File.Exists(LogFile + ".test-aside"))
+                File.Move(LogFile + ".test-aside", LogFile);
             if (Directory.Exists(_folder))
                 Directory.Delete(_folder, true);
         }
 
         /// <summary>
-        /// The sync stack as SyncManager builds it, over a storage bound to a playlists folder.
+        /// A SyncManager over a storage bound to a playlists folder of the test, as the player
+        /// makes them.
         /// </summary>
-        private class Stack
+        private SyncManager NewSyncManager(string playlistsFolder)
         {
-            public PlaylistStorage Storage;
-            public Manager Account;
-            public PlaylistSyncService Remote;
-            public SyncController Controller;
-        }
-
-        private Stack NewStack(string playlistsFolder)
-        {
-            var provider = new ConnectionProvider();
-            var stack = new Stack { Storage = new PlaylistStorage(new CoverStorage(CoverStorage.CoverStorageMode.Memory)) };
-            stack.Account = new Manager(provider);
-            stack.Remote = new PlaylistSyncService(provider, stack.Account);
-            stack.Controller = new SyncController(stack.Storage, stack.Remote);
-            stack.Controller.ActionLog.Bind(Path.Combine(_folder, "ActionLog.xml"), new ActionFactory(new Dictionary<string, Func<IAction>>
-            {
-                { typeof(AddAction).Name, () => new AddAction() },
-                { typeof(DeleteAction).Name, () => new DeleteAction() },
-                { typeof(MoveAction).Name, () => new MoveAction() },
-                { typeof(RenamePlaylistAction).Name, () => new RenamePlaylistAction() }
-            }));
+            var storage = new PlaylistStorage(new CoverStorage(CoverStorage.CoverStorageMode.Memory));
+            var manager = new SyncManager(storage);
             List<string> invalid;
-            stack.Storage.BindToFolder(Path.Combine(_folder, playlistsFolder), out invalid);
-            _stacks.Add(stack);
-            return stack;
+            storage.BindToFolder(Path.Combine(_folder, playlistsFolder), out invalid);
+            _managers.Add(manager);
+            return manager;
         }
 
-        private static void WaitFor(Func<bool> condition)
+        private AccountViewModel NewAccountViewModel(SyncManager manager, string password = Password)
         {
-            for (int i = 0; i < 200 && !condition(); i++)
-                Thread.Sleep(50);
-            Assert.True(condition());
+            UserSettings.Instance.UserLogin = string.Empty;
+            return new AccountViewModel(manager.AccountManager) { UserLogin = _login, UserPassword = password };
         }
 
-        private static void Run(Manager account, Action operation)
+        private static void Execute(AccountViewModel account, ICommand command)
+        {
+            command.Execute(null);
+            for (int i = 0; i < 200 && account.IsBusy; i++)
+                Thread.Sleep(50);
+            Assert.False(account.IsBusy);
+        }
+
+        /// <summary>
+        /// Runs the change and waits for the sync round it starts to end.
+        /// </summary>
+        private static void Synced(SyncManager manager, Action change)
         {
             var done = new ManualResetEvent(false);
-            EventHandler completed = (s, e) => done.Set();
-            account.Completed += completed;
-            operation();
+            PropertyChangedEventHandler handler = (s, e) => done.Set();
+            manager.SyncController.PropertyChanged += handler;
+            change();
             Assert.True(done.WaitOne(10000));
-            account.Completed -= completed;
+            manager.SyncController.PropertyChanged -= handler;
         }
 
         private static PlaylistTrack NewTrack(string name)
@@ -92,81 +97,88 @@ namespace SolraVio.Tests
             return new PlaylistTrack(new Track(name, artist, new Album("Low Tide", artist), TimeSpan.FromSeconds(200)));
         }
 
-        private List<RemotePlaylist> AccountPlaylists()
+        /// <summary>
+        /// The tracks the account holds in the playlist, read in a session of its own.
+        /// </summary>
+        private List<RemoteTrack> AccountTracks(Playlist playlist)
         {
-            var account = new Manager(new ConnectionProvider());
-            Run(account, () => account.Login(_login, Password));
+            var probe = NewSyncManager("probe");
+            var account = NewAccountViewModel(probe);
+            Execute(account, account.LoginCommand);
             int revision;
-            return new PlaylistSyncService(new ConnectionProvider(), account).GetPlaylists(out revision);
+            return probe.RemotePlaylistsService.GetPlaylists(out revision).Single(p => p.Guid == playlist.Guid).Tracks;
         }
 
         [Fact]
-        public void WrongPasswordIsRefusedWithTheServiceCode()
+        public void CreatingAnAccountAndLoggingInThroughTheCommandsLogsTheUserIn()
         {
-            var account = NewStack("first").Account;
-            Exception error = null;
-            account.ErrorOccured += (s, e) => error = e;
-            Run(account, () => account.CreateAccount(_login, Password));
-            Run(account, () => account.Login(_login, "wrong"));
+            var account = NewAccountViewModel(NewSyncManager("first"));
 
-            Assert.False(account.IsLoggedIn);
-            Assert.Equal(System.Net.HttpStatusCode.Unauthorized, ((SyncServiceOperationFailedException)error).ResponseCode);
+            Execute(account, account.CreateAccountCommand);
+            Execute(account, account.LoginCommand);
+
+            Assert.True(account.IsLoggedIn);
+            Assert.Equal(_login, account.UserLoggedIn);
         }
 
-        /// <summary>
-        /// Runs the change and waits for the sync round it starts to end.
-        /// </summary>
-        private static void Synced(SyncController controller, Action change)
+        [Fact]
+        public void AWrongPasswordLeavesTheUserLoggedOutWithTheServiceAnswer()
         {
-            var done = new ManualResetEvent(false);
-            System.ComponentModel.PropertyChangedEventHandler handler = (s, e) => done.Set();
-            controller.PropertyChanged += handler;
-            change();
-            Assert.True(done.WaitOne(10000));
-            controller.PropertyChanged -= handler;
+            var manager = NewSyncManager("first");
+            var account = NewAccountViewModel(manager);
+            Execute(account, account.CreateAccountCommand);
+
+            account.UserPassword = "wrong";
+            Execute(account, account.LoginCommand);
+
+            Assert.False(account.IsLoggedIn);
+            Assert.Equal("Error: Unauthorized", account.LastOperationMessage);
         }
 
         [Fact]
         public void TrackAddedToALocalPlaylistReachesTheAccountAndASecondStorage()
         {
-            var first = NewStack("first");
+            var first = NewSyncManager("first");
             var playlist = new Playlist { Name = "Road" };
-            first.Storage.Playlists.Add(playlist);
-            Run(first.Account, () => first.Account.CreateAccount(_login, Password));
-            Run(first.Account, () => first.Account.Login(_login, Password));
-            Synced(first.Controller, first.Controller.Start);
+            first.LocalStorage.Playlists.Add(playlist);
+            first.IsAutoStart = true;
+            var account = NewAccountViewModel(first);
+            Execute(account, account.CreateAccountCommand);
+            Synced(first, () => Execute(account, account.LoginCommand));
 
-            Synced(first.Controller, () => playlist.Tracks.Add(NewTrack("Northern Pier")));
-            first.Controller.Stop();
-            Assert.Single(AccountPlaylists().Single(p => p.Guid == playlist.Guid).Tracks);
+            Synced(first, () => playlist.Tracks.Add(NewTrack("Northern Pier")));
+            first.SyncController.Stop();
+            Assert.Single(AccountTracks(playlist));
 
-            var second = NewStack("second");
-            Run(second.Account, () => second.Account.Login(_login, Password));
-            Synced(second.Controller, second.Controller.Start);
-            Assert.Equal("Northern Pier", second.Storage.Playlists.Single(p => p.Guid == playlist.Guid).Tracks.Single().Name);
+            var second = NewSyncManager("second");
+            second.IsAutoStart = true;
+            var secondAccount = NewAccountViewModel(second);
+            Synced(second, () => Execute(secondAccount, secondAccount.LoginCommand));
+            Assert.Equal("Northern Pier", second.LocalStorage.Playlists.Single(p => p.Guid == playlist.Guid).Tracks.Single().Name);
         }
 
         [Fact]
-        public void ChangesMadeAfterLogoutWaitInTheLogAcrossARestartAndReachTheAccountAtTheNextLogin()
+        public void AfterLogoutChangesWaitInTheLogThroughANewSyncManagerAndReachTheAccountAtTheNextLogin()
         {
-            var first = NewStack("first");
+            var first = NewSyncManager("first");
             var playlist = new Playlist { Name = "Road" };
-            first.Storage.Playlists.Add(playlist);
-            Run(first.Account, () => first.Account.CreateAccount(_login, Password));
-            Run(first.Account, () => first.Account.Login(_login, Password));
-            Synced(first.Controller, first.Controller.Start);
-            Run(first.Account, () => first.Account.Logout());
-            first.Controller.Stop();
+            first.LocalStorage.Playlists.Add(playlist);
+            first.IsAutoStart = true;
+            var account = NewAccountViewModel(first);
+            Execute(account, account.CreateAccountCommand);
+            Synced(first, () => Execute(account, account.LoginCommand));
+            Execute(account, account.LogoutCommand);
 
             playlist.Tracks.Add(NewTrack("Glass Orchard"));
             Thread.Sleep(300);
-            Assert.Empty(AccountPlaylists().Single(p => p.Guid == playlist.Guid).Tracks);
+            Assert.Empty(AccountTracks(playlist));
 
-            var restarted = NewStack("first");
-            Run(restarted.Account, () => restarted.Account.Login(_login, Password));
-            Synced(restarted.Controller, restarted.Controller.Start);
-            Assert.Single(AccountPlaylists().Single(p => p.Guid == playlist.Guid).Tracks);
-            Assert.Single(restarted.Storage.Playlists.Single(p => p.Guid == playlist.Guid).Tracks);
+            var restarted = NewSyncManager("first");
+            restarted.IsAutoStart = true;
+            var restartedAccount = NewAccountViewModel(restarted);
+            Synced(restarted, () => Execute(restartedAccount, restartedAccount.LoginCommand));
+            Assert.Single(AccountTracks(playlist));
+            Assert.Single(restarted.LocalStorage.Playlists.Single(p => p.Guid == playlist.Guid).Tracks);
         }
     }
 }
