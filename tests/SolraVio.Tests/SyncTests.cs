@@ -180,5 +180,31 @@ namespace SolraVio.Tests
             Assert.Single(AccountTracks(playlist));
             Assert.Single(restarted.LocalStorage.Playlists.Single(p => p.Guid == playlist.Guid).Tracks);
         }
+
+        [Fact]
+        public void APlaylistDeletedOnOneSideGoesFromTheOtherWhileOneOnlyLocalIsSentToTheAccount()
+        {
+            var first = NewSyncManager("first");
+            var shared = new Playlist { Name = "Road" };
+            first.LocalStorage.Playlists.Add(shared);
+            first.IsAutoStart = true;
+            var account = NewAccountViewModel(first);
+            Execute(account, account.CreateAccountCommand);
+            Synced(first, () => Execute(account, account.LoginCommand));
+
+            var second = NewSyncManager("second");
+            var own = new Playlist { Name = "Home" };
+            second.LocalStorage.Playlists.Add(own);
+            second.IsAutoStart = true;
+            var secondAccount = NewAccountViewModel(second);
+            Synced(second, () => Execute(secondAccount, secondAccount.LoginCommand));
+            Assert.Equal(2, second.LocalStorage.Playlists.Count);
+
+            Synced(first, () => first.LocalStorage.Playlists.Remove(shared));
+            Synced(second, second.SyncController.Start);
+
+            Assert.Equal(new[] { own.Guid }, first.LocalStorage.Playlists.Select(p => p.Guid));
+            Assert.Equal(new[] { own.Guid }, second.LocalStorage.Playlists.Select(p => p.Guid));
+        }
     }
 }
