@@ -29,7 +29,7 @@ namespace SolraVio.Tools
             if (Dispatcher == null || Dispatcher.CheckAccess())
                 action();
             else
-                Dispatcher.Invoke(action);
+                Dispatcher.Invoke((Delegate)action);
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace SolraVio.Tools
             if (Dispatcher == null)
                 action();
             else
-                Dispatcher.BeginInvoke(action);
+                Dispatcher.BeginInvoke((Delegate)action);
         }
     }
 }

@@ -158,7 +158,7 @@ namespace SolraVio.PlaylistSync.SyncLogic
                 action.Apply(playlists);
 
             bool hasNewPlaylists = false;
-            OnUiThread(() =>
+            GlobalDispatcher.Instance.Invoke(() =>
             {
                 var local = _localStorage.Playlists;
                 for (int i = 0; i < local.Count; i++)
@@ -184,7 +184,7 @@ namespace SolraVio.PlaylistSync.SyncLogic
                 _actionLog.RemoveFirst(actions.Count);
             }
 
-            OnUiThread(() =>
+            GlobalDispatcher.Instance.Invoke(() =>
             {
                 // Changes made during this round are not in the account yet: they stay on top.
                 var local = playlists.Select(p => new RemotePlaylist { Guid = p.Guid, Name = p.Name, Tracks = p.Tracks.ToList() }).ToList();
@@ -372,20 +372,6 @@ namespace SolraVio.PlaylistSync.SyncLogic
             var artist = track.ArtistName != null ? new Artist(track.ArtistName) : null;
             var album = track.AlbumName != null ? new Album(track.AlbumName, artist) { Year = track.AlbumYear } : null;
             return new PlaylistTrack(new Track(track.Name, artist, album, track.Duration));
-        }
-
-        /// <summary>
-        /// Runs the action on the UI thread, where the playlists change, and waits for it; inline
-        /// where no UI dispatcher is set. (The Delegate overload of Dispatcher.Invoke is the one Mono
-        /// has too.)
-        /// </summary>
-        private static void OnUiThread(Action action)
-        {
-            var dispatcher = GlobalDispatcher.Instance.Dispatcher;
-            if (dispatcher == null || dispatcher.CheckAccess())
-                action();
-            else
-                dispatcher.Invoke((Delegate)action);
         }
 
         private void OnPropertyChanged(string propertyName)
