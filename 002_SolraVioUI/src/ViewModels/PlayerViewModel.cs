@@ -265,9 +265,9 @@ namespace SolraVio.UI.ViewModels
                     return;
                 }
 
-                // A web player that is a track-token player owns the YouTube slot. It has to be
-                // removed before the new one is added, because Dictionary.Add throws on a
-                // duplicate key.
+                // A web player that is a track-token player owns the YouTube slot. The switcher
+                // below takes that slot over, from the old web player or from the universal
+                // player that serves YouTube at startup.
                 bool needRemoveOldYoutubePlayer = 
                     (_webPlayer != null) && (_webPlayer is ITrackTokenPlayer);
 
@@ -297,7 +297,7 @@ namespace SolraVio.UI.ViewModels
                     _emergencyTrackPlayerSwitcher = new EmergencyTrackPlayerSwitcher(webPlayer, universalPlayer);
                     _emergencyTrackPlayerSwitcher.PropertyChanged += OnEmergencyPlayerPropertyChanged;
 
-                    _trackPlayers.Add(YouTubeContentProviderId, _emergencyTrackPlayerSwitcher);
+                    _trackPlayers[YouTubeContentProviderId] = _emergencyTrackPlayerSwitcher;
                 }
                 else {
                     // Reached when the new value is not a track-token player, including null.
