@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using SolraVio.Interface;
 using SolraVio.Misc;
@@ -17,11 +16,9 @@ namespace SolraVio.Downloader.AudioExtractor
     /// share of the title's words that are words of the artist and track name. Events come on a
     /// pool thread.
     /// </summary>
-    public class FileFinder : ISearcher
+    public class FileFinder : TokenSearcher
     {
         private readonly object _contentProviderId;
-        private int _request;
-        private bool _isSearching;
 
         public FileFinder(SourceSite site, string contentProviderId)
         {
@@ -31,78 +28,25 @@ namespace SolraVio.Downloader.AudioExtractor
             _contentProviderId = contentProviderId;
         }
 
-        public event SearchCompletedEventHandler Completed;
-
-        public event EventHandler ErrorOccured;
-
-        public event EventHandler Cancelled;
-
-        public bool IsSearching
+        protected override List<ITrackToken> FindTokens(Track track)
         {
-            get { return _isSearching; }
-        }
+            string query = (track.RelatedArtist != null ? track.RelatedArtist.ArtistName + " " : string.Empty) + track.TrackName;
+            var queryWords = new HashSet<string>(Words(query));
+            string json;
+            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+                json = client.DownloadString(ServiceUrls.VideoSite + "search?q=" + Uri.EscapeDataString(query));
 
-        /// <summary>
-        /// A search started while another runs replaces it.
-        /// </summary>
-        public void StartSearch(Track track)
-        {
-            int request = Interlocked.Increment(ref _request);
-            _isSearching = true;
-            ThreadPool.QueueUserWorkItem(o => Search(request, track));
-        }
-
-        public void CancelSearch()
-        {
-            Interlocked.Increment(ref _request);
-            if (!_isSearching)
-                return;
-            _isSearching = false;
-            var handler = Cancelled;
-            if (handler != null)
-                handler(this, EventArgs.Empty);
-        }
-
-        private void Search(int request, Track track)
-        {
-            List<ITrackToken> tokens;
-            try
+            return JObject.Parse(json)["items"].Select(item =>
             {
-                string query = (track.RelatedArtist != null ? track.RelatedArtist.ArtistName + " " : string.Empty) + track.TrackName;
-                var queryWords = new HashSet<string>(Words(query));
-                string json;
-                using (var client = new WebClient { Encoding = Encoding.UTF8 })
-                    json = client.DownloadString(ServiceUrls.VideoSite + "search?q=" + Uri.EscapeDataString(query));
-
-                tokens = JObject.Parse(json)["items"].Select(item =>
+                var titleWords = Words((string)item["title"]);
+                return (ITrackToken)new TrackToken
                 {
-                    var titleWords = Words((string)item["title"]);
-                    return (ITrackToken)new TrackToken
-                    {
-                        Url = ServiceUrls.VideoSite + "watch?v=" + Uri.EscapeDataString((string)item["id"]),
-                        Duration = (long)item["duration"],
-                        ContentProviderId = _contentProviderId,
-                        Rank = titleWords.Length == 0 ? 0 : (double)titleWords.Count(queryWords.Contains) / titleWords.Length
-                    };
-                }).ToList();
-            }
-            catch (Exception e)
-            {
-                if (request != _request)
-                    return;
-                _isSearching = false;
-                var errorHandler = ErrorOccured;
-                if (errorHandler != null)
-                    errorHandler(this, new ErrorEventArgs(e));
-                return;
-            }
-
-            if (request != _request)
-                return;
-            _isSearching = false;
-            var handler = Completed;
-            if (handler != null)
-                handler(this, tokens);
+                    Url = ServiceUrls.VideoSite + "watch?v=" + Uri.EscapeDataString((string)item["id"]),
+                    Duration = (long)item["duration"],
+                    ContentProviderId = _contentProviderId,
+                    Rank = titleWords.Length == 0 ? 0 : (double)titleWords.Count(queryWords.Contains) / titleWords.Length
+                };
+            }).ToList();
         }
 
         private static string[] Words(string text)
