@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using SolraVio.Models;
+using SolraVio.Models.MusicInfo;
+using SolraVio.Playback.Playlists;
+using SolraVio.UI.Settings;
+using SolraVio.UI.ViewModels;
+using Xunit;
+
+namespace SolraVio.Tests
+{
+    /// <summary>
+    /// The player's jobs through PlayerViewModel as MainViewModel builds it. It keeps its playlists
+    /// at the program's place (Mono takes that from the HOME of the process start, not from one set
+    /// later); a folder found there is put aside for the test and put back after it.
+    /// </summary>
+    public class PlayerViewModelTests : IDisposable
+    {
+        private static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
+                                                             "Dravoto", "AlsaTix", "Playlists");
+        private const string Aside = ".test-aside";
+
+        private readonly Storage _storage = new Storage();
+        private PlayerViewModel _player;
+
+        public PlayerViewModelTests()
+        {
+            TestServices.Start();
+            if (Directory.Exists(Folder))
+                Directory.Move(Folder, Folder + Aside);
+        }
+
+        public void Dispose()
+        {
+            if (_player != null)
+                _player.PlayerControlViewModel.PauseCommand.Execute(null);
+            if (Directory.Exists(Folder))
+                Directory.Delete(Folder, true);
+            if (Directory.Exists(Folder + Aside))
+                Directory.Move(Folder + Aside, Folder);
+        }
+
+        private static void WaitUntil(Func<bool> condition, string what)
+        {
+            Assert.True(SpinWait.SpinUntil(condition, 10000), what);
+        }
+
+        private PlayerViewModel NewPlayer()
+        {
+            _player = new PlayerViewModel(_storage, false);
+            WaitUntil(() => _player.IsReady, "the player did not get ready");
+            return _player;
+        }
+
+        /// <summary>
+        /// Adds a music-info track to the active playlist and runs its play command.
+        /// </summary>
+        private PlaylistTrackViewModel Play(string artist, string name)
+        {
+            var model = _player.ActivePlaylist.PlaylistModel;
+            model.Tracks.Add(new PlaylistTrack(_storage.GetTrack(name, _storage.GetArtist(artist), null, TimeSpan.FromSeconds(200))));
+            var track = _player.ActivePlaylist.Tracks.Last();
+            track.PlayPauseCommand.Execute(null);
+            return track;
+        }
+
+        [Fact]
+        public void AnEmptyFolderGetsTheDefaultPlaylist()
+        {
+            var player = NewPlayer();
+
+            Assert.Single(player.Playlists);
+            Assert.Same(player.Playlists[0], player.ActivePlaylist);
+            Assert.Single(Directory.GetFiles(Folder, "*.playlist"));
+        }
+
+        [Fact]
+        public void TheLastSelectedPlaylistIsRestored()
+        {
+            var storage = new PlaylistStorage(new CoverStorage(CoverStorage.CoverStorageMode.Memory));
+            List<string> invalid;
+            storage.BindToFolder(Folder, out invalid);
+            storage.Playlists.Add(new Playlist { Name = "First" });
+            storage.Playlists.Add(new Playlist { Name = "Second" });
+            UserSettings.Instance.LastSelectedPlaylist = storage.Playlists[1].Guid.ToString();
+
+            var player = NewPlayer();
+
+            Assert.Equal(new[] { "First", "Second" }, player.Playlists.Select(p => p.Name));
+            Assert.Equal(storage.Playlists[1].Guid, player.ActivePlaylist.Guid);
+        }
+
+        [Fact]
+        public void AddNewPlaylistCommandAddsAndSelectsANewPlaylist()
+        {
+            var player = NewPlayer();
+
+            player.AddNewPlaylistCommand.Execute(null);
+
+            Assert.Equal(2, player.Playlists.Count);
+            Assert.Same(player.Playlists[1], player.ActivePlaylist);
+            Assert.Equal(player.ActivePlaylist.Guid.ToString(), UserSettings.Instance.LastSelectedPlaylist);
+        }
+
+        [Fact]
+        public void VolumeShuffleAndRepeatAreSavedAndReadBack()
+        {
+            var controls = NewPlayer().PlayerControlViewModel;
+            bool shuffle = !controls.IsShuffle, repeat = !controls.IsRepeat;
+            double volume = controls.Volume == 42 ? 43 : 42;
+
+            controls.Volume = volume;
+            controls.IsShuffle = shuffle;
+            controls.IsRepeat = repeat;
+
+            var read = (UserSettings)typeof(UserSettings).GetMethod("GetSettingsFromRegistry", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            Assert.Equal(volume, read.VolumeLevel);
+            Assert.Equal(shuffle, read.IsShuffle);
+            Assert.Equal(repeat, read.IsRepeat);
+            controls.IsShuffle = false;
+            controls.IsRepeat = false;
+        }
+
+        [Fact]
+        public void PlayingATrackOfThePlaylistShowsItOnTheControlBar()
+        {
+            NewPlayer();
+
+            var track = Play("Velvet Harbor", "Low Tide");
+
+            var controls = _player.PlayerControlViewModel;
+            Assert.Same(track.TrackModel, controls.CurrentTrack);
+            Assert.True(track.IsPlayed);
+            Assert.Equal("Velvet Harbor", controls.ArtistName);
+            Assert.Equal("Low Tide", controls.TrackName);
+        }
+
+        [Fact]
+        public void ClearPlaylistCommandEmptiesTheActivePlaylist()
+        {
+            var player = NewPlayer();
+            var tracks = player.ActivePlaylist.PlaylistModel.Tracks;
+            tracks.Add(new PlaylistTrack(_storage.GetTrack("One", _storage.GetArtist("A"), null, TimeSpan.FromSeconds(9))));
+            tracks.Add(new PlaylistTrack(_storage.GetTrack("Two", _storage.GetArtist("A"), null, TimeSpan.FromSeconds(9))));
+
+            player.ClearPlaylistCommand.Execute(null);
+
+            Assert.Empty(tracks);
+            Assert.Empty(player.ActivePlaylist.Tracks);
+        }
+
+        [Fact]
+        public void ImportedPlaylistFileBecomesAPlaylistAndAudioFilesAreAppended()
+        {
+            string folder = PlaylistParserTests.NewFolder();
+            string a = PlaylistParserTests.WriteWav(Path.Combine(folder, "a.wav"));
+            string b = PlaylistParserTests.WriteWav(Path.Combine(folder, "b.wav"));
+            string list = Path.Combine(folder, "Evening.m3u");
+            File.WriteAllText(list, a + "\n" + b + "\n");
+            var player = NewPlayer();
+            var first = player.ActivePlaylist;
+
+            player.ImportFiles(new[] { list }, false);
+            WaitUntil(() => player.Playlists.Count == 2 && player.ActivePlaylist.Tracks.Count == 2, "the playlist was not imported");
+            Assert.Equal("Evening", player.ActivePlaylist.Name);
+            Assert.Equal(new[] { a, b }, player.ActivePlaylist.Tracks.Select(t => t.TrackModel.LocalTrack.FilePath));
+
+            player.ActivePlaylist = first;
+            player.ImportFiles(new[] { b }, false);
+            WaitUntil(() => first.Tracks.Count == 1, "the file was not appended");
+            Assert.Equal(b, first.Tracks[0].TrackModel.LocalTrack.FilePath);
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void VersionCommandsFollowTheVersionsOfTheTrack()
+        {
+            var player = NewPlayer();
+            Assert.False(player.NextVersionCommand.CanExecute(null));
+
+            Play("Velvet Harbor", "Salt on the Window");
+            WaitUntil(() => player.HasNextVersion, "no next version");
+            Assert.True(player.NextVersionCommand.CanExecute(null));
+            Assert.False(player.PreviousVersionCommand.CanExecute(null));
+
+            player.NextVersionCommand.Execute(null);
+            WaitUntil(() => player.HasPreviousVersion && !player.HasNextVersion, "the version did not change");
+            Assert.False(player.NextVersionCommand.CanExecute(null));
+            Assert.True(player.PreviousVersionCommand.CanExecute(null));
+        }
+    }
+}
