@@ -116,7 +116,7 @@ namespace SolraVio.Tests
         [Fact]
         public void ShuffleVisitsEveryTrackOnceInAnotherOrder()
         {
-            var tracks = Enumerable.Range(1, 8).Select(i => Add("A", "Track " + i)).ToList();
+            var tracks = Enumerable.Range(1, 20).Select(i => Add("A", "Track " + i)).ToList();
             bool finished = false;
             _player.PlaylistFinsihed += (s, forward) => finished = true;
             _player.IsShuffle = true;
