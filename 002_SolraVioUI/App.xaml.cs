@@ -9,8 +9,9 @@ using SolraVio.UI.Views;
 namespace SolraVio.UI
 {
     /// <summary>
-    /// The start: loads the settings, opens the main window on its view model, and on exit tells
-    /// the view models the program is closing and saves the settings.
+    /// The start: loads the settings, opens the main window on its view model (importing the files
+    /// it is started with), and on exit tells the view models the program is closing and saves
+    /// the settings.
     /// </summary>
     public partial class App : Application
     {
@@ -26,6 +27,17 @@ namespace SolraVio.UI
             ViewRegistry.Instance.Register(viewModel, mainView);
             mainView.DataContext = viewModel;
             mainView.Loaded += (loadedSender, args) => viewModel.WindowLoadedCommand.Execute(null);
+
+            // Files the program is started with are imported and played once the playlists are
+            // loaded.
+            if (e.Args.Length > 0)
+            {
+                viewModel.PlayerViewModel.PropertyChanged += (readySender, args) =>
+                {
+                    if (args.PropertyName == "IsReady")
+                        viewModel.PlayerViewModel.ImportFiles(e.Args, true);
+                };
+            }
 
             // The last normal bounds are used also for a maximised window, so un-maximising
             // returns to them.
