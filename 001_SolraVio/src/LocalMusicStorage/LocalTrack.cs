@@ -9,13 +9,17 @@ namespace SolraVio.LocalMusicStorage
     /// <summary>
     /// An audio file on disk. Its tags are read with TagLib on a pool thread; until then, and when
     /// the file has no title, the name is the file name. PropertyChanged "All" is raised once name,
-    /// artist, album and duration are known.
+    /// artist, album and duration are known; a handler added after that gets "All" at once, since
+    /// the tags are often read before a caller on another thread has subscribed.
     /// </summary>
     public class LocalTrack : INotifyPropertyChanged
     {
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
 
+        private readonly object _sync = new object();
         private readonly string _filePath;
+        private PropertyChangedEventHandler _propertyChanged;
+        private bool _areTagsRead;
         private string _name;
         private string _artistName;
         private string _albumName;
@@ -31,7 +35,25 @@ namespace SolraVio.LocalMusicStorage
             ThreadPool.QueueUserWorkItem(o => ReadTags());
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged
+        {
+            add
+            {
+                bool areTagsRead;
+                lock (_sync)
+                {
+                    _propertyChanged += value;
+                    areTagsRead = _areTagsRead;
+                }
+                if (areTagsRead)
+                    value(this, new PropertyChangedEventArgs("All"));
+            }
+            remove
+            {
+                lock (_sync)
+                    _propertyChanged -= value;
+            }
+        }
 
         public string FilePath
         {
@@ -85,14 +107,15 @@ namespace SolraVio.LocalMusicStorage
             {
                 _logger.Warn("Tags of {0} not read: {1}", _filePath, e.Message);
             }
-            OnPropertyChanged("All");
-        }
 
-        private void OnPropertyChanged(string propertyName)
-        {
-            var handler = PropertyChanged;
+            PropertyChangedEventHandler handler;
+            lock (_sync)
+            {
+                _areTagsRead = true;
+                handler = _propertyChanged;
+            }
             if (handler != null)
-                handler(this, new PropertyChangedEventArgs(propertyName));
+                handler(this, new PropertyChangedEventArgs("All"));
         }
     }
 }
