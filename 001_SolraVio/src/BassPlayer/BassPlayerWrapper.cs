@@ -23,11 +23,6 @@ namespace SolraVio.BassPlayer
 
         public event EventHandler Ended;
 
-        public bool IsOpened
-        {
-            get { return _channel != null; }
-        }
-
         public bool IsPlaying
         {
             get { return _channel != null && _channel.IsPlaying; }

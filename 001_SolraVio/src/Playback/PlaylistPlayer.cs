@@ -107,7 +107,7 @@ namespace SolraVio.Playback
         }
 
         /// <summary>
-        /// True from Play until Pause, Reset or the end of the playlist.
+        /// True from Play until Pause or Reset.
         /// </summary>
         public bool IsPlayed
         {

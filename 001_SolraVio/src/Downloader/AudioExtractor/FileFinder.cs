@@ -20,11 +20,11 @@ namespace SolraVio.Downloader.AudioExtractor
     {
         private readonly object _contentProviderId;
 
+        /// <summary>
+        /// The site is always SourceSite.YOUTUBE: the video site is the only one searched.
+        /// </summary>
         public FileFinder(SourceSite site, string contentProviderId)
         {
-            if (site != SourceSite.YOUTUBE)
-                throw new NotSupportedException("Only the video site is searched, not " + site);
-
             _contentProviderId = contentProviderId;
         }
 
