@@ -98,6 +98,24 @@ namespace SolraVio.Tests
         }
 
         /// <summary>
+        /// A SyncManager over the folder that syncs on its own, with the playlist (if any) added,
+        /// and the user logged in, after creating the account when asked; returns once the first
+        /// round has ended.
+        /// </summary>
+        private SyncManager LoggedIn(string playlistsFolder, Playlist playlist, bool createAccount, out AccountViewModel account)
+        {
+            var manager = NewSyncManager(playlistsFolder);
+            if (playlist != null)
+                manager.LocalStorage.Playlists.Add(playlist);
+            manager.IsAutoStart = true;
+            var viewModel = account = NewAccountViewModel(manager);
+            if (createAccount)
+                Execute(viewModel, viewModel.CreateAccountCommand);
+            Synced(manager, () => Execute(viewModel, viewModel.LoginCommand));
+            return manager;
+        }
+
+        /// <summary>
         /// The tracks the account holds in the playlist, read in a session of its own.
         /// </summary>
         private List<RemoteTrack> AccountTracks(Playlist playlist)
@@ -138,45 +156,30 @@ namespace SolraVio.Tests
         [Fact]
         public void TrackAddedToALocalPlaylistReachesTheAccountAndASecondStorage()
         {
-            var first = NewSyncManager("first");
             var playlist = new Playlist { Name = "Road" };
-            first.LocalStorage.Playlists.Add(playlist);
-            first.IsAutoStart = true;
-            var account = NewAccountViewModel(first);
-            Execute(account, account.CreateAccountCommand);
-            Synced(first, () => Execute(account, account.LoginCommand));
+            var first = LoggedIn("first", playlist, true, out _);
 
             Synced(first, () => playlist.Tracks.Add(NewTrack("Northern Pier")));
             first.SyncController.Stop();
             Assert.Single(AccountTracks(playlist));
 
-            var second = NewSyncManager("second");
-            second.IsAutoStart = true;
-            var secondAccount = NewAccountViewModel(second);
-            Synced(second, () => Execute(secondAccount, secondAccount.LoginCommand));
+            var second = LoggedIn("second", null, false, out _);
             Assert.Equal("Northern Pier", second.LocalStorage.Playlists.Single(p => p.Guid == playlist.Guid).Tracks.Single().Name);
         }
 
         [Fact]
         public void AfterLogoutChangesWaitInTheLogThroughANewSyncManagerAndReachTheAccountAtTheNextLogin()
         {
-            var first = NewSyncManager("first");
             var playlist = new Playlist { Name = "Road" };
-            first.LocalStorage.Playlists.Add(playlist);
-            first.IsAutoStart = true;
-            var account = NewAccountViewModel(first);
-            Execute(account, account.CreateAccountCommand);
-            Synced(first, () => Execute(account, account.LoginCommand));
+            AccountViewModel account;
+            LoggedIn("first", playlist, true, out account);
             Execute(account, account.LogoutCommand);
 
             playlist.Tracks.Add(NewTrack("Glass Orchard"));
             Thread.Sleep(300);
             Assert.Empty(AccountTracks(playlist));
 
-            var restarted = NewSyncManager("first");
-            restarted.IsAutoStart = true;
-            var restartedAccount = NewAccountViewModel(restarted);
-            Synced(restarted, () => Execute(restartedAccount, restartedAccount.LoginCommand));
+            var restarted = LoggedIn("first", null, false, out _);
             Assert.Single(AccountTracks(playlist));
             Assert.Single(restarted.LocalStorage.Playlists.Single(p => p.Guid == playlist.Guid).Tracks);
         }
@@ -184,20 +187,10 @@ namespace SolraVio.Tests
         [Fact]
         public void APlaylistDeletedOnOneSideGoesFromTheOtherWhileOneOnlyLocalIsSentToTheAccount()
         {
-            var first = NewSyncManager("first");
             var shared = new Playlist { Name = "Road" };
-            first.LocalStorage.Playlists.Add(shared);
-            first.IsAutoStart = true;
-            var account = NewAccountViewModel(first);
-            Execute(account, account.CreateAccountCommand);
-            Synced(first, () => Execute(account, account.LoginCommand));
-
-            var second = NewSyncManager("second");
+            var first = LoggedIn("first", shared, true, out _);
             var own = new Playlist { Name = "Home" };
-            second.LocalStorage.Playlists.Add(own);
-            second.IsAutoStart = true;
-            var secondAccount = NewAccountViewModel(second);
-            Synced(second, () => Execute(secondAccount, secondAccount.LoginCommand));
+            var second = LoggedIn("second", own, false, out _);
             Assert.Equal(2, second.LocalStorage.Playlists.Count);
 
             Synced(first, () => first.LocalStorage.Playlists.Remove(shared));
