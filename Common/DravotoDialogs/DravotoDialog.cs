@@ -15,11 +15,12 @@ namespace Common.DravotoDialogs
         Warning = MessageBoxImage.Warning
     }
 
+    /// <summary>
+    /// The button the user chose.
+    /// </summary>
     public enum DravotoDialogResult
     {
-        None = MessageBoxResult.None,
         OK = MessageBoxResult.OK,
-        Cancel = MessageBoxResult.Cancel,
         Yes = MessageBoxResult.Yes,
         No = MessageBoxResult.No
     }

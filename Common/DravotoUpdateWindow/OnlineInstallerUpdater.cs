@@ -1,3 +1,5 @@
+using System;
+
 namespace Common.DravotoUpdateWindow
 {
     /// <summary>
@@ -32,23 +34,17 @@ namespace Common.DravotoUpdateWindow
     /// </summary>
     public class OnlineInstallerUpdaterFactory
     {
-        private readonly NotificationAfterInstallationDetector _detector;
-
-        private readonly OnlineInstallerRunner _runner;
-
-        private readonly QuickMusicFinderShutdown _shutdown;
+        private readonly Func<OnlineInstallerUpdater> _create;
 
         public OnlineInstallerUpdaterFactory(NotificationAfterInstallationDetector detector, OnlineInstallerRunner runner,
                                              QuickMusicFinderShutdown shutdown)
         {
-            _detector = detector;
-            _runner = runner;
-            _shutdown = shutdown;
+            _create = () => new OnlineInstallerUpdater(detector, runner, shutdown);
         }
 
         public OnlineInstallerUpdater CreateInstance()
         {
-            return new OnlineInstallerUpdater(_detector, _runner, _shutdown);
+            return _create();
         }
     }
 }

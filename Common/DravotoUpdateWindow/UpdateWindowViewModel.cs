@@ -17,8 +17,6 @@ namespace Common.DravotoUpdateWindow
 
         private readonly CurrentTimeProvider _timeProvider;
 
-        private string _text;
-
         public UpdateWindowViewModel(RegistrySettings settings, UpdateWindowModel model, CurrentTimeProvider timeProvider)
         {
             _settings = settings;
@@ -39,17 +37,10 @@ namespace Common.DravotoUpdateWindow
             get { return DravotoCommon.WndUpdateTitle; }
         }
 
-        public string Text
-        {
-            get { return _text; }
-            set
-            {
-                if (_text == value)
-                    return;
-                _text = value;
-                OnPropertyChanged("Text");
-            }
-        }
+        /// <summary>
+        /// The window's text, filled by LoadUpdate before the window is made.
+        /// </summary>
+        public string Text { get; private set; }
 
         /// <summary>
         /// Asks the model whether an update is due and, when it is, fills the text. Called off

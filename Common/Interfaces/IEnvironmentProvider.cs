@@ -1,10 +1,10 @@
 namespace Common.Interfaces
 {
     /// <summary>
-    /// Tells whether the program runs for real users (production) or in a test setting.
+    /// Marks the class that tells in which environment (production or a test setting) the
+    /// program runs.
     /// </summary>
     public interface IEnvironmentProvider
     {
-        bool IsProduction { get; }
     }
 }

@@ -14,9 +14,9 @@ namespace Common.Models
     public class ApplicationSettings
     {
         /// <summary>
-        /// The file the settings are kept in when no other is named.
+        /// The file the settings are kept in.
         /// </summary>
-        public static readonly string DefaultFilePath = Path.Combine(
+        public static string FilePath = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Dravoto", "AlsaTix", "settings.xml");
 
         public ApplicationSettings()
@@ -27,12 +27,6 @@ namespace Common.Models
             MainViewSize = new Size(1000, 700);
             MainViewPosition = new Point(100, 100);
         }
-
-        /// <summary>
-        /// The file these settings were loaded from and are saved to.
-        /// </summary>
-        [XmlIgnore]
-        public string FilePath { get; set; }
 
         /// <summary>
         /// An id of this installation, made once and kept.
@@ -63,32 +57,26 @@ namespace Common.Models
         public AppType CurrentApplication { get; set; }
 
         /// <summary>
-        /// Reads the settings from the file (the default one when none is named); a missing or
-        /// unreadable file gives the defaults.
+        /// Reads the settings from the file; a missing or unreadable file gives the defaults.
         /// </summary>
-        public static ApplicationSettings Load(string filePath = null)
+        public static ApplicationSettings Load()
         {
-            filePath = filePath ?? DefaultFilePath;
-            ApplicationSettings settings;
             try
             {
-                using (var stream = File.OpenRead(filePath))
-                    settings = (ApplicationSettings)new XmlSerializer(typeof(ApplicationSettings)).Deserialize(stream);
+                using (var stream = File.OpenRead(FilePath))
+                    return (ApplicationSettings)new XmlSerializer(typeof(ApplicationSettings)).Deserialize(stream);
             }
             catch (Exception)
             {
-                settings = new ApplicationSettings();
+                return new ApplicationSettings();
             }
-            settings.FilePath = filePath;
-            return settings;
         }
 
         /// <summary>
-        /// Writes the settings to the file they were loaded from (the default one for new settings).
+        /// Writes the settings to the file.
         /// </summary>
         public void Save()
         {
-            FilePath = FilePath ?? DefaultFilePath;
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
             using (var stream = File.Create(FilePath))
                 new XmlSerializer(typeof(ApplicationSettings)).Serialize(stream, this);

@@ -7,9 +7,5 @@ namespace Common.Services
     /// </summary>
     public class AlwaysProductionEnvironmentProvider : IEnvironmentProvider
     {
-        public bool IsProduction
-        {
-            get { return true; }
-        }
     }
 }

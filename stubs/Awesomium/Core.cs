@@ -15,18 +15,12 @@ namespace Awesomium.Core
     }
 
     /// <summary>
-    /// The engine. Only the configuration of the first start is kept; later starts are ignored.
+    /// The engine. There is no engine to start here, so the configuration is not used.
     /// </summary>
     public static class WebCore
     {
-        private static WebCoreConfig _config;
-
         public static void Initialize(WebCoreConfig config)
         {
-            if (_config == null)
-            {
-                _config = config;
-            }
         }
     }
 
@@ -57,27 +51,5 @@ namespace Awesomium.Core
     /// </summary>
     public class BeginLoadingEventArgs : EventArgs
     {
-        private readonly string _url;
-
-        public BeginLoadingEventArgs(string url)
-        {
-            _url = url;
-        }
-
-        public string Url
-        {
-            get { return _url; }
-        }
-    }
-}
-
-namespace Awesomium.Core.Data
-{
-    /// <summary>
-    /// A page's data source, known by its name.
-    /// </summary>
-    public class DataSource
-    {
-        public string Name { get; set; }
     }
 }

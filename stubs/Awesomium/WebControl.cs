@@ -28,10 +28,9 @@ namespace Awesomium.Windows.Controls
             get { return _title; }
         }
 
-        public bool LoadURL(string url)
+        public void LoadURL(string url)
         {
             Load(url, url);
-            return true;
         }
 
         public void LoadHTML(string html)
@@ -59,7 +58,7 @@ namespace Awesomium.Windows.Controls
             _source = source;
             if (BeginLoading != null)
             {
-                BeginLoading(this, new BeginLoadingEventArgs(source));
+                BeginLoading(this, new BeginLoadingEventArgs());
             }
             _title = title;
             if (LoadCompleted != null)

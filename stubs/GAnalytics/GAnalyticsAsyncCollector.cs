@@ -1,5 +1,6 @@
 // Stand-in for the analytics collector library (GAnalytics), which sent usage events to a web
-// analytics service in the background. This one keeps what it is created with and sends nothing.
+// analytics service in the background. The program only creates one and hands it to the update
+// window, which sends nothing through it; so this one keeps nothing and sends nothing.
 using System;
 
 namespace GAnalytics.GAnalytics
@@ -9,25 +10,8 @@ namespace GAnalytics.GAnalytics
     /// </summary>
     public class GAnalyticsAsyncCollector
     {
-        private readonly Func<bool> _isEnabled;
-
-        private GAnalyticsAsyncCollector(string trackingId, string clientId, Func<bool> isEnabled)
+        private GAnalyticsAsyncCollector()
         {
-            TrackingId = trackingId;
-            ClientId = clientId;
-            _isEnabled = isEnabled;
-        }
-
-        public string TrackingId { get; private set; }
-
-        public string ClientId { get; private set; }
-
-        /// <summary>
-        /// Whether events may be collected; asked each time, so a change of the setting counts at once.
-        /// </summary>
-        public bool IsEnabled
-        {
-            get { return _isEnabled(); }
         }
 
         /// <summary>
@@ -35,7 +19,7 @@ namespace GAnalytics.GAnalytics
         /// </summary>
         public static GAnalyticsAsyncCollector Create(string trackingId, string clientId, Func<bool> isEnabled)
         {
-            return new GAnalyticsAsyncCollector(trackingId, clientId, isEnabled);
+            return new GAnalyticsAsyncCollector();
         }
     }
 }

@@ -1,9 +1,7 @@
-// Stand-in for the maker's update service and its web settings. It answers from
-// Data/updates.json and the request:
+// Stand-in for the maker's update service. It answers from Data/updates.json and the request:
 //   GET latest?app=AlsaTix&lang=en -> { "AppVersion", "DownloadURL", "ChangelogURL", "ReleaseDate" }
 //       the latest release of the app; the changelog in the asked language (English when there
 //       is none); the release date as "dd/MM/yy". An unknown app gives 404.
-//   GET settings/<name>            -> the web settings object stored under that name, or 404.
 using System;
 using System.Globalization;
 using System.IO;
@@ -23,36 +21,21 @@ namespace WebServices
         public static void Handle(HttpListenerContext context)
         {
             string path = context.Request.Url.AbsolutePath.Substring("/update/".Length);
-            if (path == "latest")
-            {
-                var app = _data.Value["apps"][context.Request.QueryString["app"] ?? ""];
-                if (app == null)
-                {
-                    Server.Status(context, 404);
-                    return;
-                }
-                var changelog = app["changelog"][context.Request.QueryString["lang"] ?? ""] ?? app["changelog"]["en"];
-                var released = DateTime.ParseExact((string)app["releaseDate"], "yyyy-MM-dd", CultureInfo.InvariantCulture);
-                Server.Json(context, new
-                {
-                    AppVersion = (string)app["version"],
-                    DownloadURL = (string)app["download"],
-                    ChangelogURL = (string)changelog,
-                    ReleaseDate = released.ToString("dd/MM/yy", CultureInfo.InvariantCulture)
-                });
-            }
-            else if (path.StartsWith("settings/"))
-            {
-                var settings = _data.Value["settings"][path.Substring("settings/".Length)];
-                if (settings == null)
-                    Server.Status(context, 404);
-                else
-                    Server.Text(context, settings.ToString(), "application/json");
-            }
-            else
+            var app = path == "latest" ? _data.Value[context.Request.QueryString["app"] ?? ""] : null;
+            if (app == null)
             {
                 Server.Status(context, 404);
+                return;
             }
+            var changelog = app["changelog"][context.Request.QueryString["lang"] ?? ""] ?? app["changelog"]["en"];
+            var released = DateTime.ParseExact((string)app["releaseDate"], "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            Server.Json(context, new
+            {
+                AppVersion = (string)app["version"],
+                DownloadURL = (string)app["download"],
+                ChangelogURL = (string)changelog,
+                ReleaseDate = released.ToString("dd/MM/yy", CultureInfo.InvariantCulture)
+            });
         }
     }
 }

@@ -47,18 +47,6 @@ namespace SolraVio.Tests
             Assert.Equal(UpdateStatus.Error, status);
         }
 
-        [Fact]
-        public void WebSettingsComeFromTheRemoteSourceWhenItsContentIsValid()
-        {
-            var remote = new RemoteContentRetriever(TestServices.Start().BaseUrl + "update/settings/norbetra");
-            var determinator = new ContentDeterminator(remote, new LocalContentRetriever(DefaultSettingsResource),
-                                                       new WebSettingsValidator());
-
-            var settings = new WebSettings(determinator.GetContent());
-
-            Assert.Equal("false", settings.Settings["Start_Product_Update"]);
-        }
-
         [Theory]
         [InlineData("update/latest?app=AlsaTix")]
         [InlineData(null)]
@@ -78,13 +66,14 @@ namespace SolraVio.Tests
         public void SavedApplicationSettingsAreReadBack()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "settings.xml");
-            var settings = ApplicationSettings.Load(file);
+            ApplicationSettings.FilePath = file;
+            var settings = ApplicationSettings.Load();
             settings.IsMaximized = true;
             settings.Culture = "de-DE";
             settings.ChangelogURL = "https://www.example/alsatix/changelog";
 
             settings.Save();
-            var loaded = ApplicationSettings.Load(file);
+            var loaded = ApplicationSettings.Load();
 
             Assert.Equal(settings.UserID, loaded.UserID);
             Assert.True(loaded.IsMaximized);
