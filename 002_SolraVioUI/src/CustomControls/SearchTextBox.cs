@@ -73,16 +73,8 @@ namespace SolraVio.UI.CustomControls
             box.Search();
         }
 
-        /// <summary>
-        /// The bound text is pushed first, because the search reads it from the view model.
-        /// </summary>
         private void Search()
         {
-            var binding = GetBindingExpression(TextProperty);
-            if (binding != null)
-            {
-                binding.UpdateSource();
-            }
             if (SearchCommand != null)
             {
                 SearchCommand.Execute(Text);

@@ -67,19 +67,11 @@ namespace SolraVio.Playback.Web
 
         public void Play(ITrackToken token)
         {
-            if (_target == null && PlayerTargetRequest != null)
+            if (_target == null)
             {
                 ITrackTokenPlayer target;
                 PlayerTargetRequest(this, out target);
                 Attach(target);
-            }
-            if (_target == null)
-            {
-                if (ErrorOccurred != null)
-                {
-                    ErrorOccurred(this, new ErrorEventArgs(new InvalidOperationException("No web player could be made.")));
-                }
-                return;
             }
             _target.Play(token);
         }
@@ -122,10 +114,6 @@ namespace SolraVio.Playback.Web
         private void Attach(ITrackTokenPlayer target)
         {
             _target = target;
-            if (_target == null)
-            {
-                return;
-            }
             _target.Volume = _volume;
             _target.PropertyChanged += (sender, e) =>
             {
