@@ -242,7 +242,7 @@ namespace SolraVio.PlaylistSync.SyncLogic
         {
             var local = playlist.Tracks;
 
-            // Local tracks the list lacks go first, so that the rest need few moves.
+            // Local tracks the list lacks are removed first, so that the rest need few moves.
             var unmatched = tracks.ToList();
             foreach (var track in local.ToList())
             {
