@@ -15,9 +15,9 @@ namespace Common.Services.ContentProcessing
 
         private readonly IContentRetriever _local;
 
-        private readonly IContentValidator _validator;
+        private readonly WebSettingsValidator _validator;
 
-        public ContentDeterminator(IContentRetriever remote, IContentRetriever local, IContentValidator validator)
+        public ContentDeterminator(IContentRetriever remote, IContentRetriever local, WebSettingsValidator validator)
         {
             _remote = remote;
             _local = local;

@@ -1,5 +1,4 @@
 using System;
-using Common.Interfaces;
 using Newtonsoft.Json.Linq;
 
 namespace Common.Services.ContentProcessing
@@ -8,7 +7,7 @@ namespace Common.Services.ContentProcessing
     /// Accepts web settings that are a JSON object holding the update window's start setting as
     /// "true" or "false".
     /// </summary>
-    public class WebSettingsValidator : IContentValidator
+    public class WebSettingsValidator
     {
         public bool IsValid(string content)
         {
