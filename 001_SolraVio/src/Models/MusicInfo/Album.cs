@@ -1,30 +1,21 @@
 using System.Collections.ObjectModel;
-using System.Drawing;
 
 namespace SolraVio.Models.MusicInfo
 {
     /// <summary>
     /// An album of the music-info service. The storage holds one object per artist and name.
     /// </summary>
-    public class Album : NotifyingModel
+    public class Album : CoveredModel
     {
-        private readonly string _name;
         private readonly Artist _artist;
         private int _year;
-        private Bitmap _cover;
-        private string _coverUrl;
         private bool _isFull;
         private readonly ObservableCollection<Track> _tracks = new ObservableCollection<Track>();
 
         public Album(string name, Artist artist)
+            : base(name)
         {
-            _name = name;
             _artist = artist;
-        }
-
-        public string Name
-        {
-            get { return _name; }
         }
 
         public Artist Artist
@@ -44,38 +35,6 @@ namespace SolraVio.Models.MusicInfo
                 {
                     _year = value;
                     OnPropertyChanged("Year");
-                }
-            }
-        }
-
-        /// <summary>
-        /// The album cover; null until the cover manager has downloaded it.
-        /// </summary>
-        public Bitmap Cover
-        {
-            get { return _cover; }
-            set
-            {
-                if (_cover != value)
-                {
-                    _cover = value;
-                    OnPropertyChanged("Cover");
-                }
-            }
-        }
-
-        /// <summary>
-        /// Where the cover is to be downloaded from; null when the service gave none.
-        /// </summary>
-        public string CoverUrl
-        {
-            get { return _coverUrl; }
-            set
-            {
-                if (_coverUrl != value)
-                {
-                    _coverUrl = value;
-                    OnPropertyChanged("CoverUrl");
                 }
             }
         }

@@ -80,7 +80,7 @@ namespace SolraVio.Models.MusicInfo
 
         /// <summary>
         /// The stored track of this name, artist and album, created when new. A new track without
-        /// an album is added to its artist's UnrelatedTracks; a known duration replaces an unknown one.
+        /// an album is added to its artist's UnrelatedTracks.
         /// </summary>
         public Track GetTrack(string name, Artist artist, Album album, TimeSpan duration)
         {
@@ -90,11 +90,7 @@ namespace SolraVio.Models.MusicInfo
             lock (_sync)
             {
                 if (_tracks.TryGetValue(key, out track))
-                {
-                    if (track.Duration == TimeSpan.Zero)
-                        track.Duration = duration;
                     return track;
-                }
                 track = new Track(name, artist, album, duration);
                 _tracks.Add(key, track);
                 if (album == null && artist != null)

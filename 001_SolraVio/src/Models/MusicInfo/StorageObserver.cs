@@ -21,28 +21,21 @@ namespace SolraVio.Models.MusicInfo
 
         private void OnArtistAdded(object sender, Artist artist)
         {
-            artist.PropertyChanged += OnArtistPropertyChanged;
+            artist.PropertyChanged += OnCoverUrlChanged;
             _loader.Load(artist);
         }
 
         private void OnAlbumAdded(object sender, Album album)
         {
-            album.PropertyChanged += OnAlbumPropertyChanged;
+            album.PropertyChanged += OnCoverUrlChanged;
             _loader.Load(album);
         }
 
-        private void OnArtistPropertyChanged(object sender, PropertyChangedEventArgs args)
+        private void OnCoverUrlChanged(object sender, PropertyChangedEventArgs args)
         {
-            var artist = (Artist)sender;
-            if (args.PropertyName == "CoverUrl" && artist.CoverUrl != null && artist.Cover == null)
-                _covers.Download(artist.CoverUrl, cover => artist.Cover = cover);
-        }
-
-        private void OnAlbumPropertyChanged(object sender, PropertyChangedEventArgs args)
-        {
-            var album = (Album)sender;
-            if (args.PropertyName == "CoverUrl" && album.CoverUrl != null && album.Cover == null)
-                _covers.Download(album.CoverUrl, cover => album.Cover = cover);
+            var item = (CoveredModel)sender;
+            if (args.PropertyName == "CoverUrl" && item.CoverUrl != null && item.Cover == null)
+                _covers.Download(item.CoverUrl, cover => item.Cover = cover);
         }
     }
 }

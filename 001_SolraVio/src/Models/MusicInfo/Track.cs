@@ -10,7 +10,7 @@ namespace SolraVio.Models.MusicInfo
         private readonly string _name;
         private readonly Artist _artist;
         private readonly Album _album;
-        private TimeSpan _duration;
+        private readonly TimeSpan _duration;
 
         public Track(string name, Artist artist, Album album, TimeSpan duration)
         {
@@ -38,14 +38,6 @@ namespace SolraVio.Models.MusicInfo
         public TimeSpan Duration
         {
             get { return _duration; }
-            set
-            {
-                if (_duration != value)
-                {
-                    _duration = value;
-                    OnPropertyChanged("Duration");
-                }
-            }
         }
 
         /// <summary>
