@@ -23,12 +23,7 @@ namespace SolraVio.Models
                 return;
             }
 
-            var root = XDocument.Load(filePath).Root;
-            if (root == null || root.Name != "Preferences")
-            {
-                throw new InvalidDataException("Not a preferences file: " + filePath);
-            }
-            _preferences = root;
+            _preferences = XDocument.Load(filePath).Root;
         }
 
         /// <summary>

@@ -84,7 +84,7 @@ namespace SolraVio.PlaylistParser
                 var errorHandler = ErrorOccurred;
                 if (errorHandler != null)
                 {
-                    errorHandler(this, new PlaylistParserErrorOccurredEventArgs(e));
+                    errorHandler(this, new PlaylistParserErrorOccurredEventArgs());
                 }
                 return;
             }

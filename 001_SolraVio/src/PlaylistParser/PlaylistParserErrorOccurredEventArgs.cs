@@ -3,15 +3,9 @@ using System;
 namespace SolraVio.PlaylistParser
 {
     /// <summary>
-    /// Says why a parser could not read its input.
+    /// The arguments of a parser's ErrorOccurred: the input could not be read.
     /// </summary>
     public class PlaylistParserErrorOccurredEventArgs : EventArgs
     {
-        public PlaylistParserErrorOccurredEventArgs(Exception error)
-        {
-            Error = error;
-        }
-
-        public Exception Error { get; private set; }
     }
 }
