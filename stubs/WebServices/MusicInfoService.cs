@@ -5,9 +5,9 @@
 //          name, artist or album; artist and album narrow the search to that artist or album.
 //   GET artist?name=...            -> the artist with its albums and its tracks without an album
 //   GET album?artist=...&name=...  -> the album with its tracks
-//   GET covers/<file>              -> a cover image from Data/covers
 // Items: artist { name, cover }, album { name, artist, year, cover }, track { name, artist,
-// album, duration (seconds) }; cover is an absolute URL or null.
+// album, duration (seconds) }; cover is null or the absolute URL of an image of Data/covers,
+// which the server serves under /files/covers/.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,17 +29,7 @@ namespace WebServices
         {
             string path = context.Request.Url.AbsolutePath.Substring("/musicinfo/".Length);
             var query = context.Request.QueryString;
-            string coverBase = "http://" + context.Request.Url.Authority + "/musicinfo/covers/";
-
-            if (path.StartsWith("covers/"))
-            {
-                string file = Path.Combine(Server.DataFolder, "covers", Path.GetFileName(Uri.UnescapeDataString(path.Substring(7))));
-                if (File.Exists(file))
-                    Server.Bytes(context, File.ReadAllBytes(file), "image/png");
-                else
-                    Server.Status(context, 404);
-                return;
-            }
+            string coverBase = "http://" + context.Request.Url.Authority + "/files/covers/";
 
             switch (path)
             {

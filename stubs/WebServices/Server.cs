@@ -130,37 +130,24 @@ namespace WebServices
                 Status(context, 404);
                 return;
             }
-            Bytes(context, File.ReadAllBytes(file), ContentType(file));
-        }
-
-        private static string ContentType(string file)
-        {
-            switch (Path.GetExtension(file).ToLowerInvariant())
-            {
-                case ".png": return "image/png";
-                case ".jpg": return "image/jpeg";
-                case ".mp3": return "audio/mpeg";
-                case ".wav": return "audio/wav";
-                case ".json": return "application/json";
-                default: return "application/octet-stream";
-            }
+            Bytes(context, File.ReadAllBytes(file),
+                  file.EndsWith(".png", StringComparison.OrdinalIgnoreCase) ? "image/png" : "application/octet-stream");
         }
 
         #region Replies
-        public static void Json(HttpListenerContext context, object value, int status = 200)
+        public static void Json(HttpListenerContext context, object value)
         {
-            Text(context, JsonConvert.SerializeObject(value), "application/json", status);
+            Text(context, JsonConvert.SerializeObject(value), "application/json");
         }
 
         public static void Text(HttpListenerContext context, string text, string contentType, int status = 200)
         {
             context.Response.StatusCode = status;
-            Bytes(context, Encoding.UTF8.GetBytes(text), contentType + "; charset=utf-8", status);
+            Bytes(context, Encoding.UTF8.GetBytes(text), contentType + "; charset=utf-8");
         }
 
-        public static void Bytes(HttpListenerContext context, byte[] data, string contentType, int status = 200)
+        public static void Bytes(HttpListenerContext context, byte[] data, string contentType)
         {
-            context.Response.StatusCode = status;
             context.Response.ContentType = contentType;
             context.Response.ContentLength64 = data.Length;
             context.Response.OutputStream.Write(data, 0, data.Length);
