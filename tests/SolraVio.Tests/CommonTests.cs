@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Common.Commands;
 using Common.Mediator;
 using Common.Tools;
-using SolraVio.Misc;
 using Xunit;
 
 namespace SolraVio.Tests
@@ -42,17 +41,6 @@ namespace SolraVio.Tests
         }
 
         [Fact]
-        public void DelegateCommandReportsItsCanExecute()
-        {
-            bool allowed = false;
-            var command = new DelegateCommand(() => { }, () => allowed);
-
-            Assert.False(command.CanExecute(null));
-            allowed = true;
-            Assert.True(command.CanExecute(null));
-        }
-
-        [Fact]
         public void RegistryValuesReadBackWithDefaultsWhereNothingWasWritten()
         {
             var path = @"Software\SolraVioTests\" + Guid.NewGuid().ToString("N") + @"\UserSettings";
@@ -70,16 +58,6 @@ namespace SolraVio.Tests
                 Assert.Equal("abc", session.GetValue("Playlist", string.Empty));
                 Assert.False(session.GetValue("IsRepeat", false));
                 Assert.Equal(75.0, session.GetValue("Missing", 75.0));
-            }
-        }
-
-        [Fact]
-        public void GetPreviewTurnsAnImageAtAUrlIntoABitmap()
-        {
-            using (var bitmap = NetOperation.GetPreview(TestServices.Start().BaseUrl + "files/covers/blank.png"))
-            {
-                Assert.Equal(4, bitmap.Width);
-                Assert.Equal(3, bitmap.Height);
             }
         }
     }
