@@ -6,25 +6,18 @@ using SolraVio.Misc;
 namespace SolraVio.Models.MusicInfo
 {
     /// <summary>
-    /// Talks to the music-info service; the base URL comes from the program's settings
-    /// (ServiceUrls.MusicInfo, read at every request). Calls block; callers run them off the UI thread.
+    /// Talks to the music-info service; unless one is given, the base URL comes from the program's
+    /// settings (ServiceUrls.MusicInfo, read at every request). Calls block; callers run them off
+    /// the UI thread.
     /// </summary>
     public class MusicInfoClient
     {
         private readonly string _baseUrl;
 
         /// <summary>
-        /// A client of the service named in the program's settings.
-        /// </summary>
-        public MusicInfoClient()
-            : this(null)
-        {
-        }
-
-        /// <summary>
         /// A client of the service at the given base URL; null for the one in the program's settings.
         /// </summary>
-        public MusicInfoClient(string baseUrl)
+        public MusicInfoClient(string baseUrl = null)
         {
             _baseUrl = baseUrl;
         }

@@ -8,10 +8,11 @@ namespace SolraVio.Models.MusicInfo
 {
     /// <summary>
     /// Searches the music-info service for tracks, albums and artists, page by page, and fills
-    /// SearchResult from a worker thread. Every search and every "more" request ends in exactly
-    /// one event: its completion, or SearchCanceled when StopSearch or Reset comes first. Those two
-    /// raise SearchCanceled on the caller's thread and never wait for a worker, so a worker held
-    /// up by a result handler cannot block them; what a stopped worker still loads is dropped.
+    /// SearchResult from a worker thread. Every search and every "more" request raises its
+    /// completion event on its worker thread, unless StopSearch or Reset comes first: those raise
+    /// SearchCanceled once for all the requests still running, on the caller's thread, and never
+    /// wait for a worker, so a worker held up by a result handler cannot block them; what a
+    /// stopped worker still loads is dropped.
     /// </summary>
     public class Searcher
     {
