@@ -5,6 +5,7 @@ using Common.Models;
 using Common.Services;
 using Common.Services.ContentProcessing;
 using FmUpdater;
+using WebServices;
 using Xunit;
 
 namespace SolraVio.Tests
@@ -48,10 +49,12 @@ namespace SolraVio.Tests
         }
 
         [Theory]
-        [InlineData("update/latest?app=AlsaTix")]
-        [InlineData(null)]
-        public void WebSettingsFallBackToTheEmbeddedDefaultOnInvalidOrUnreachableRemoteContent(string path)
+        [InlineData("files/web-settings.json", "false")]
+        [InlineData("update/latest?app=AlsaTix", "true")]
+        [InlineData(null, "true")]
+        public void WebSettingsTakeValidRemoteContentElseTheEmbeddedDefault(string path, string expected)
         {
+            File.WriteAllText(Path.Combine(Server.DataFolder, "web-settings.json"), "{ \"Start_Product_Update\": \"false\" }");
             string url = path == null ? "http://127.0.0.1:1/settings" : TestServices.Start().BaseUrl + path;
             var determinator = new ContentDeterminator(new RemoteContentRetriever(url),
                                                        new LocalContentRetriever(DefaultSettingsResource),
@@ -59,7 +62,7 @@ namespace SolraVio.Tests
 
             var settings = new WebSettings(determinator.GetContent());
 
-            Assert.Equal("true", settings.Settings["Start_Product_Update"]);
+            Assert.Equal(expected, settings.Settings["Start_Product_Update"]);
         }
 
         [Fact]
