@@ -78,7 +78,8 @@ namespace WebServices
         {
             var query = context.Request.QueryString;
             string[] words = (query["q"] ?? string.Empty).ToLowerInvariant()
-                .Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                .Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                .Where(w => w.Any(char.IsLetterOrDigit)).ToArray();
             int page = Math.Max(1, ParseInt(query["page"], 1));
             int limit = Math.Max(1, ParseInt(query["limit"], 10));
             string inArtist = query["artist"];

@@ -6,6 +6,8 @@
 //                                  <script>var streamInfo = {"id": ..., "streamUrl": ...};</script>
 //                                  with a null streamUrl when the video has no media
 //   GET media/id                -> the video's audio, a WAV file from Data/videos
+//   GET complete/search?q=words -> the site's search completions: [ q, [ [ title, 0 ], ... ] ], the
+//                                  titles ("artist - title") of up to ten videos found for q
 using System;
 using System.IO;
 using System.Linq;
@@ -29,15 +31,21 @@ namespace WebServices
             string path = context.Request.Url.AbsolutePath.Substring("/video/".Length);
             var query = context.Request.QueryString;
 
-            if (path == "search")
+            if (path == "search" || path == "complete/search")
             {
                 var words = Words(query["q"]);
-                Server.Json(context, new
+                var found = _videos.Value.Where(v => words.Length > 0 && words.All(Words((string)v["title"]).Contains));
+                if (path == "search")
                 {
-                    items = _videos.Value
-                        .Where(v => words.Length > 0 && words.All(Words((string)v["title"]).Contains))
-                        .Select(v => new { id = (string)v["id"], title = (string)v["title"], duration = (int)v["duration"] })
-                });
+                    Server.Json(context, new
+                    {
+                        items = found.Select(v => new { id = (string)v["id"], title = (string)v["title"], duration = (int)v["duration"] })
+                    });
+                }
+                else
+                {
+                    Server.Json(context, new object[] { query["q"], found.Take(10).Select(v => new object[] { (string)v["title"], 0 }) });
+                }
                 return;
             }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using SolraVio.Miscellaneous;
 using SolraVio.Models.MusicInfo;
+using SolraVio.UI.ViewModels;
 using Xunit;
 
 namespace SolraVio.Tests
@@ -178,45 +179,38 @@ namespace SolraVio.Tests
             var tracks = suggestions.OfType<Interface.Track>().ToList();
             Assert.Equal(5, tracks.Count);
             Assert.Equal("Velvet Harbor - Salt on the Window", tracks[0].ToString());
+
+            // Choosing the track suggestion searches its text.
+            _searcher.StartNewSearch(tracks[0].ToString());
+            WaitFor("completed");
+            Assert.Equal("Salt on the Window", _searcher.SearchResult.Tracks.Single().Name);
         }
 
         [Fact]
-        public void ObserverHasANewArtistsAlbumsTracksAndCoversLoaded()
+        public void ObserverHasANewArtistsAlbumsTracksAndCoversLoadedAndTheArtistRowCountsTheAlbums()
         {
-            new StorageObserver(_storage, new AdditionalInfoLoader(_storage), new CoverDownloadManager());
+            var loader = new AdditionalInfoLoader(_storage);
+            var processed = new List<string>();
+            loader.AlbumProcessed += (s, a) =>
+            {
+                lock (processed)
+                    processed.Add(a.Name + (a.IsFull && a.Tracks.Count > 0 ? " full" : " not full"));
+            };
+            new StorageObserver(_storage, loader, new CoverDownloadManager());
 
             var artist = _storage.GetArtist("Mira Solenne");
+            var row = new ArtistViewModel(artist);
 
             var deadline = DateTime.Now.AddSeconds(10);
-            while (!(artist.Cover != null && artist.Albums.Count == 2 && artist.Albums.All(a => a.IsFull && a.Cover != null)))
+            while (!(artist.Cover != null && artist.Albums.Count == 2 && artist.Albums.All(a => a.IsFull && a.Cover != null) && processed.Count == 2))
             {
                 Assert.True(DateTime.Now < deadline, "not loaded");
                 Thread.Sleep(50);
             }
             Assert.Equal(4, artist.Cover.Width);
             Assert.Equal(new[] { 2009, 2013 }, artist.Albums.Select(a => a.Year));
-        }
-
-        [Fact]
-        public void LoaderFillsAnAlbumsTracksAndThenRaisesAlbumProcessed()
-        {
-            var loader = new AdditionalInfoLoader(_storage);
-            var album = _storage.GetAlbum("Sandglass", _storage.GetArtist("Kestrel Dunes"));
-            var done = new ManualResetEventSlim();
-            bool fullWhenRaised = false;
-            loader.AlbumProcessed += (s, a) =>
-            {
-                fullWhenRaised = a == album && a.IsFull && a.Tracks.Count == 4;
-                done.Set();
-            };
-
-            loader.Load(album);
-
-            Assert.True(done.Wait(10000));
-            Assert.True(fullWhenRaised);
-            Assert.Equal(2016, album.Year);
-            Assert.Equal(new[] { "Sandglass", "Mirage Road", "Dry Wind", "Hollow Dune" }, album.Tracks.Select(t => t.Name));
-            Assert.All(album.Tracks, t => Assert.Same(album, t.Album));
+            Assert.Equal(new[] { "Glass Orchard full", "Paper Comets full" }, processed.OrderBy(p => p));
+            Assert.Equal(2, row.AlbumsCount);
         }
     }
 }

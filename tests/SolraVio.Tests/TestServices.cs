@@ -22,6 +22,7 @@ namespace SolraVio.Tests
                     _server = Server.StartOnFreePort();
                     ServiceUrls.MusicInfo = _server.BaseUrl + "musicinfo/";
                     ServiceUrls.VideoSite = _server.BaseUrl + "video/";
+                    ServiceUrls.VideoSuggest = _server.BaseUrl + "video/";
                     ServiceUrls.PlaylistSync = _server.BaseUrl + "sync/";
                 }
                 return _server;

@@ -11,6 +11,8 @@ namespace SolraVio.Misc
 
         public static string VideoSite = ConfigurationManager.AppSettings["VideoSiteUrl"];
 
+        public static string VideoSuggest = ConfigurationManager.AppSettings["VideoSuggestServiceUrl"];
+
         public static string PlaylistSync = ConfigurationManager.AppSettings["PlaylistSyncServiceUrl"];
     }
 }

@@ -49,6 +49,14 @@ namespace SolraVio.UI.Conditions
             private set { SetValue(ValueSourcesProperty, value); }
         }
 
+        /// <summary>
+        /// The value sources are listed, so they inherit this condition's DataContext.
+        /// </summary>
+        protected override System.Collections.IEnumerator LogicalChildren
+        {
+            get { return ValueSources.GetEnumerator(); }
+        }
+
         protected abstract bool CheckIsSatisfied(object[] values);
 
         /// <summary>

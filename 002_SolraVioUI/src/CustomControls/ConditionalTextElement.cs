@@ -86,12 +86,19 @@ namespace SolraVio.UI.CustomControls
         #endregion Costruttori
 
         /// <summary>
-        /// Only the inlines are listed, not the condition, even though the condition is added as a
-        /// logical child.
+        /// The inlines and the condition are listed, so the condition inherits the DataContext too.
         /// </summary>
         protected override System.Collections.IEnumerator LogicalChildren
         {
-            get { return this.ConditionalInlines.GetEnumerator(); }
+            get
+            {
+                var children = new List<object>(this.ConditionalInlines);
+                if (this.Condition != null)
+                {
+                    children.Add(this.Condition);
+                }
+                return children.GetEnumerator();
+            }
         }
 
         private void ConditionalInlinesChanged(object sender, NotifyCollectionChangedEventArgs args)

@@ -47,11 +47,19 @@ namespace SolraVio.UI.CustomControls
                 Search();
                 e.Handled = true;
             }
-            else if (e.Key == Key.Back && string.IsNullOrEmpty(Text) && EmptyBackspaceCommand != null)
+            base.OnKeyDown(e);
+        }
+
+        /// <summary>
+        /// Backspace in an empty box is seen here, before the box's own Backspace command takes the key.
+        /// </summary>
+        protected override void OnPreviewKeyDown(KeyEventArgs e)
+        {
+            if (e.Key == Key.Back && string.IsNullOrEmpty(Text) && EmptyBackspaceCommand != null)
             {
                 EmptyBackspaceCommand.Execute(null);
             }
-            base.OnKeyDown(e);
+            base.OnPreviewKeyDown(e);
         }
 
         /// <summary>

@@ -122,6 +122,7 @@ namespace SolraVio.UI.ViewModels
             }
 
             _tracks = new ObservableCollection<TrackViewModel>();
+            _albumsCount = _artistModel.Albums.Count;
 
             _artistModel.PropertyChanged += OnArtistModelPropertyChanged;
 
@@ -229,6 +230,10 @@ namespace SolraVio.UI.ViewModels
 
         private void OnArtistModelAlbumsChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
+            GlobalDispatcher.Instance.BeginInvoke(new Action(delegate
+            {
+                AlbumsCount = _artistModel.Albums.Count;
+            }));
         }
 
         #endregion

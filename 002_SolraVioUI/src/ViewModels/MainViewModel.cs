@@ -90,6 +90,8 @@ namespace SolraVio.UI.ViewModels
         ICommand _windowLoadedCommand;
 
         string _searchText;
+        // The text the last search from the box ran; no suggestions are shown for it.
+        string _searchedText;
         ObservableCollection<string> _wordsToHighlight;
         ObservableCollection<string> _suggestionsToHighlight;
         bool _needsHighlightInSuggestions;
@@ -740,6 +742,8 @@ namespace SolraVio.UI.ViewModels
 
         void SearchExecute(string searchText)
         {
+            _searchedText = searchText;
+            Suggestions.Clear();
             StartSearch(searchText);
         }
 
@@ -1688,6 +1692,8 @@ namespace SolraVio.UI.ViewModels
             var view = Common.Tools.ViewRegistry.Instance.GetView(this);
             view.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
                 {
+                    if (query == _searchedText)
+                        return;
                     Suggestions.Clear();
                     foreach (var item in filtered)
                         Suggestions.Add(new SuggestionViewModel(item, _suggestionsToHighlight));
@@ -1715,7 +1721,7 @@ namespace SolraVio.UI.ViewModels
 
                     // The query is sent as the artist followed by " - ", so the completions come
                     // back in "artist - title" form, which the splitting below relies on.
-                    var url = string.Format("http://suggestqueries.google.com/complete/search?ds=yt&client=youtube&hjson=t&cp=1&q={0} - &alt=json",
+                    var url = string.Format(SolraVio.Misc.ServiceUrls.VideoSuggest + "complete/search?ds=yt&client=youtube&hjson=t&cp=1&q={0} - &alt=json",
                                             Uri.EscapeDataString(queryArtist));
                     var req = WebRequest.Create(url) as HttpWebRequest;
                     req.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/537.31 (KHTML, like Gecko) Chrome/26.0.1410.43 Safari/537.31";
