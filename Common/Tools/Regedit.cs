@@ -26,14 +26,11 @@ namespace Common.Tools
         }
 
         /// <summary>
-        /// Opens the key for reading; throws when the key does not exist.
+        /// Opens the key for reading; a key that does not exist reads as having no values.
         /// </summary>
         public Session OpenReadonlySession()
         {
-            var key = Root().OpenSubKey(_keyPath, false);
-            if (key == null)
-                throw new InvalidOperationException("Registry key not found: " + _keyPath);
-            return new Session(key);
+            return new Session(Root().OpenSubKey(_keyPath, false));
         }
 
         /// <summary>
@@ -50,7 +47,7 @@ namespace Common.Tools
         }
 
         /// <summary>
-        /// An open key; values are kept as invariant-culture strings.
+        /// An open key, or none when it does not exist; values are kept as invariant-culture strings.
         /// </summary>
         public class Session : IDisposable
         {
@@ -63,7 +60,7 @@ namespace Common.Tools
 
             public T GetValue<T>(string name, T defaultValue)
             {
-                object value = _key.GetValue(name);
+                object value = _key == null ? null : _key.GetValue(name);
                 if (value == null)
                     return defaultValue;
                 return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
@@ -76,7 +73,8 @@ namespace Common.Tools
 
             public void Dispose()
             {
-                _key.Close();
+                if (_key != null)
+                    _key.Close();
             }
         }
     }

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Microsoft.Win32;
 using SolraVio.Models;
 using SolraVio.Models.MusicInfo;
 using SolraVio.Playback.Playlists;
@@ -57,15 +59,14 @@ namespace SolraVio.Tests
         }
 
         /// <summary>
-        /// Adds a music-info track to the active playlist and runs its play command.
+        /// Adds a music-info track of the album to the active playlist.
         /// </summary>
-        private PlaylistTrackViewModel Play(string artist, string name)
+        private PlaylistTrackViewModel Add(string artist, string name, string album)
         {
             var model = _player.ActivePlaylist.PlaylistModel;
-            model.Tracks.Add(new PlaylistTrack(_storage.GetTrack(name, _storage.GetArtist(artist), null, TimeSpan.FromSeconds(200))));
-            var track = _player.ActivePlaylist.Tracks.Last();
-            track.PlayPauseCommand.Execute(null);
-            return track;
+            var owner = _storage.GetArtist(artist);
+            model.Tracks.Add(new PlaylistTrack(_storage.GetTrack(name, owner, _storage.GetAlbum(album, owner), TimeSpan.FromSeconds(200))));
+            return _player.ActivePlaylist.Tracks.Last();
         }
 
         [Fact]
@@ -109,6 +110,10 @@ namespace SolraVio.Tests
         [Fact]
         public void VolumeShuffleAndRepeatAreSavedAndReadBack()
         {
+            // A first start, with no settings stored, reads the fallbacks.
+            Registry.LocalMachine.DeleteSubKeyTree(@"Software\SolraVioTests\Settings", false);
+            Assert.Equal(75.0, ReadSettings().VolumeLevel);
+
             var controls = NewPlayer().PlayerControlViewModel;
             bool shuffle = !controls.IsShuffle, repeat = !controls.IsRepeat;
             double volume = controls.Volume == 42 ? 43 : 42;
@@ -117,7 +122,7 @@ namespace SolraVio.Tests
             controls.IsShuffle = shuffle;
             controls.IsRepeat = repeat;
 
-            var read = (UserSettings)typeof(UserSettings).GetMethod("GetSettingsFromRegistry", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            var read = ReadSettings();
             Assert.Equal(volume, read.VolumeLevel);
             Assert.Equal(shuffle, read.IsShuffle);
             Assert.Equal(repeat, read.IsRepeat);
@@ -125,18 +130,36 @@ namespace SolraVio.Tests
             controls.IsRepeat = false;
         }
 
+        private static UserSettings ReadSettings()
+        {
+            return (UserSettings)typeof(UserSettings).GetMethod("GetSettingsFromRegistry", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        }
+
         [Fact]
-        public void PlayingATrackOfThePlaylistShowsItOnTheControlBar()
+        public void PlayingATrackOfThePlaylistShowsItOnTheControlBarAndEachTrackItsLargeCover()
         {
             NewPlayer();
+            var covers = new List<Bitmap>();
+            _player.PropertyChanged += (s, e) =>
+            {
+                var cover = _player.CurrentLargeCover;
+                if (e.PropertyName == "CurrentLargeCover" && cover != null)
+                    lock (covers)
+                        covers.Add(cover);
+            };
+            var track = Add("Velvet Harbor", "Gulls", "Low Tide");
+            Add("Mira Solenne", "Glass Orchard", "Glass Orchard");
 
-            var track = Play("Velvet Harbor", "Low Tide");
+            track.PlayPauseCommand.Execute(null);
 
             var controls = _player.PlayerControlViewModel;
+            WaitUntil(() => controls.Duration == TimeSpan.FromSeconds(1), "the track did not play");
             Assert.Same(track.TrackModel, controls.CurrentTrack);
             Assert.True(track.IsPlayed);
             Assert.Equal("Velvet Harbor", controls.ArtistName);
-            Assert.Equal("Low Tide", controls.TrackName);
+            Assert.Equal("Gulls", controls.TrackName);
+            // At its end the next track plays, with its own album's cover.
+            WaitUntil(() => { lock (covers) return covers.Distinct().Count() == 2; }, "the next track kept the first track's cover");
         }
 
         [Fact]
@@ -182,15 +205,22 @@ namespace SolraVio.Tests
             var player = NewPlayer();
             Assert.False(player.NextVersionCommand.CanExecute(null));
 
-            Play("Velvet Harbor", "Salt on the Window");
+            var track = Add("Velvet Harbor", "Salt on the Window", "Low Tide");
+            var next = Add("Velvet Harbor", "Low Tide", "Low Tide");
+            track.PlayPauseCommand.Execute(null);
             WaitUntil(() => player.HasNextVersion, "no next version");
             Assert.True(player.NextVersionCommand.CanExecute(null));
             Assert.False(player.PreviousVersionCommand.CanExecute(null));
 
+            // A version change while paused plays, and the end of that version moves on.
+            var controls = player.PlayerControlViewModel;
+            controls.PauseCommand.Execute(null);
             player.NextVersionCommand.Execute(null);
             WaitUntil(() => player.HasPreviousVersion && !player.HasNextVersion, "the version did not change");
             Assert.False(player.NextVersionCommand.CanExecute(null));
             Assert.True(player.PreviousVersionCommand.CanExecute(null));
+            WaitUntil(() => controls.IsPlayed, "the control bar still shows paused");
+            WaitUntil(() => controls.CurrentTrack == next.TrackModel, "the end of the version did not move on");
         }
     }
 }

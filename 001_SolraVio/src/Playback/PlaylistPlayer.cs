@@ -107,7 +107,7 @@ namespace SolraVio.Playback
         }
 
         /// <summary>
-        /// True from Play until Pause or Reset.
+        /// True from Play, or from a version change that plays the paused track, until Pause or Reset.
         /// </summary>
         public bool IsPlayed
         {
@@ -362,6 +362,17 @@ namespace SolraVio.Playback
                     break;
                 case "IsBusy":
                     OnPropertyChanged("IsBusy");
+                    break;
+                case "IsPlaying":
+                    // A version change plays the track even while paused; playing is then on.
+                    GlobalDispatcher.Instance.BeginInvoke(() =>
+                    {
+                        if (_trackPlayer != null && _trackPlayer.IsPlaying && _currentTrack != null)
+                        {
+                            _loadedTrack = _currentTrack;
+                            IsPlayed = true;
+                        }
+                    });
                     break;
             }
         }

@@ -147,8 +147,9 @@ namespace SolraVio.UI.Settings {
       // Reads from HKEY_LOCAL_MACHINE.
       var simpleSettings = new Regedit(Hive.LocalMachine, simpleSettingsPath);
 
-      // Any read failure is swallowed. Values read before the failure are kept and the rest stay
-      // at their type defaults (false, 0, null), not at the fallbacks given here.
+      // A missing key reads as having no values, so each value takes the fallback given here. Any
+      // other read failure is swallowed: values read before it are kept and the rest stay at their
+      // type defaults (false, 0, null).
       try {
         using (var session = simpleSettings.OpenReadonlySession()) {
           settings.LastSelectedPlaylist = session.GetValue(LastSelectedPlaylistKey, string.Empty);
@@ -174,7 +175,7 @@ namespace SolraVio.UI.Settings {
         }
       }
       catch (Exception) {
-        // Not successful reading or settings absence  
+        // Not successful reading
       }
     }
 

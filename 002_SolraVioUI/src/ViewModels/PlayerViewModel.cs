@@ -677,9 +677,9 @@ namespace SolraVio.UI.ViewModels
                     UpdatePlaylistIsPlayed();
                 }
 
-                // Skips the cover refresh once when UpdateIsWebPlayerActive has already reloaded
-                // the cover for this change, then clears the flag. Covers are not fetched while
-                // the web player is active.
+                // Each track change reloads the large cover; a second request for the same track
+                // is dropped, as only the latest is kept. Covers are not fetched while the web
+                // player is active.
                 if (!_largeCoverWasUpdated && !IsWebPlayerActive) {
                     CurrentLargeCover = null;
                     UpdateLargeCover();
@@ -1367,10 +1367,6 @@ namespace SolraVio.UI.ViewModels
             {
                 CurrentLargeCover = null;
                 UpdateLargeCover();
-
-                // Tells the next CurrentTrack change to skip its own cover reload, so the cover is
-                // not requested twice.
-                _largeCoverWasUpdated = true;
             }
         }
 
