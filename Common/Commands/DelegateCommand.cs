@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Windows.Input;
 
 namespace Common.Commands
@@ -45,7 +44,7 @@ namespace Common.Commands
     }
 
     /// <summary>
-    /// A command that runs an action with the bound parameter turned into T.
+    /// A command that runs an action with the bound parameter, which is a T.
     /// </summary>
     public class DelegateCommand<T> : ICommand
     {
@@ -69,15 +68,7 @@ namespace Common.Commands
 
         public void Execute(object parameter)
         {
-            _execute(Convert(parameter));
-        }
-
-        private static T Convert(object parameter)
-        {
-            if (parameter == null || parameter is T)
-                return (T)parameter;
-            // A string from XAML or another boxed number is turned into T the way bindings do it.
-            return (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFrom(null, System.Globalization.CultureInfo.InvariantCulture, parameter is string ? parameter : System.Convert.ToString(parameter, System.Globalization.CultureInfo.InvariantCulture));
+            _execute((T)parameter);
         }
     }
 }
