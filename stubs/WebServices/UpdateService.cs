@@ -1,7 +1,8 @@
 // Stand-in for the maker's update service. It answers from Data/updates.json and the request:
 //   GET latest?app=AlsaTix&lang=en -> { "AppVersion", "DownloadURL", "ChangelogURL", "ReleaseDate" }
-//       the latest release of the app; the changelog in the asked language (English when there
-//       is none); the release date as "dd/MM/yy". An unknown app gives 404.
+//       the latest release of the app; its installer, a stand-in script under Data/, served at
+//       /files/ on this server; the changelog in the asked language (English when there is none);
+//       the release date as "dd/MM/yy". An unknown app gives 404.
 using System;
 using System.Globalization;
 using System.IO;
@@ -32,7 +33,7 @@ namespace WebServices
             Server.Json(context, new
             {
                 AppVersion = (string)app["version"],
-                DownloadURL = (string)app["download"],
+                DownloadURL = "http://" + context.Request.Url.Authority + "/files/" + (string)app["download"],
                 ChangelogURL = (string)changelog,
                 ReleaseDate = released.ToString("dd/MM/yy", CultureInfo.InvariantCulture)
             });

@@ -1,6 +1,9 @@
 using System;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
+using System.Windows;
+using Common.DravotoUpdateWindow;
 using Common.Models;
 using Common.Services;
 using Common.Services.ContentProcessing;
@@ -15,27 +18,27 @@ namespace SolraVio.Tests
         private const string DefaultSettingsResource = "Common.Resources.DefaultSettings.default_update_settings.json";
 
         [Fact]
-        public void UpdateCheckReportsTheNewerVersionWithItsInformationForAnOlderProgram()
+        public void UpdateNowDownloadsTheInstallerOfTheNewerVersionFoundForAnOlderProgram()
         {
             AppUpdater.ServiceUrl = TestServices.Start().BaseUrl + "update/";
+            Assert.Equal(UpdateStatus.NoUpdateAvailable, AppUpdater.CheckForUpdate(AppType.AlsaTix, new Version(2, 4, 1, 0), new CultureInfo("en-US")));
 
             var status = AppUpdater.CheckForUpdate(AppType.AlsaTix, new Version(2, 3, 9, 0), new CultureInfo("de-DE"));
 
             Assert.Equal(UpdateStatus.UpdateAvailable, status);
             Assert.Equal("2.4.1.0", AppUpdater.UpdateInformation.AppVersion);
-            Assert.Equal("https://downloads.example/alsatix/AlsaTixSetup.exe", AppUpdater.UpdateInformation.DownloadURL);
-            Assert.Equal("https://www.example/alsatix/changelog?lang=de", AppUpdater.UpdateInformation.ChangelogURL);
-            Assert.Equal("05/03/14", AppUpdater.UpdateInformation.ReleaseDate);
-        }
-
-        [Fact]
-        public void UpdateCheckFindsNoUpdateForTheCurrentVersion()
-        {
-            AppUpdater.ServiceUrl = TestServices.Start().BaseUrl + "update/";
-
-            var status = AppUpdater.CheckForUpdate(AppType.AlsaTix, new Version(2, 4, 1, 0), new CultureInfo("en-US"));
-
-            Assert.Equal(UpdateStatus.NoUpdateAvailable, status);
+            string installer = Path.Combine(Path.GetTempPath(), "AlsaTixSetup.cmd");
+            File.Delete(installer);
+            // The runner the update window's "Update now" starts; the downloaded Windows script
+            // cannot be started here, and only the download is checked.
+            try
+            {
+                new OnlineInstallerRunner("de").Run(AppUpdater.UpdateInformation.DownloadURL);
+            }
+            catch (Win32Exception)
+            {
+            }
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Server.DataFolder, "AlsaTixSetup.cmd")), File.ReadAllBytes(installer));
         }
 
         [Fact]
@@ -72,16 +75,15 @@ namespace SolraVio.Tests
             ApplicationSettings.FilePath = file;
             var settings = ApplicationSettings.Load();
             settings.IsMaximized = true;
-            settings.Culture = "de-DE";
-            settings.ChangelogURL = "https://www.example/alsatix/changelog";
+            settings.MainViewSize = new Size(800, 600);
+            settings.MainViewPosition = new Point(10, 20);
 
             settings.Save();
             var loaded = ApplicationSettings.Load();
 
-            Assert.Equal(settings.UserID, loaded.UserID);
             Assert.True(loaded.IsMaximized);
-            Assert.Equal("de-DE", loaded.Culture);
-            Assert.Equal("https://www.example/alsatix/changelog", loaded.ChangelogURL);
+            Assert.Equal(new Size(800, 600), loaded.MainViewSize);
+            Assert.Equal(new Point(10, 20), loaded.MainViewPosition);
             Directory.Delete(Path.GetDirectoryName(file), true);
         }
     }

@@ -1543,6 +1543,16 @@ namespace SolraVio.UI.ViewModels
         {
             Logger.Info("Finishing application");
 
+            Logger.Info("Shutdown application");
+            Application.Current.Shutdown();
+        }
+
+        /// <summary>
+        /// Keeps the window's state and bounds in the settings when the program closes, by the
+        /// Exit command or by the window's close box.
+        /// </summary>
+        void StoreWindowBounds(object arg)
+        {
             var viewObject = ViewRegistry.Instance.GetView(this);
             _applicationSettings.IsMaximized = viewObject.WindowState == WindowState.Maximized;
             // Size and position are saved only for a normal window. A maximised window keeps its
@@ -1552,9 +1562,6 @@ namespace SolraVio.UI.ViewModels
                 _applicationSettings.MainViewSize = new Size(viewObject.Width, viewObject.Height);
                 _applicationSettings.MainViewPosition = new Point(viewObject.Left, viewObject.Top);
             }
-
-            Logger.Info("Shutdown application");
-            Application.Current.Shutdown();
         }
 
         void LastFixedChunkClearCommandExecute()
@@ -2052,6 +2059,7 @@ namespace SolraVio.UI.ViewModels
             Mediator<ViewModelMessage>.Instance.Register(OnActiveCollectionChanged, ViewModelMessage.ActiveCollectionChanged);
             Mediator<ViewModelMessage>.Instance.Register(CheckForUpdates, ViewModelMessage.CheckForUpdates);
             Mediator<ViewModelMessage>.Instance.Register(SelectionLost, ViewModelMessage.SelectionInPlaylist);
+            Mediator<ViewModelMessage>.Instance.Register(StoreWindowBounds, ViewModelMessage.ApplicationClosing);
             PlayerViewModel.PlayerControlViewModel.PropertyChanged += OnPlayerPropertyChanged;
             PlayerViewModel.AutoPlaylistFinsihed += OnAutoPlaylistFinished;
 
@@ -2061,6 +2069,7 @@ namespace SolraVio.UI.ViewModels
             _additionalInfoLoader.AlbumProcessed += OnAdditionalInfoLoaderAlbumProcessed;
 
             IsHomePageShown = true;
+            ShowAdobeFlashPlayerScreen = !AwesomiumUtils.Utils.FlashPlayerAvailable;
             Suggestions = new ObservableCollection<SuggestionViewModel>();
             _suggestor.SuggestionsUpdated += SuggestionsUpdated;
 
