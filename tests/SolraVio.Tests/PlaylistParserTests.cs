@@ -60,28 +60,22 @@ namespace SolraVio.Tests
 
         // {0}: a.wav relative to the playlist, {1}: sub/b.wav absolute, {2}: its file URI,
         // {3}: a.wav absolute. Every list also names something that is no file, to be skipped.
+        // One row a reader's branch; the AIMP list is saved as UTF-16 with its byte order mark.
         [Theory]
         [InlineData(".m3u", "#EXTM3U\n#EXTINF:1,A\n{0}\nhttp://example.org/x.mp3\n{1}\n")]
         [InlineData(".M3U8", "\uFEFF{0}\r\nmissing.mp3\r\n{1}\r\n")]
         [InlineData(".pls", "[playlist]\nFile1={0}\nTitle1=A\nFile2={1}\nNumberOfEntries=2\n")]
-        [InlineData(".kpl", "[playlist]\n1*file={0}\n1*title=A\n2*file={1}\n")]
-        [InlineData(".aimppl", "#-----SUMMARY-----#\nName=x\n#-----CONTENT-----#\n-Group\n{0}|A|B\n{1}|C|D\n")]
-        [InlineData(".plc", "{0}\n{1}\n")]
-        [InlineData(".vlc", "<playlist><trackList><track><location>{0}</location></track><track><location>{2}</location></track></trackList></playlist>")]
+        [InlineData(".aimppl", "#-----SUMMARY-----#\nName=x\n#-----CONTENT-----#\n-Group\n{0}|A|B\n{1}|C|D\n", true)]
         [InlineData(".xspf", "<?xml version=\"1.0\"?><playlist xmlns=\"http://xspf.org/ns/0/\"><trackList><track><location>{0}</location><title>A</title></track><track><location>{2}</location></track></trackList></playlist>")]
-        [InlineData(".asx", "<asx version=\"3.0\"><entry><ref href=\"{0}\"/></entry><moreinfo href=\"http://example.org\"/><ENTRY><REF HREF=\"{1}\"/></ENTRY></asx>")]
         [InlineData(".wpl", "<?wpl version=\"1.0\"?><smil><head><title>x</title></head><body><seq><media src=\"{0}\"/><media src=\"{1}\"/></seq></body></smil>")]
-        [InlineData(".zpl", "<?zpl version=\"2.0\"?><smil><body><seq><media src=\"{0}\"/><media src=\"{1}\"/></seq></body></smil>")]
-        [InlineData(".smil", "<smil><body><audio src=\"{0}\"/><audio src=\"{2}\"/></body></smil>")]
-        [InlineData(".smi", "<smil><body><seq><audio src=\"{0}\"/><video src=\"{1}\"/></seq></body></smil>")]
         [InlineData(".fpl", "\u0001FPL\0file://{3}\0\u0005\0title\0file://{1}\0")]
-        public void ReadsThePlaylistIntoTracksOfTheFilesItNames(string extension, string content)
+        public void ReadsThePlaylistIntoTracksOfTheFilesItNames(string extension, string content, bool utf16 = false)
         {
             string folder = NewFolder();
             string a = WriteWav(Path.Combine(folder, "a.wav"));
             string b = WriteWav(Path.Combine(folder, "sub", "b.wav"));
             string playlist = Path.Combine(folder, "list" + extension);
-            File.WriteAllText(playlist, string.Format(content, "a.wav", b, new Uri(b).AbsoluteUri, a));
+            File.WriteAllText(playlist, string.Format(content, "a.wav", b, new Uri(b).AbsoluteUri, a), utf16 ? Encoding.Unicode : new UTF8Encoding(false));
 
             Assert.Contains(extension, PlaylistParser.PlaylistParser.SupportedPlaylistFormats.HashFormats);
             Assert.Equal(new[] { a, b }, Run(PlaylistParserCreator.Create(playlist)));

@@ -18,15 +18,15 @@ namespace SolraVio.Tests
 {
     /// <summary>
     /// Account and playlist sync through SyncManager and AccountViewModel, against the stand-in.
-    /// SyncManager keeps its action log at the program's place; a log found there is put aside
-    /// for the test and put back after it.
+    /// SyncManager keeps its action log, and the player its playlists, at the program's place; a
+    /// folder found there is put aside for the test and put back after it.
     /// </summary>
     public class SyncTests : IDisposable
     {
         private const string Password = "secret";
 
-        private static readonly string LogFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
-                                                              "Dravoto", "AlsaTix", "Playlists", "ActionLog.xml");
+        private static readonly string ProgramFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
+                                                                    "Dravoto", "AlsaTix", "Playlists");
 
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "SolraVioSyncTests", Guid.NewGuid().ToString("N"));
         private readonly string _login = Guid.NewGuid().ToString("N").Substring(0, 8) + "@mail.example";
@@ -35,17 +35,18 @@ namespace SolraVio.Tests
         public SyncTests()
         {
             TestServices.Start();
-            if (File.Exists(LogFile))
-                File.Move(LogFile, LogFile + ".test-aside");
+            if (Directory.Exists(ProgramFolder))
+                Directory.Move(ProgramFolder, ProgramFolder + ".test-aside");
         }
 
         public void Dispose()
         {
             foreach (var manager in _managers)
                 manager.SyncController.Stop();
-            File.Delete(LogFile);
-            if (File.Exists(LogFile + ".test-aside"))
-                File.Move(LogFile + ".test-aside", LogFile);
+            if (Directory.Exists(ProgramFolder))
+                Directory.Delete(ProgramFolder, true);
+            if (Directory.Exists(ProgramFolder + ".test-aside"))
+                Directory.Move(ProgramFolder + ".test-aside", ProgramFolder);
             if (Directory.Exists(_folder))
                 Directory.Delete(_folder, true);
         }
@@ -102,9 +103,8 @@ namespace SolraVio.Tests
         /// and the user logged in, after creating the account when asked; returns once the first
         /// round has ended.
         /// </summary>
-        private SyncManager LoggedIn(string playlistsFolder, Playlist playlist, bool createAccount, out AccountViewModel account)
+        private SyncManager LoggedIn(SyncManager manager, Playlist playlist, bool createAccount, out AccountViewModel account)
         {
-            var manager = NewSyncManager(playlistsFolder);
             if (playlist != null)
                 manager.LocalStorage.Playlists.Add(playlist);
             manager.IsAutoStart = true;
@@ -157,13 +157,13 @@ namespace SolraVio.Tests
         public void TrackAddedToALocalPlaylistReachesTheAccountAndASecondStorage()
         {
             var playlist = new Playlist { Name = "Road" };
-            var first = LoggedIn("first", playlist, true, out _);
+            var first = LoggedIn(NewSyncManager("first"), playlist, true, out _);
 
             Synced(first, () => playlist.Tracks.Add(NewTrack("Northern Pier")));
             first.SyncController.Stop();
             Assert.Single(AccountTracks(playlist));
 
-            var second = LoggedIn("second", null, false, out _);
+            var second = LoggedIn(NewSyncManager("second"), null, false, out _);
             Assert.Equal("Northern Pier", second.LocalStorage.Playlists.Single(p => p.Guid == playlist.Guid).Tracks.Single().Name);
         }
 
@@ -172,14 +172,14 @@ namespace SolraVio.Tests
         {
             var playlist = new Playlist { Name = "Road" };
             AccountViewModel account;
-            LoggedIn("first", playlist, true, out account);
+            LoggedIn(NewSyncManager("first"), playlist, true, out account);
             Execute(account, account.LogoutCommand);
 
             playlist.Tracks.Add(NewTrack("Glass Orchard"));
             Thread.Sleep(300);
             Assert.Empty(AccountTracks(playlist));
 
-            var restarted = LoggedIn("first", null, false, out _);
+            var restarted = LoggedIn(NewSyncManager("first"), null, false, out _);
             Assert.Single(AccountTracks(playlist));
             Assert.Single(restarted.LocalStorage.Playlists.Single(p => p.Guid == playlist.Guid).Tracks);
         }
@@ -188,16 +188,25 @@ namespace SolraVio.Tests
         public void APlaylistDeletedOnOneSideGoesFromTheOtherWhileOneOnlyLocalIsSentToTheAccount()
         {
             var shared = new Playlist { Name = "Road" };
-            var first = LoggedIn("first", shared, true, out _);
-            var own = new Playlist { Name = "Home" };
-            var second = LoggedIn("second", own, false, out _);
+            var first = LoggedIn(NewSyncManager("first"), shared, true, out _);
+            // The other side is the player's, with its default playlist.
+            var player = new PlayerViewModel(new Storage(), true);
+            Assert.True(SpinWait.SpinUntil(() => player.IsReady, 10000));
+            _managers.Add(player.SyncManager);
+            var own = player.Playlists.Single().PlaylistModel;
+            var second = LoggedIn(player.SyncManager, null, false, out _);
             Assert.Equal(2, second.LocalStorage.Playlists.Count);
 
+            // A playlist put on top on one side comes down on top of the other, on screen too.
+            var top = new Playlist { Name = "Top" };
             Synced(first, () => first.LocalStorage.Playlists.Remove(shared));
+            first.LocalStorage.Playlists.Insert(0, top);
+            Synced(first, first.SyncController.Start);
             Synced(second, second.SyncController.Start);
 
-            Assert.Equal(new[] { own.Guid }, first.LocalStorage.Playlists.Select(p => p.Guid));
-            Assert.Equal(new[] { own.Guid }, second.LocalStorage.Playlists.Select(p => p.Guid));
+            Assert.Equal(new[] { top.Guid, own.Guid }, first.LocalStorage.Playlists.Select(p => p.Guid));
+            Assert.Equal(new[] { top.Guid, own.Guid }, second.LocalStorage.Playlists.Select(p => p.Guid));
+            Assert.Equal(new[] { top.Guid, own.Guid }, player.Playlists.Select(p => p.Guid));
         }
     }
 }

@@ -122,11 +122,16 @@ namespace SolraVio.PlaylistParser
         }
 
         /// <summary>
-        /// UTF-8 (with or without a byte order mark) when the bytes are valid UTF-8, else the
-        /// system's ANSI code page, as older m3u files use.
+        /// UTF-16 when a UTF-16 byte order mark says so; else UTF-8 (with or without a byte order
+        /// mark) when the bytes are valid UTF-8, else the system's ANSI code page, as older m3u
+        /// files use.
         /// </summary>
         private static string Decode(byte[] bytes)
         {
+            if (bytes.Length >= 2 && ((bytes[0] == 0xFF && bytes[1] == 0xFE) || (bytes[0] == 0xFE && bytes[1] == 0xFF)))
+            {
+                return (bytes[0] == 0xFF ? Encoding.Unicode : Encoding.BigEndianUnicode).GetString(bytes, 2, bytes.Length - 2);
+            }
             try
             {
                 return new UTF8Encoding(false, true).GetString(bytes).TrimStart('\uFEFF');

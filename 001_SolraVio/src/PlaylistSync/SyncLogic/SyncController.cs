@@ -222,9 +222,11 @@ namespace SolraVio.PlaylistSync.SyncLogic
                         playlist = new Playlist { Guid = remote.Guid, Name = remote.Name };
                         if (local.Count > 0)
                             playlist.MusicInfoStorage = local[0].MusicInfoStorage;
-                        local.Insert(Math.Min(i, local.Count), playlist);
+                        local.Add(playlist);
                     }
-                    else if (local.IndexOf(playlist) != i)
+                    // A new playlist is added at the end and moved in place, as the list's
+                    // watchers follow the moves.
+                    if (local.IndexOf(playlist) != i)
                         local.Move(local.IndexOf(playlist), Math.Min(i, local.Count - 1));
 
                     if (playlist.Name != remote.Name)
