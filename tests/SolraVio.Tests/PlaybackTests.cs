@@ -169,24 +169,6 @@ namespace SolraVio.Tests
         }
 
         [Fact]
-        public void VersionSwitchMovesBetweenTheVideosOfTheTrack()
-        {
-            _player.Play(Add("Velvet Harbor", "Salt on the Window"));
-            WaitPlaying(TimeSpan.FromSeconds(2));
-            Assert.True(_dispatcher.HasNextVersion);
-            Assert.False(_dispatcher.HasPreviousVersion);
-
-            _dispatcher.NextVersion();
-            WaitPlaying(TimeSpan.FromSeconds(1));
-            Assert.False(_dispatcher.HasNextVersion);
-            Assert.True(_dispatcher.HasPreviousVersion);
-
-            _dispatcher.PreviousVersion();
-            WaitPlaying(TimeSpan.FromSeconds(2));
-            Assert.True(_dispatcher.HasNextVersion);
-        }
-
-        [Fact]
         public void UnplayableVideoRaisesTrackPlayerError()
         {
             var error = new ManualResetEventSlim();

@@ -200,6 +200,21 @@ namespace SolraVio.Tests
         }
 
         [Fact]
+        public void AFileTheProgramStartsWithIsImportedAndPlayed()
+        {
+            string file = PlaylistParserTests.WriteWav(Path.Combine(PlaylistParserTests.NewFolder(), "Start.wav"));
+            var player = NewPlayer();
+
+            player.ImportFiles(new[] { file }, true);
+
+            var controls = player.PlayerControlViewModel;
+            WaitUntil(() => controls.IsPlayed && controls.CurrentTrack != null, "the file did not play");
+            Assert.Equal(file, controls.CurrentTrack.LocalTrack.FilePath);
+            Assert.Same(controls.CurrentTrack, player.ActivePlaylist.PlaylistModel.Tracks.Single());
+            Directory.Delete(Path.GetDirectoryName(file), true);
+        }
+
+        [Fact]
         public void VersionCommandsFollowTheVersionsOfTheTrack()
         {
             var player = NewPlayer();

@@ -108,7 +108,7 @@ namespace SolraVio.Tests
 
             Assert.True(SpinWait.SpinUntil(() => track.AlbumCover != null, 10000));
             validator.StopValidation();
-            Assert.True(track.AlbumCover.Width <= 64 && track.AlbumCover.Height <= 64);
+            Assert.Equal(new Size(64, 64), track.AlbumCover.Size);
             Assert.Single(Directory.GetFiles(covers));
         }
 

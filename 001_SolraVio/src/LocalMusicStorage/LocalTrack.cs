@@ -1,16 +1,15 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using System.Threading;
 using NLog;
 
 namespace SolraVio.LocalMusicStorage
 {
     /// <summary>
-    /// An audio file on disk. Its tags are read with TagLib on a pool thread; until then, and when
-    /// the file has no title, the name is the file name. PropertyChanged "All" is raised once name,
-    /// artist, album and duration are known; a handler added after that gets "All" at once, since
-    /// the tags are often read before a caller on another thread has subscribed.
+    /// An audio file on disk. Its tags are read with TagLib when it is made; when the file has no
+    /// title, the name is the file name. A PropertyChanged handler gets "All" at once, as name,
+    /// artist, album and duration are known, so that the player's import puts the track in place
+    /// before the parser reports that it has finished.
     /// </summary>
     public class LocalTrack : INotifyPropertyChanged
     {
@@ -32,7 +31,7 @@ namespace SolraVio.LocalMusicStorage
 
             _filePath = filePath;
             _name = Path.GetFileNameWithoutExtension(filePath);
-            ThreadPool.QueueUserWorkItem(o => ReadTags());
+            ReadTags();
         }
 
         public event PropertyChangedEventHandler PropertyChanged
