@@ -191,6 +191,10 @@ namespace SolraVio.Tests
             WaitUntil(() => player.Playlists.Count == 2 && player.ActivePlaylist.Tracks.Count == 2, "the playlist was not imported");
             Assert.Equal("Evening", player.ActivePlaylist.Name);
             Assert.Equal(new[] { a, b }, player.ActivePlaylist.Tracks.Select(t => t.TrackModel.LocalTrack.FilePath));
+            // Without a dispatcher the import ends on the parser's thread after its last track is
+            // in; files given before that are queued and can miss its last look at the queue.
+            var importing = typeof(PlayerViewModel).GetField("_isPlaylistImporting", BindingFlags.NonPublic | BindingFlags.Instance);
+            WaitUntil(() => !(bool)importing.GetValue(player), "the import did not end");
 
             player.ActivePlaylist = first;
             player.ImportFiles(new[] { b }, false);

@@ -509,6 +509,11 @@ namespace SolraVio.UI.ViewModels
 
         public void ImportFiles(IEnumerable<string> files, bool needStartPlay = false)
         {
+            // Only sets the flag, before the import starts, so that the import's handlers see it on
+            // whichever thread they run. Its completion handler starts playback.
+            if (needStartPlay) {
+                _needStartPlayAfterLaunch = true;
+            }
 
             var bassAudioFiles = new List<string>();
             var playlistFiles = new List<string>();
@@ -577,11 +582,6 @@ namespace SolraVio.UI.ViewModels
                 ShowErrorDialog(unknownFiles);
             }
 
-            // Only sets the flag. The completion handler of the import started above reads it and
-            // starts playback.
-            if (needStartPlay) {
-                _needStartPlayAfterLaunch = true;
-            }
         }
 
         #endregion

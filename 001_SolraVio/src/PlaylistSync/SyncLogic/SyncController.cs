@@ -92,6 +92,9 @@ namespace SolraVio.PlaylistSync.SyncLogic
                 _isRunning = true;
                 if (_thread == null)
                 {
+                    // A wake-up left from while no thread ran (a Stop, a change) is for the round
+                    // the new thread makes at once, not for a second one after it.
+                    _wakeUp.Reset();
                     _thread = new Thread(Run) { IsBackground = true, Name = "Playlist sync" };
                     _thread.Start();
                 }
