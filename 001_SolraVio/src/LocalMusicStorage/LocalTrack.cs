@@ -15,10 +15,7 @@ namespace SolraVio.LocalMusicStorage
     {
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
 
-        private readonly object _sync = new object();
         private readonly string _filePath;
-        private PropertyChangedEventHandler _propertyChanged;
-        private bool _areTagsRead;
         private string _name;
         private string _artistName;
         private string _albumName;
@@ -34,24 +31,14 @@ namespace SolraVio.LocalMusicStorage
             ReadTags();
         }
 
+        /// <summary>
+        /// The tags are read when the track is made and do not change, so a handler only gets
+        /// "All", at once.
+        /// </summary>
         public event PropertyChangedEventHandler PropertyChanged
         {
-            add
-            {
-                bool areTagsRead;
-                lock (_sync)
-                {
-                    _propertyChanged += value;
-                    areTagsRead = _areTagsRead;
-                }
-                if (areTagsRead)
-                    value(this, new PropertyChangedEventArgs("All"));
-            }
-            remove
-            {
-                lock (_sync)
-                    _propertyChanged -= value;
-            }
+            add { value(this, new PropertyChangedEventArgs("All")); }
+            remove { }
         }
 
         public string FilePath
@@ -86,8 +73,7 @@ namespace SolraVio.LocalMusicStorage
         }
 
         /// <summary>
-        /// A file that cannot be read keeps its file name and a zero duration; "All" is raised
-        /// either way, so that waiting callers go on.
+        /// A file that cannot be read keeps its file name and a zero duration.
         /// </summary>
         private void ReadTags()
         {
@@ -106,15 +92,6 @@ namespace SolraVio.LocalMusicStorage
             {
                 _logger.Warn("Tags of {0} not read: {1}", _filePath, e.Message);
             }
-
-            PropertyChangedEventHandler handler;
-            lock (_sync)
-            {
-                _areTagsRead = true;
-                handler = _propertyChanged;
-            }
-            if (handler != null)
-                handler(this, new PropertyChangedEventArgs("All"));
         }
     }
 }
