@@ -89,7 +89,6 @@ namespace SolraVio.UI.ViewModels
         private bool _isWebPlayerActive;
         private bool _isReady;
         private Bitmap _currentLargeCover;
-        private bool _largeCoverWasUpdated;
         private bool _usingAutoPlaylistAsSource;
         private PreferencesStorage _preferencesStorage;
         private DelegateCommand _importFilesCommand;
@@ -680,12 +679,9 @@ namespace SolraVio.UI.ViewModels
                 // Each track change reloads the large cover; a second request for the same track
                 // is dropped, as only the latest is kept. Covers are not fetched while the web
                 // player is active.
-                if (!_largeCoverWasUpdated && !IsWebPlayerActive) {
+                if (!IsWebPlayerActive) {
                     CurrentLargeCover = null;
                     UpdateLargeCover();
-                }
-                else {
-                    _largeCoverWasUpdated = false;
                 }
             }
             else if ("IsPlayed" == args.PropertyName) {
