@@ -65,29 +65,30 @@ namespace SolraVio.Tests
         [Fact]
         public void MusicInfoTrackPlaysFromVideoSiteWithPauseSeekAndNext()
         {
-            var lowTide = Add("Velvet Harbor", "Low Tide");
+            // The 2 s media is paused, so that it cannot end first on a slow machine.
             var salt = Add("Velvet Harbor", "Salt on the Window");
+            var lowTide = Add("Velvet Harbor", "Low Tide");
 
-            _player.Play(lowTide);
-            Assert.Same(lowTide, _player.CurrentTrack);
-            Assert.True(_player.IsPlayed);
-            WaitPlaying(TimeSpan.FromSeconds(1));
+            _player.Play(salt);
+            Assert.Same(salt, _player.CurrentTrack);
+            Assert.True(_player.IsPlayed, "the player does not show playing");
+            WaitPlaying(TimeSpan.FromSeconds(2));
             WaitUntil(() => _player.TrackPosition > TimeSpan.Zero, "position stands");
 
             _player.Pause();
             var paused = _player.TrackPosition;
             Thread.Sleep(100);
             Assert.Equal(paused, _player.TrackPosition);
-            Assert.False(_player.IsPlayed);
+            Assert.False(_player.IsPlayed, "the player still shows playing");
 
             _player.Seek(TimeSpan.FromMilliseconds(500));
             Assert.Equal(TimeSpan.FromMilliseconds(500), _player.TrackPosition);
             _player.Play();
-            Assert.True(_dispatcher.IsPlaying);
+            Assert.True(_dispatcher.IsPlaying, "the media did not resume");
 
             _player.Next(false);
-            Assert.Same(salt, _player.CurrentTrack);
-            WaitPlaying(TimeSpan.FromSeconds(2));
+            Assert.Same(lowTide, _player.CurrentTrack);
+            WaitPlaying(TimeSpan.FromSeconds(1));
         }
 
         [Fact]

@@ -233,6 +233,7 @@ namespace SolraVio.Tests
 
             // A version change while paused plays, and the end of that version moves on.
             var controls = player.PlayerControlViewModel;
+            WaitUntil(() => controls.Position > TimeSpan.Zero, "the first version did not play");
             controls.PauseCommand.Execute(null);
             player.NextVersionCommand.Execute(null);
             WaitUntil(() => player.HasPreviousVersion && !player.HasNextVersion, "the version did not change");
@@ -240,6 +241,18 @@ namespace SolraVio.Tests
             Assert.True(player.PreviousVersionCommand.CanExecute(null));
             WaitUntil(() => controls.IsPlayed, "the control bar still shows paused");
             WaitUntil(() => controls.CurrentTrack == next.TrackModel, "the end of the version did not move on");
+            WaitUntil(() => controls.CurrentTrack == null, "the end of the playlist did not reset the player");
+
+            // A reset, and a track change while paused, forget the versions.
+            track.PlayPauseCommand.Execute(null);
+            WaitUntil(() => player.HasNextVersion, "no next version");
+            controls.Reset();
+            Assert.False(player.NextVersionCommand.CanExecute(null) || player.PreviousVersionCommand.CanExecute(null), "a reset kept the versions");
+            track.PlayPauseCommand.Execute(null);
+            WaitUntil(() => player.HasNextVersion, "no next version");
+            controls.PauseCommand.Execute(null);
+            controls.Next(false);
+            Assert.False(player.NextVersionCommand.CanExecute(null) || player.PreviousVersionCommand.CanExecute(null), "a track change while paused kept the versions");
         }
     }
 }

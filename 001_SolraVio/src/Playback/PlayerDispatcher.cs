@@ -148,14 +148,19 @@ namespace SolraVio.Playback
         }
 
         /// <summary>
-        /// Stops the current player and drops a search still running.
+        /// Stops the current player and drops a search still running and the track's versions.
         /// </summary>
         public void Stop()
         {
             lock (_sync)
+            {
                 DropSearch();
+                _versions = new List<ITrackToken>();
+                _versionIndex = 0;
+            }
             if (_currentPlayer != null)
                 _currentPlayer.Stop();
+            OnVersionsChanged();
             OnPropertyChanged("IsBusy");
         }
 
