@@ -6,8 +6,9 @@
 //                                  <script>var streamInfo = {"id": ..., "streamUrl": ...};</script>
 //                                  with a null streamUrl when the video has no media
 //   GET media/id                -> the video's audio, a WAV file from Data/videos
-//   GET complete/search?q=words -> the site's search completions: [ q, [ [ title, 0 ], ... ] ], the
-//                                  titles ("artist - title") of up to ten videos found for q
+//   GET complete/search?q=words -> the site's search completions: [ q, [ [ query, 0 ], ... ] ], up
+//                                  to ten queries ("artist - title"): the titles of the videos found
+//                                  for q without their bracketed parts, each once
 using System;
 using System.IO;
 using System.Linq;
@@ -44,7 +45,8 @@ namespace WebServices
                 }
                 else
                 {
-                    Server.Json(context, new object[] { query["q"], found.Take(10).Select(v => new object[] { (string)v["title"], 0 }) });
+                    var queries = found.Select(v => Regex.Replace((string)v["title"], @"\s*(\([^)]*\)|\[[^\]]*\])", string.Empty).Trim()).Distinct();
+                    Server.Json(context, new object[] { query["q"], queries.Take(10).Select(t => new object[] { t, 0 }) });
                 }
                 return;
             }

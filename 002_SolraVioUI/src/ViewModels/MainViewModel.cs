@@ -90,7 +90,8 @@ namespace SolraVio.UI.ViewModels
         ICommand _windowLoadedCommand;
 
         string _searchText;
-        // The text the last search from the box ran; no suggestions are shown for it.
+        // The text the last search from the box ran; no suggestions are shown for it until the
+        // box's text changes.
         string _searchedText;
         ObservableCollection<string> _wordsToHighlight;
         ObservableCollection<string> _suggestionsToHighlight;
@@ -168,6 +169,7 @@ namespace SolraVio.UI.ViewModels
                     return;
 
                 _searchText = value;
+                _searchedText = null;
 
                 _suggestionsToHighlight.Clear();
 
@@ -1699,9 +1701,9 @@ namespace SolraVio.UI.ViewModels
             var view = Common.Tools.ViewRegistry.Instance.GetView(this);
             view.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
                 {
+                    Suggestions.Clear();
                     if (query == _searchedText)
                         return;
-                    Suggestions.Clear();
                     foreach (var item in filtered)
                         Suggestions.Add(new SuggestionViewModel(item, _suggestionsToHighlight));
                 }));
