@@ -120,17 +120,10 @@ namespace SolraVio.Playback
             if (track == null)
                 throw new ArgumentNullException("track");
 
+            Stop();
             Search search;
             lock (_sync)
-            {
-                DropSearch();
-                _versions = new List<ITrackToken>();
-                _versionIndex = 0;
                 _search = search = new Search(this, _contentSearchers.ToList());
-            }
-            if (_currentPlayer != null)
-                _currentPlayer.Stop();
-            OnVersionsChanged();
             OnPropertyChanged("IsBusy");
             search.Start(ToNativeTrack(track));
         }
