@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Common.Mediator;
 using Common.Tools;
 using Xunit;
@@ -41,6 +42,18 @@ namespace SolraVio.Tests
                 Assert.False(session.GetValue("IsRepeat", false));
                 Assert.Equal(75.0, session.GetValue("Missing", 75.0));
             }
+        }
+
+        [Fact]
+        public void AConditionExpressionTakesAnOperatorRightBeforeABraceAndRejectsAnUnknownOne()
+        {
+            var evaluator = typeof(SolraVio.UI.ViewModels.AccountViewModel).Assembly.GetType("SolraVio.UI.Conditions.ConditionExpressionEvaluator");
+
+            Activator.CreateInstance(evaluator, "{1}>{2}");
+            Activator.CreateInstance(evaluator, "!({1})");
+
+            var error = Assert.Throws<TargetInvocationException>(() => Activator.CreateInstance(evaluator, "{1}&|{2}"));
+            Assert.IsType<ArgumentException>(error.InnerException);
         }
     }
 }

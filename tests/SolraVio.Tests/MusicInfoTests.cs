@@ -212,5 +212,24 @@ namespace SolraVio.Tests
             Assert.Equal(new[] { "Glass Orchard full", "Paper Comets full" }, processed.OrderBy(p => p));
             Assert.Equal(2, row.AlbumsCount);
         }
+
+        [Fact]
+        public void TheArtistRowKeepsTenTracksAndPassesOnTheClicksOfATrackAddedLater()
+        {
+            var artist = _storage.GetArtist("Kestrel Dunes");
+            var album = _storage.GetAlbum("Sand Clock", artist);
+            for (int i = 1; i <= 9; i++)
+                album.Tracks.Add(new Track("Dune " + i, artist, album, TimeSpan.FromSeconds(100)));
+            var row = new ArtistViewModel(artist);
+            object clicked = null;
+            row.AlbumNameClicked += (s, e) => clicked = s;
+
+            album.Tracks.Add(new Track("Dune 10", artist, album, TimeSpan.FromSeconds(100)));
+            album.Tracks.Add(new Track("Dune 11", artist, album, TimeSpan.FromSeconds(100)));
+
+            Assert.Equal(10, row.Tracks.Count);
+            row.Tracks[9].AlbumNameClickedCommand.Execute(null);
+            Assert.Same(row.Tracks[9], clicked);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -108,7 +109,7 @@ namespace SolraVio.Tests
         }
 
         [Fact]
-        public void VolumeShuffleAndRepeatAreSavedAndReadBack()
+        public void VolumeShuffleRepeatAndSyncTimeAreSavedAndReadBack()
         {
             // A first start, with no settings stored, reads the fallbacks.
             Registry.LocalMachine.DeleteSubKeyTree(@"Software\SolraVioTests\Settings", false);
@@ -128,6 +129,21 @@ namespace SolraVio.Tests
             Assert.Equal(repeat, read.IsRepeat);
             controls.IsShuffle = false;
             controls.IsRepeat = false;
+
+            // The sync time is read back on a machine whose dates put the day first.
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                var synced = new DateTime(2026, 12, 13, 10, 20, 30);
+                UserSettings.Instance.LastSyncTime = synced;
+                UserSettings.Instance.SaveToRegistry();
+                Assert.Equal(synced, ReadSettings().LastSyncTime);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         private static UserSettings ReadSettings()
@@ -154,6 +170,7 @@ namespace SolraVio.Tests
 
             var controls = _player.PlayerControlViewModel;
             WaitUntil(() => controls.Duration == TimeSpan.FromSeconds(1), "the track did not play");
+            WaitUntil(() => controls.LeftTime > TimeSpan.Zero && controls.LeftTime < controls.Duration, "the time left did not count down");
             Assert.Same(track.TrackModel, controls.CurrentTrack);
             Assert.True(track.IsPlayed);
             Assert.Equal("Velvet Harbor", controls.ArtistName);

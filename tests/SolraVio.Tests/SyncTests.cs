@@ -29,7 +29,8 @@ namespace SolraVio.Tests
                                                                     "Dravoto", "AlsaTix", "Playlists");
 
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "SolraVioSyncTests", Guid.NewGuid().ToString("N"));
-        private readonly string _login = Guid.NewGuid().ToString("N").Substring(0, 8) + "@mail.example";
+        // Capitals, as users type them, make a valid address.
+        private readonly string _login = "Mia." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@Mail.example";
         private readonly List<SyncManager> _managers = new List<SyncManager>();
 
         public SyncTests()

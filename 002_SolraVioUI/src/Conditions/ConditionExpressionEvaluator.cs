@@ -203,7 +203,14 @@ namespace SolraVio.UI.Conditions
                         }
                         else
                         {
-                            tempTokens = tempTokens.Where(item => subTokenOffset < item.Length && item[subTokenOffset] == symbol).ToArray();
+                            // A character that continues no candidate ends the token before it, so
+                            // ">{" is ">" and then "{".
+                            var nextTokens = tempTokens.Where(item => subTokenOffset < item.Length && item[subTokenOffset] == symbol).ToArray();
+                            if (nextTokens.Length == 0)
+                            {
+                                break;
+                            }
+                            tempTokens = nextTokens;
                             subTokenOffset++;
                         }
                         if (tempTokens.Length == 1)

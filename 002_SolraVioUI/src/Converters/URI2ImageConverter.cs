@@ -39,6 +39,12 @@ namespace SolraVio.UI.Converters
                 {
                     // Save the Image into the stream as a png.
                     objImage.Save(objImageMemoryStream, ImageFormat.Png);
+                    objImage.Dispose();
+                }
+                else
+                {
+                    // A name that no resource has leaves nothing to decode.
+                    return null;
                 }
 
                 // Saving leaves the stream at its end. Rewinding it lets BitmapImage read the PNG

@@ -55,7 +55,7 @@ namespace SolraVio.UI.CustomControls
             // later in XAML are not applied. ShowFaces is written as "False" or "True", the way
             // bool formats.
             webViewer.LoadHTML("<html><body>" +
-                string.Format("<iframe src=\"http://www.facebook.com/plugins/like.php?href={0};", _likeUrl) +
+                string.Format("<iframe src=\"http://www.facebook.com/plugins/like.php?href={0}&amp;", _likeUrl) +
                 "send=false&amp;" +
                 string.Format("layout={0}&amp;", _layoutStyle) +
                 "width=450&amp;" +

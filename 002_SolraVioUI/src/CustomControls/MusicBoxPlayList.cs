@@ -37,11 +37,7 @@ namespace SolraVio.UI.CustomControls
 		}
 
 		public static readonly DependencyProperty PopUpStaysOpenProperty = DependencyProperty.RegisterAttached("PopUpStaysOpen", typeof(Boolean), typeof(MusicBoxPlayList), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
-		/// <summary>
-		/// The parameter is a Double while the property is registered as Boolean, so SetValue
-		/// rejects the value at run time.
-		/// </summary>
-		public static void SetPopUpStaysOpen(UIElement element, Double value)
+		public static void SetPopUpStaysOpen(UIElement element, Boolean value)
 		{
 			element.SetValue(PopUpStaysOpenProperty, value);
 		}

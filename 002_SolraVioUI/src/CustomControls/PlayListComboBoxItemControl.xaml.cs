@@ -229,7 +229,8 @@ namespace SolraVio.UI.CustomControls
 	        }
 	        else
 	        {
-	            _isMouseDown = !_isMouseDown;
+	            // The press is over, whether or not it began on this button.
+	            _isMouseDown = false;
 	            lblTitle.Focus();
 	            e.Handled = true;
 	        }
@@ -250,7 +251,7 @@ namespace SolraVio.UI.CustomControls
 	        }
 	        else
 	        {
-	            _isMouseDown = !_isMouseDown;
+	            _isMouseDown = false;
 	            lblTitle.Focus();
 	            e.Handled = true;
 	        }

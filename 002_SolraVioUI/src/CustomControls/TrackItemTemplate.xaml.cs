@@ -75,12 +75,15 @@ namespace SolraVio.UI.CustomControls
 
         private void ExpandAnimationCompleted(object sender, EventArgs args)
         {
+            // The held animation is removed, or its end value would hide the width set here.
+            rcExpander.BeginAnimation(Rectangle.WidthProperty, null);
             rcExpander.Width = double.NaN;
             HoldColumnSizes();
         }
 
         private void CollapseAnimationCompleted(object sender, EventArgs args)
         {
+            rcExpander.BeginAnimation(Rectangle.WidthProperty, null);
             rcExpander.Width = double.NaN;
         }
 

@@ -61,14 +61,16 @@ namespace SolraVio.UI.CustomControls
         }
 
         /// <summary>
-        /// A value of 0 only checks the toggle. Any other value unchecks it and sets _volumeOn, so
-        /// moving the slider off 0 after muting leaves mute off.
+        /// A value of 0 checks the toggle and clears _volumeOn, so the next click unmutes. Any other
+        /// value unchecks it and sets _volumeOn, so moving the slider off 0 after muting leaves mute
+        /// off.
         /// </summary>
         private void SliderVolumeValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             if (e.NewValue == 0)
             {
                 btnMute.IsChecked = true;
+                _volumeOn = false;
             }
             else
             {

@@ -129,7 +129,7 @@ namespace SolraVio.UI.DragDrop
                     throw new InvalidOperationException("Cannot set opacity while dragging");
                 }
 
-                if (value < 0.0 && value > 1.0)
+                if (value < 0.0 || value > 1.0)
                 {
                     throw new ArgumentOutOfRangeException("AdornerOpacity", value, "Value must be between 0 and 1");
                 }
@@ -385,7 +385,9 @@ namespace SolraVio.UI.DragDrop
                 ObservableCollection<ListBoxItem> itemToDrag = new ObservableCollection<ListBoxItem>();
                 for(int i=0; i<_selectedIndex.Count; i++)
                 {
-                    itemToDrag.Add(GetListBoxItem(_selectedIndex[i]));
+                    // An item scrolled out of a virtualized list has no container to mark.
+                    ListBoxItem lbi = GetListBoxItem(_selectedIndex[i]);
+                    if (lbi != null) itemToDrag.Add(lbi);
                 }
                  
                 if (itemToDrag == null || itemToDrag.Count == 0) return;
@@ -393,7 +395,7 @@ namespace SolraVio.UI.DragDrop
                 AdornerLayer adornerLayer = null;
                 // The faded copy is shown only for a single dragged item; multi-item drags show
                 // just the insertion line.
-                if (itemToDrag.Count == 1)
+                if (_selectedIndex.Count == 1)
                 {
                     // get layer to be used for drag adorner
                     adornerLayer = (ShowDragAdornerResolved) ? InitializeAdornerLayer(itemToDrag) : null;
@@ -405,20 +407,26 @@ namespace SolraVio.UI.DragDrop
                 // The thread is created, and the adorners positioned, before DoDragDrop blocks, so
                 // the first frame already shows them at the cursor.
                 _scrollWatchThread = new Thread(ListBoxScroll);
-                UpdateDragAdornerLocation();
-                _scrollWatchThread.Start();
-                // This blocks until the drop completes or is cancelled.
-                PerformDragOperation();
-                // The scroll loop has no exit of its own, so it is aborted once DoDragDrop
-                // returns.
-                _scrollWatchThread.Abort();
+                try
+                {
+                    UpdateDragAdornerLocation();
+                    _scrollWatchThread.Start();
+                    // This blocks until the drop completes or is cancelled.
+                    PerformDragOperation();
+                }
+                finally
+                {
+                    // The scroll loop has no exit of its own, so it is aborted once DoDragDrop
+                    // returns or throws.
+                    _scrollWatchThread.Abort();
 
-                // Both adorners are removed and the drag state is cleared after every drag,
-                // whether dropped or cancelled.
-                if (adornerLayer!= null) FinishDragOperation(itemToDrag, adornerLayer);
-                else FinishDragOperation(itemToDrag, null);
+                    // Both adorners are removed and the drag state is cleared after every drag,
+                    // whether dropped, cancelled or failed.
+                    if (adornerLayer!= null) FinishDragOperation(itemToDrag, adornerLayer);
+                    else FinishDragOperation(itemToDrag, null);
 
-                FinishDragOperation(adonerLayerLine);
+                    FinishDragOperation(adonerLayerLine);
+                }
             }
         }
 
@@ -546,13 +554,17 @@ namespace SolraVio.UI.DragDrop
         {
             // The line image is a GDI bitmap, so it is re-encoded as PNG into a stream that
             // BitmapImage can read.
-            System.Drawing.Bitmap bit = new System.Drawing.Bitmap(Common.Properties.Resources.line_1);
+            System.Drawing.Bitmap lineResource = Common.Properties.Resources.line_1;
+            System.Drawing.Bitmap bit = new System.Drawing.Bitmap(lineResource);
             MemoryStream ms = new MemoryStream();
             bit.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            lineResource.Dispose();
+            bit.Dispose();
              
             BitmapImage bmi= new BitmapImage();
             bmi.BeginInit();
             bmi.StreamSource = new MemoryStream(ms.ToArray());
+            ms.Dispose();
             bmi.EndInit();
             
             ListBoxItem itemToDrag = GetListBoxItem(_selectedIndex[0]);
@@ -629,7 +641,9 @@ namespace SolraVio.UI.DragDrop
                 double leftOffset = currentPosition.X - _mouseDownPosition.X;
 
                 ListBoxItem itemToDrag = GetListBoxItem(_selectedIndex[0]) ;
-                Point initPosition = itemToDrag.TranslatePoint(new Point(0.0, 0.0), ListBox);
+                // The top selected item has no container once it is scrolled out of a virtualized
+                // list; the line then starts at the cursor.
+                Point initPosition = itemToDrag != null ? itemToDrag.TranslatePoint(new Point(0.0, 0.0), ListBox) : _mouseDownPosition;
                 double topOffset = initPosition.Y + currentPosition.Y -   _mouseDownPosition.Y;
 
                 _dragAdonerLine.SetOffsets(leftOffset, topOffset);
@@ -909,7 +923,7 @@ namespace SolraVio.UI.DragDrop
                         Rect bounds = GetListBoxItemBounds(lbi);
                         heightAdonerLine = bounds.Height;
 
-                        bool IsMouseOutside = (mousePos.Y >= _listBox.Height || mousePos.X >= _listBox.ActualWidth || mousePos.Y <= 0 || mousePos.X <= 0);
+                        bool IsMouseOutside = (mousePos.Y >= _listBox.ActualHeight || mousePos.X >= _listBox.ActualWidth || mousePos.Y <= 0 || mousePos.X <= 0);
                         if (_dragAdonerLine != null)
                         {
                             if (IsMouseOutside || IsMouseoverScrollBar)

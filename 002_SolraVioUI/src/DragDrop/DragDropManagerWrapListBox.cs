@@ -91,10 +91,7 @@ namespace SolraVio.UI.DragDrop
         public DragDropManagerWrapListBox(ListBox listBox, Window _parentWindow)
             : this()
         {
-            // Assigns the field rather than the ListBox property, so this constructor neither
-            // attaches the mouse and drag handlers nor turns on AllowDrop; only the property
-            // setter does.
-            _listBox = listBox;
+            ListBox = listBox;
             ParentWindow = _parentWindow;
         }
 
@@ -249,8 +246,9 @@ namespace SolraVio.UI.DragDrop
         private void ListBoxDrop(object sender, DragEventArgs e)
         {
             // A drop ends any external file drag by stopping the marker thread and removing its
-            // marker before the data is handled.
-            if (adornerLayerLineExternal != null)
+            // marker before the data is handled. The flag, not the layer, tells, as the layer is
+            // null while the adorner is off.
+            if (IsExternalDragDropFile)
             {
                 th_externalDrop.Abort();
                 FinishDragOperation(adornerLayerLineExternal);
@@ -317,12 +315,13 @@ namespace SolraVio.UI.DragDrop
             // Moving an item forward takes it out from before the target, so every later index
             // drops by one. Example: item 2 dropped after item 5 gives 6, then 5, which is where
             // it lands once slot 2 is gone.
-            if (newIndex > 0)
+            if (newIndex > 0 && oldIndex > -1)
                 if (newIndex > oldIndex)
                     newIndex--;
 
-            if (oldIndex == newIndex)
+            if (oldIndex == newIndex && oldIndex > -1)
             {
+                _delayDropAction = DelayDropAction.None;
                 return;
             }
 
@@ -336,7 +335,7 @@ namespace SolraVio.UI.DragDrop
                 }
                 else
                 {
-                    newIndex = listBoxItemsSource.Count - 1;
+                    newIndex = oldIndex > -1 ? listBoxItemsSource.Count - 1 : listBoxItemsSource.Count;
                 }
             }
 
@@ -345,6 +344,7 @@ namespace SolraVio.UI.DragDrop
                 var eventArgs = new ProcessDropEventArgs<TItemType>(listBoxItemsSource, collection, oldIndex, newIndex, e.AllowedEffects);
                 ProcessDrop(this, eventArgs);
                 e.Effects = eventArgs.Effects;
+                _delayDropAction = DelayDropAction.None;
                 return;
             }
             else
@@ -557,7 +557,7 @@ namespace SolraVio.UI.DragDrop
         {
             // Any marker left by an external file drag is removed before an internal drag can
             // create its own.
-            if (adornerLayerLineExternal != null)
+            if (IsExternalDragDropFile)
             {
                 th_externalDrop.Abort();
                 FinishDragOperation(adornerLayerLineExternal);
@@ -666,7 +666,7 @@ namespace SolraVio.UI.DragDrop
             // Activates the owning window when the list itself is not focused after a click.
             if (!_listBox.IsFocused)
             {
-                ParentWindow.Activate();
+                ParentWindow?.Activate();
             }
             // Resolves a press deferred in ListBoxPreviewMouseLeftButtonDown now that no drag
             // happened. Ctrl deselects the clicked item, and a plain click leaves it as the only
@@ -761,7 +761,7 @@ namespace SolraVio.UI.DragDrop
             }
             if (!_listBox.IsFocused)
             {
-                ParentWindow.Activate();
+                ParentWindow?.Activate();
             }
         }
 
@@ -799,13 +799,17 @@ namespace SolraVio.UI.DragDrop
         {
             //create adorner line
             var memoryStream = new System.IO.MemoryStream();
-            System.Drawing.Bitmap bitmapImage = new System.Drawing.Bitmap(Resources.палка);
+            var resourceImage = Resources.палка;
+            System.Drawing.Bitmap bitmapImage = new System.Drawing.Bitmap(resourceImage);
             bitmapImage.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
+            bitmapImage.Dispose();
+            resourceImage.Dispose();
 
             var image = new BitmapImage();
             image.BeginInit();
             image.StreamSource = new System.IO.MemoryStream(memoryStream.ToArray());
             image.EndInit();
+            memoryStream.Dispose();
             var brushImageEmbededInListBox = new ImageBrush(image);
 
             _dragAdonerLine = new DragAdorner(_listBox, new Size(image.Width, image.Height), brushImageEmbededInListBox);

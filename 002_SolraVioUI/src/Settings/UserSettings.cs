@@ -164,9 +164,9 @@ namespace SolraVio.UI.Settings {
           settings.UserLogin = session.GetValue(UserLoginKey, string.Empty);
           settings.UserPasswordHash = session.GetValue(UserPasswordHashKey, string.Empty);
           DateTime lastSyncTime;
-          // On parse failure lastSyncTime stays DateTime.MinValue. It is parsed with the current
-          // culture, although it is written with InvariantCulture.
-          DateTime.TryParse(session.GetValue(LastSyncTimeKey, string.Empty), out lastSyncTime);
+          // On parse failure lastSyncTime stays DateTime.MinValue. It is parsed with
+          // InvariantCulture, as it is written.
+          DateTime.TryParse(session.GetValue(LastSyncTimeKey, string.Empty), CultureInfo.InvariantCulture, DateTimeStyles.None, out lastSyncTime);
           settings.LastSyncTime = lastSyncTime;
 
 

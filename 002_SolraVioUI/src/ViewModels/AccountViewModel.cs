@@ -350,7 +350,7 @@ namespace SolraVio.UI.ViewModels
         {
             var userLoginTrimmed = (UserLogin ?? string.Empty).Trim(' ');
             
-            var emailMatchResult = Regex.Match(userLoginTrimmed, EmailRegEx);
+            var emailMatchResult = Regex.Match(userLoginTrimmed, EmailRegEx, RegexOptions.IgnoreCase);
 
             IsAccountDataValid = emailMatchResult.Success && !string.IsNullOrWhiteSpace(_userPassword);
         }

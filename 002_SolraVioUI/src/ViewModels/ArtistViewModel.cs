@@ -22,6 +22,7 @@ namespace SolraVio.UI.ViewModels
         private int _albumsCount;
         private ObservableCollection<TrackViewModel> _tracks;
         private IEnumerable<string> _wordsToHighlight;
+        private int _takenTracksCount;
 
         private Artist _artistModel;
 
@@ -143,7 +144,8 @@ namespace SolraVio.UI.ViewModels
 
         private void InitializeTracks()
         {
-            // Take up to ten tracks from the albums first, then from the unrelated tracks.
+            // Take up to ten tracks from the albums first, then from the unrelated tracks. The adds
+            // are queued, so the tracks taken are counted here rather than read from Tracks.
             foreach (var album in _artistModel.Albums)
             {
                 foreach (var track in album.Tracks)
@@ -156,19 +158,19 @@ namespace SolraVio.UI.ViewModels
                         _tracks.Add(trackViewModel);
                     }));
 
-                    if (Tracks.Count >= 10)
+                    if (++_takenTracksCount >= 10)
                     {
                         break;
                     }
                 }
 
-                if (Tracks.Count >= 10)
+                if (_takenTracksCount >= 10)
                 {
                     break;
                 }
             }
 
-            if (Tracks.Count >= 10)
+            if (_takenTracksCount >= 10)
             {
                 return;
             }
@@ -183,7 +185,7 @@ namespace SolraVio.UI.ViewModels
                     _tracks.Add(trackViewModel);
                 }));
 
-                if (Tracks.Count >= 10)
+                if (++_takenTracksCount >= 10)
                 {
                     return;
                 }
@@ -208,7 +210,7 @@ namespace SolraVio.UI.ViewModels
         {
             if (args.Action == NotifyCollectionChangedAction.Add)
             {
-                if (_tracks.Count > 10)
+                if (_takenTracksCount >= 10)
                 {
                     return;
                 }
@@ -221,6 +223,9 @@ namespace SolraVio.UI.ViewModels
                 }
                 
                 var trackViewModel = new TrackViewModel(tracks[args.NewStartingIndex]);
+                trackViewModel.AlbumNameClicked += OnTrackAlbumNameClicked;
+                trackViewModel.ArtistNameClicked += OnTrackArtistNameClicked;
+                _takenTracksCount++;
                 GlobalDispatcher.Instance.BeginInvoke(new Action(delegate
                 {
                     _tracks.Add(trackViewModel);

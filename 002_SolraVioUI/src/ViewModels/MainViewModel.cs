@@ -1398,7 +1398,7 @@ namespace SolraVio.UI.ViewModels
                         _autoPlayedTrack.IsPlayed = false;
 
                     if (_autoPlayedTrack == SelectedTrack)
-                        SelectedTrack = sender as TrackViewModel;
+                        SelectedTrack = newTrack;
 
                     _autoPlayedTrack = newTrack;
 
@@ -2140,7 +2140,7 @@ namespace SolraVio.UI.ViewModels
                     if (_text == value)
                         return;
                     _text = value;
-                    OnPropertyChanged("Name");
+                    OnPropertyChanged("Text");
                 }
             }
             public ICommand RemoveCommand

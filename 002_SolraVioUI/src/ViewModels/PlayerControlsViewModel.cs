@@ -232,7 +232,7 @@ namespace SolraVio.UI.ViewModels
 
 		public TimeSpan LeftTime
 		{
-			get { return Duration >= Position ? Position - Duration : TimeSpan.Zero; }
+			get { return Duration >= Position ? Duration - Position : TimeSpan.Zero; }
 		} // LeftTime
 
 		public double Progress

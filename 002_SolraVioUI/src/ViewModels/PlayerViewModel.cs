@@ -299,9 +299,16 @@ namespace SolraVio.UI.ViewModels
                     _trackPlayers[YouTubeContentProviderId] = _emergencyTrackPlayerSwitcher;
                 }
                 else {
-                    // Reached when the new value is not a track-token player, including null.
-                    _emergencyTrackPlayerSwitcher.PropertyChanged -= OnEmergencyPlayerPropertyChanged;
-                    _emergencyTrackPlayerSwitcher = null;
+                    // Reached when the new value is not a track-token player, including null. A
+                    // universal player serves YouTube again, as at startup, in place of the old one.
+                    if (_emergencyTrackPlayerSwitcher != null) {
+                        _emergencyTrackPlayerSwitcher.PropertyChanged -= OnEmergencyPlayerPropertyChanged;
+                        _emergencyTrackPlayerSwitcher = null;
+                    }
+
+                    if (needRemoveOldYoutubePlayer) {
+                        SetupUniversalPlayerAsYoutubePlayer(new UniversalPlayer(new HybridYoutubeParser()));
+                    }
                 }
 
                 OnPropertyChanged("WebPlayer");
@@ -1293,6 +1300,7 @@ namespace SolraVio.UI.ViewModels
                 // set.
                 _isPlaylistImporting = false;
                 DetachFromPlaylistParser();
+                _playlistParser = null;
                 _playlistStorage.Playlists.Remove(_importingLocalPlaylist);
 
                 DravotoDialog.Show(SolraVio_UI.msgImportFailedCaption,
@@ -1347,9 +1355,13 @@ namespace SolraVio.UI.ViewModels
                     _playlistParser.ErrorOccurred -= OnLocalFilesImportingError;
                     _playlistParser.Tracks.CollectionChanged -= OnLocalPlaylistChanged;
                 }
+                _playlistParser = null;
+                _importingLocalPlaylist = null;
 
                 DravotoDialog.Show(SolraVio_UI.msgImportFailedCaption,
                     SolraVio_UI.msgFileImportFailedText, DravotoDialogIcon.Warning);
+
+                ContinuePlaylistsImport();
             }
         }
 
@@ -1415,7 +1427,8 @@ namespace SolraVio.UI.ViewModels
                 if (selectedTrackVMs != null && ActivePlaylist.PlaylistModel.Tracks.Contains(selectedTrackVMs[0].TrackModel))
                 {
                     var oldIndex = ActivePlaylist.PlaylistModel.Tracks.IndexOf(selectedTrackVMs[0].TrackModel);
-                    ActivePlaylist.PlaylistModel.Tracks.Move(oldIndex, index);
+                    // A drop below the last item moves the track to the end.
+                    ActivePlaylist.PlaylistModel.Tracks.Move(oldIndex, Math.Min(index, ActivePlaylist.PlaylistModel.Tracks.Count - 1));
                 }
                 else
                 {

@@ -228,15 +228,15 @@ namespace SolraVio.UI.ViewModels
         // Real covers are scaled to 30 by 30 pixels for the list thumbnail.
         AlbumCover = ImageTools.FitImage(_trackModel.AlbumCover, new Size(30, 30));
       }
-      else
+      else if (AlbumCover == null)
       {
-        // With no cover, a coloured placeholder is picked at random, so the thumbnail may change
-        // colour on every refresh.
+        // With no cover, a coloured placeholder is picked at random once, so the thumbnail keeps
+        // its colour on later refreshes.
         Random random = new Random();
 
-        // Next(0, 7) returns 0 to 6 because the upper bound is exclusive, so case 7 and the
-        // default branch are never reached.
-        switch (random.Next(0, 7))
+        // Next(0, 8) returns 0 to 7 because the upper bound is exclusive, so the default branch is
+        // never reached.
+        switch (random.Next(0, 8))
         {          
           case 0:
             AlbumCover = Resources.track_thumb_green;

@@ -55,8 +55,8 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
         public DragDropTwoListsManager(ListBox listBox, ListBox ListBoxTarget)
             : this()
         {
-            _listBoxSource = listBox;
-            _listBoxTarget = ListBoxTarget;
+            ListBoxSource = listBox;
+            this.ListBoxTarget = ListBoxTarget;
         }
 
         public DragDropTwoListsManager(ListBox listBox, ListBox ListBoxTarget, double opacity)
@@ -80,7 +80,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                 {
                     throw new InvalidOperationException("Cannot set opacity while dragging");
                 }
-                if (value < 0 && value > 1)
+                if (value < 0 || value > 1)
                 {
                     throw new ArgumentOutOfRangeException("AdornerOpacity", value, "Value must be between 0 and 1");
                 }
@@ -326,9 +326,9 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
 
         private void ListBoxDragOver(object sender, DragEventArgs e)
         {
-            // This does not accept or reject the drop. It updates which target row is marked under
-            // the cursor.
-            e.Effects = DragDropEffects.None;
+            // The target accepts the drop as a copy. The source has no Drop handler, so it rejects
+            // it. This also updates which target row is marked under the cursor.
+            e.Effects = (sender == _listBoxTarget) ? DragDropEffects.Copy : DragDropEffects.None;
             int index = IndexUnderDragCursor(_listBoxTarget);
             ItemUnderDragCursor = (index < 0) ? null : ListBoxTarget.Items[index] as TItemType;
         }
@@ -383,13 +383,19 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
             InitializeDragOperation(itemToDrag);
 
             // The scroll thread starts before DoDragDrop because DoDragDrop blocks this handler
-            // until the drop or cancel. The thread is stopped only after that call returns, since
-            // its loop never ends on its own.
+            // until the drop or cancel. The thread is stopped once that call ends, even by an
+            // exception, since its loop never ends on its own.
             th = new Thread(ListBoxScroll);
             UpdateDragAdornerLocation();
             th.Start();
-            PerformDragOperation();
-            th.Abort();
+            try
+            {
+                PerformDragOperation();
+            }
+            finally
+            {
+                th.Abort();
+            }
 
             if (lineAdornerLayer != null)
             {
@@ -428,23 +434,22 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
             if (_delayClickAction)
             {
                 // for CTRL+click
-                if ((Keyboard.Modifiers == ModifierKeys.Control) && (IndexUnderDragCursor(_listBoxTarget) > -1))
+                if ((Keyboard.Modifiers == ModifierKeys.Control) && (IndexUnderDragCursor(_listBoxSource) > -1))
                 {
 
-                    if (_selectedIndex.Contains(IndexUnderDragCursor(_listBoxTarget)))
-                        _selectedIndex.Remove(IndexUnderDragCursor(_listBoxTarget));
+                    if (_selectedIndex.Contains(IndexUnderDragCursor(_listBoxSource)))
+                        _selectedIndex.Remove(IndexUnderDragCursor(_listBoxSource));
 
                     if (_listBoxSource.SelectedItems.Contains(_listBoxSource.Items[IndexUnderDragCursor(_listBoxSource)]))
-                        _listBoxSource.SelectedItems.Remove(_listBoxSource.Items[IndexUnderDragCursor(_listBoxSource)]);
+                        GetListBoxItem(IndexUnderDragCursor(_listBoxSource), _listBoxSource).IsSelected = false;
                 }
 
                 // for regular click
-                if ((Keyboard.Modifiers == ModifierKeys.None) && (IndexUnderDragCursor(_listBoxTarget) > -1) && (IndexUnderDragCursor(_listBoxTarget) < _listBoxTarget.Items.Count))
+                if ((Keyboard.Modifiers == ModifierKeys.None) && (IndexUnderDragCursor(_listBoxSource) > -1) && (IndexUnderDragCursor(_listBoxSource) < _listBoxSource.Items.Count))
                 {
                     _selectedIndex.Clear();
-                    _selectedIndex.Add(IndexUnderDragCursor(_listBoxTarget));
-                    _listBoxTarget.SelectedItems.Clear();
-                    _listBoxTarget.SelectedItems.Add(_listBoxTarget.Items[IndexUnderDragCursor(_listBoxTarget)]);
+                    _selectedIndex.Add(IndexUnderDragCursor(_listBoxSource));
+                    _listBoxSource.SelectedItem = _listBoxSource.Items[IndexUnderDragCursor(_listBoxSource)];
                 }
             }
         }
@@ -549,15 +554,20 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
         private AdornerLayer InitializeAdornerLayer()
         {
             // The resource bitmap is written to PNG in memory so WPF can load it as a BitmapImage.
-            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(Resources.line_1);
+            // Each read of the resource property gives a new Bitmap, so it is ours to dispose.
+            System.Drawing.Bitmap lineResource = Resources.line_1;
+            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(lineResource);
             MemoryStream ms = new MemoryStream();
 
             bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            lineResource.Dispose();
+            bmp.Dispose();
             BitmapImage imageSource = new BitmapImage();
 
             imageSource.BeginInit();
             imageSource.StreamSource = new MemoryStream(ms.ToArray());
             imageSource.EndInit();
+            ms.Dispose();
 
             // If there is no any items do not create the adorner layer
             if (_listBoxTarget.Items.Count == 0)
@@ -575,6 +585,12 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
             }
 
             ListBoxItem draggedItem = GetListBoxItem(visibleIndex, _listBoxTarget);
+
+            // Without a target row container there is no width for the line, so no layer either
+            if (draggedItem == null)
+            {
+                return null;
+            }
 
             var brush = new ImageBrush(imageSource);
 
@@ -1027,7 +1043,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
 
                             // The line is hidden while the cursor lies outside the target's
                             // bounds. Without this it would stay drawn at its last position.
-                            if ((cursorPosition.Y >= _listBoxTarget.Height) || (cursorPosition.X >= _listBoxTarget.ActualWidth) || (cursorPosition.Y <= 0) || (cursorPosition.X <= 0))
+                            if ((cursorPosition.Y >= _listBoxTarget.ActualHeight) || (cursorPosition.X >= _listBoxTarget.ActualWidth) || (cursorPosition.Y <= 0) || (cursorPosition.X <= 0))
                             {
                                 _dragAdonerLine.Visibility = Visibility.Hidden;
                             }
@@ -1106,7 +1122,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                         {
                             if ((IndexUnderDragCursor(_listBoxTarget) < _listBoxTarget.Items.Count - 1) && IndexUnderDragCursor(_listBoxTarget) > -1)
                             {
-                                _listBoxSource.ScrollIntoView(_listBoxTarget.Items[IndexUnderDragCursor(_listBoxTarget) + 1]);
+                                _listBoxTarget.ScrollIntoView(_listBoxTarget.Items[IndexUnderDragCursor(_listBoxTarget) + 1]);
                                 if (_dragAdorner != null)
                                 {
                                     _dragAdorner.SetOffsets(ptInListControl.X - _mouseDownPosition.X, ptInListControl.Y - (listBoxItemUnderCursorHeight / 2));
