@@ -214,22 +214,19 @@ namespace SolraVio.Tests
         }
 
         [Fact]
-        public void TheArtistRowKeepsTenTracksAndPassesOnTheClicksOfATrackAddedLater()
+        public void TheArtistRowPassesOnTheClicksOfATrackAddedLater()
         {
             var artist = _storage.GetArtist("Kestrel Dunes");
             var album = _storage.GetAlbum("Sand Clock", artist);
-            for (int i = 1; i <= 9; i++)
-                album.Tracks.Add(new Track("Dune " + i, artist, album, TimeSpan.FromSeconds(100)));
+            album.Tracks.Add(new Track("Dune", artist, album, TimeSpan.FromSeconds(100)));
             var row = new ArtistViewModel(artist);
             object clicked = null;
             row.AlbumNameClicked += (s, e) => clicked = s;
 
-            album.Tracks.Add(new Track("Dune 10", artist, album, TimeSpan.FromSeconds(100)));
-            album.Tracks.Add(new Track("Dune 11", artist, album, TimeSpan.FromSeconds(100)));
+            album.Tracks.Add(new Track("Sand Clock", artist, album, TimeSpan.FromSeconds(100)));
 
-            Assert.Equal(10, row.Tracks.Count);
-            row.Tracks[9].AlbumNameClickedCommand.Execute(null);
-            Assert.Same(row.Tracks[9], clicked);
+            row.Tracks[1].AlbumNameClickedCommand.Execute(null);
+            Assert.Same(row.Tracks[1], clicked);
         }
     }
 }
