@@ -170,11 +170,11 @@ namespace SolraVio.Tests
 
             var controls = _player.PlayerControlViewModel;
             WaitUntil(() => controls.Duration == TimeSpan.FromSeconds(1), "the track did not play");
-            WaitUntil(() => controls.LeftTime > TimeSpan.Zero && controls.LeftTime < controls.Duration, "the time left did not count down");
             Assert.Same(track.TrackModel, controls.CurrentTrack);
             Assert.True(track.IsPlayed);
             Assert.Equal("Velvet Harbor", controls.ArtistName);
             Assert.Equal("Gulls", controls.TrackName);
+            WaitUntil(() => controls.LeftTime > TimeSpan.Zero && controls.LeftTime < controls.Duration, "the time left did not count down");
             // At its end the next track plays, with its own album's cover.
             WaitUntil(() => { lock (covers) return covers.Distinct().Count() == 2; }, "the next track kept the first track's cover");
         }
