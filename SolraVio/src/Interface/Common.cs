@@ -8,7 +8,7 @@ namespace SolraVio.Interface
     {
         public string Url { get; set; }
 
-        public Bitmap Preivew { get; set; }
+        public Bitmap Preview { get; set; }
 
         public string PreviewUrl { get; set; }
 
@@ -26,9 +26,9 @@ namespace SolraVio.Interface
         {
             ThreadPool.QueueUserWorkItem(o =>
                                              {
-                                                 // Preivew is assigned before the event fires, so
+                                                 // Preview is assigned before the event fires, so
                                                  // handlers can read it.
-                                                 Preivew = NetOperation.GetPreview(PreviewUrl);
+                                                 Preview = NetOperation.GetPreview(PreviewUrl);
                                                  OnPreviewDownload();
                                              });
         }
