@@ -41,7 +41,7 @@ namespace SolraVio.Interface
 
     public class Track : Common
     {
-        private int _Duration;
+        private int _duration;
 
         public string TrackName { get; set; }
 
@@ -60,12 +60,12 @@ namespace SolraVio.Interface
         {
             get
             {
-                if (_Duration <= 1000)
-                    return _Duration;
+                if (_duration <= 1000)
+                    return _duration;
 
-                return _Duration/1000;
+                return _duration/1000;
             }
-            set { _Duration = value; }
+            set { _duration = value; }
         }
 
         public override string ToString()
