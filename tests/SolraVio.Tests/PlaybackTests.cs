@@ -96,7 +96,7 @@ namespace SolraVio.Tests
         {
             var tracks = new[] { Add("A", "One"), Add("A", "Two"), Add("A", "Three") };
             var finished = new List<bool>();
-            _player.PlaylistFinsihed += (s, forward) => finished.Add(forward);
+            _player.PlaylistFinished += (s, forward) => finished.Add(forward);
 
             _player.Next(false);
             _player.Next(false);
@@ -119,7 +119,7 @@ namespace SolraVio.Tests
         {
             var tracks = Enumerable.Range(1, 20).Select(i => Add("A", "Track " + i)).ToList();
             bool finished = false;
-            _player.PlaylistFinsihed += (s, forward) => finished = true;
+            _player.PlaylistFinished += (s, forward) => finished = true;
             _player.IsShuffle = true;
 
             var played = new List<PlaylistTrack>();

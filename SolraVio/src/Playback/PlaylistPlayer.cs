@@ -12,7 +12,7 @@ namespace SolraVio.Playback
     /// <summary>
     /// Plays the tracks of a playlist, one after another, on the track player. Next and Previous
     /// follow the playlist order, or with IsShuffle a random order that visits every track once;
-    /// passing the end or the start without looping raises PlaylistFinsihed. When a track plays to
+    /// passing the end or the start without looping raises PlaylistFinished. When a track plays to
     /// its end, IsRepeat plays it again, otherwise the next one plays. The track player's end and
     /// errors are handled on the UI thread; property changes may come on any thread.
     /// </summary>
@@ -41,7 +41,7 @@ namespace SolraVio.Playback
         /// <summary>
         /// Raised when Next passes the end (true) or Previous the start (false) without looping.
         /// </summary>
-        public event PlaylistFinishedHandler PlaylistFinsihed;
+        public event PlaylistFinishedHandler PlaylistFinished;
 
         #region Public properties
 
@@ -342,7 +342,7 @@ namespace SolraVio.Playback
 
         private void OnPlaylistFinished(bool isDirectionForward)
         {
-            var handler = PlaylistFinsihed;
+            var handler = PlaylistFinished;
             if (handler != null)
                 handler(this, isDirectionForward);
         }

@@ -125,7 +125,7 @@ namespace SolraVio.UI.ViewModels
             _player = new PlaylistPlayer();
             _player.PropertyChanged += OnPlayerPropertyChanged;
             _player.TrackPlayerErrorOccurred += OnPlayerError;
-            _player.PlaylistFinsihed += OnPlaylistFinished;
+            _player.PlaylistFinished += OnPlaylistFinished;
             PlayerControlViewModel = new PlayerControlsViewModel(_player);
 
             Playlists = new ObservableCollection<PlayListViewModel>();
