@@ -40,7 +40,7 @@ namespace SolraVio.Tools
             if (Dispatcher == null)
                 action();
             else
-                Dispatcher.BeginInvoke((Delegate)action);
+                Dispatcher.BeginInvoke(action);
         }
     }
 }
