@@ -42,7 +42,7 @@ namespace SolraVio.UI.ViewModels
         /// 36,700,160 bytes).
         /// </summary>
         private const int LargeCoverStorageMemoryQuota = 36700160;
-        private const string VkontateContentProviderId = "vk.com";
+        private const string VkontakteContentProviderId = "vk.com";
         private const string LocalFilesContentProviderId = "LocalFiles";
         private const string YouTubeContentProviderId = "youtube.com";
 
@@ -95,7 +95,7 @@ namespace SolraVio.UI.ViewModels
         private bool _needStartPlayAfterLaunch;
         private bool _needPlayExistingFile;
 
-        private const Double SimilarityTreshold = 0.79;
+        private const Double SimilarityThreshold = 0.79;
         private SimMetricsApi.AbstractStringMetric _levensteinMetric = new SimMetricsMetricUtilities.Levenstein();
 
         #endregion
@@ -162,7 +162,7 @@ namespace SolraVio.UI.ViewModels
 
             // A single universal instance serves the vk.com and local-file keys.
             var universalPlayer = new UniversalPlayer(new HybridYoutubeParser());
-            _trackPlayers.Add(VkontateContentProviderId, universalPlayer);
+            _trackPlayers.Add(VkontakteContentProviderId, universalPlayer);
             _trackPlayers.Add(LocalFilesContentProviderId, universalPlayer);
             _contentSearchers.Add(new LocalMusicSearcher(LocalFilesContentProviderId));
 
@@ -1052,7 +1052,7 @@ namespace SolraVio.UI.ViewModels
         {
             GlobalDispatcher.Instance.Invoke(new Action(() =>
             {
-                LocalTrack result = null;
+                LocalTrack firstParsedTrack = null;
 
                 using (FileSearcherService fileSearcher = FileSearcherService.Create())
                 {
@@ -1060,7 +1060,7 @@ namespace SolraVio.UI.ViewModels
                 }
                 // The first parsed track is captured before detaching. The completion handler
                 // later uses it to find the track the user opened.
-                result = _playlistParser.Tracks.ToList().FirstOrDefault();
+                firstParsedTrack = _playlistParser.Tracks.ToList().FirstOrDefault();
 
                 // Unsubscribes before the fields are cleared. DetachFromPlaylistParser reads
                 // _playlistParser and returns early when it is null.
@@ -1081,9 +1081,9 @@ namespace SolraVio.UI.ViewModels
                 if (_needStartPlayAfterLaunch)
                 {
                     var playlistTrackViewModel = ActivePlaylist.Tracks.FirstOrDefault();
-                    if (_needPlayExistingFile && result != null)
+                    if (_needPlayExistingFile && firstParsedTrack != null)
                     {
-                        PlaylistTrack track = new PlaylistTrack(result);
+                        PlaylistTrack track = new PlaylistTrack(firstParsedTrack);
 
                         // Picks the track to play after an import with a fuzzy match. A track
                         // qualifies only when both title and artist have a Levenshtein similarity
@@ -1091,8 +1091,8 @@ namespace SolraVio.UI.ViewModels
                         // nothing plays, even though the first track was chosen as a fallback
                         // above.
                         playlistTrackViewModel = ActivePlaylist.Tracks.FirstOrDefault(
-                        x => (_levensteinMetric.GetSimilarity(x.Name, track.Name) > SimilarityTreshold) && 
-                            (_levensteinMetric.GetSimilarity(x.ArtistName, track.ArtistName) > SimilarityTreshold) && x.Duration == track.Duration);
+                        x => (_levensteinMetric.GetSimilarity(x.Name, track.Name) > SimilarityThreshold) && 
+                            (_levensteinMetric.GetSimilarity(x.ArtistName, track.ArtistName) > SimilarityThreshold) && x.Duration == track.Duration);
                     }
 
                     if ( playlistTrackViewModel != null && playlistTrackViewModel.TrackModel != null ) {
@@ -1201,8 +1201,8 @@ namespace SolraVio.UI.ViewModels
                 // playlist only when no existing track is a fuzzy match on title, artist and
                 // duration. If one matches, the existing copy is kept and _needPlayExistingFile
                 // tells the completion handler to look it up and play it.
-                if (!_importingLocalPlaylist.Tracks.Any(x => (_levensteinMetric.GetSimilarity(x.Name, track.Name) > SimilarityTreshold) &&
-                                   (_levensteinMetric.GetSimilarity(x.ArtistName, track.ArtistName) > SimilarityTreshold) && x.Duration == track.Duration))
+                if (!_importingLocalPlaylist.Tracks.Any(x => (_levensteinMetric.GetSimilarity(x.Name, track.Name) > SimilarityThreshold) &&
+                                   (_levensteinMetric.GetSimilarity(x.ArtistName, track.ArtistName) > SimilarityThreshold) && x.Duration == track.Duration))
                 {
                     _importingLocalPlaylist.Tracks.Insert(0, track);
                 }
