@@ -236,9 +236,9 @@ namespace SolraVio.UI.ViewModels
         // whatever value is current when they are created.
         _nextVideoVersionCommand = value;
 
-        foreach (PlaylistTrackViewModel viewModell in Tracks)
+        foreach (PlaylistTrackViewModel viewModel in Tracks)
         {
-          viewModell.NextVideoVersionCommand = NextVideoVersionCommand;
+          viewModel.NextVideoVersionCommand = NextVideoVersionCommand;
         }
 
         OnPropertyChanged("NextVideoVersionCommand");
@@ -262,9 +262,9 @@ namespace SolraVio.UI.ViewModels
 
         _previousVideoVersionCommand = value;
 
-        foreach (PlaylistTrackViewModel viewModell in Tracks)
+        foreach (PlaylistTrackViewModel viewModel in Tracks)
         {
-          viewModell.PreviousVideoVersionCommand = PreviousVideoVersionCommand;
+          viewModel.PreviousVideoVersionCommand = PreviousVideoVersionCommand;
         }
 
         OnPropertyChanged("PreviousVideoVersionCommand");
