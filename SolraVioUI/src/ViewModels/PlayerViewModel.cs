@@ -1000,8 +1000,7 @@ namespace SolraVio.UI.ViewModels
             if (result.HasValue && result.Value) {
                 try
                 {
-                    var paths = dialog.FileNames;
-                    ImportFiles(paths);
+                    ImportFiles(dialog.FileNames);
                 }
                 catch
                 {
