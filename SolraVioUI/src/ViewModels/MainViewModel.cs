@@ -122,7 +122,7 @@ namespace SolraVio.UI.ViewModels
         /// The threshold must be exceeded, not just met, for two track names to count as the same
         /// song.
         /// </summary>
-        const double SimilarityTreshold = 0.79;
+        const double SimilarityThreshold = 0.79;
         SimMetricsApi.AbstractStringMetric _levensteinMetric = new SimMetricsMetricUtilities.Levenstein();
 
         Searcher _searcher;
@@ -1035,16 +1035,16 @@ namespace SolraVio.UI.ViewModels
             }
         }
 
-        void UpdateTrackSearchResult(TrackViewModel trackViewModelBox)
+        void UpdateTrackSearchResult(TrackViewModel trackViewModel)
         {
-            if (trackViewModelBox != null)
+            if (trackViewModel != null)
             {
                 if (_allowCollectionActivation)
                     ActiveCollection = CollectionKind.Tracks;
 
-                trackViewModelBox.NextVideoVersionCommand = PlayerViewModel.NextVersionCommand;
-                trackViewModelBox.PreviousVideoVersionCommand = PlayerViewModel.PreviousVersionCommand;
-                Tracks.Add(trackViewModelBox);
+                trackViewModel.NextVideoVersionCommand = PlayerViewModel.NextVersionCommand;
+                trackViewModel.PreviousVideoVersionCommand = PlayerViewModel.PreviousVersionCommand;
+                Tracks.Add(trackViewModel);
                 UpdateHasMoreTracks();
 
                 // After a play request, each newly found track is also queued in the auto
@@ -1052,7 +1052,7 @@ namespace SolraVio.UI.ViewModels
                 // the auto playlist is the current source.
                 if (_allowFillPlaylist)
                 {
-                    var playlistTrack = new PlaylistTrack(trackViewModelBox.TrackModel);
+                    var playlistTrack = new PlaylistTrack(trackViewModel.TrackModel);
                     PlayerViewModel.AutoPlaylist.Tracks.Add(playlistTrack);
                     if (_needPlayNewlyFoundTrack)
                     {
@@ -1188,7 +1188,7 @@ namespace SolraVio.UI.ViewModels
         {
             // The previous scope is kept so that clicking the artist already in scope does
             // nothing.
-            Artist tmpArtist = _artistToSearchIn;
+            Artist previousArtist = _artistToSearchIn;
             if (sender is AlbumViewModel)
             {
                 AlbumViewModel album = sender as AlbumViewModel;
@@ -1207,7 +1207,7 @@ namespace SolraVio.UI.ViewModels
                 _artistToSearchIn = track.TrackModel.Artist;
             }
 
-            if (tmpArtist == _artistToSearchIn)
+            if (previousArtist == _artistToSearchIn)
                 return;
 
             var viewObject = ViewRegistry.Instance.GetView(this);
@@ -1216,11 +1216,11 @@ namespace SolraVio.UI.ViewModels
 
         void OnAlbumNameClicked(object sender, EventArgs args)
         {
-            Album tmpAlbum = _albumToSearchIn;
+            Album previousAlbum = _albumToSearchIn;
             if (sender is AlbumViewModel)
             {
-                AlbumViewModel track = sender as AlbumViewModel;
-                _albumToSearchIn = track.AlbumModel;
+                AlbumViewModel album = sender as AlbumViewModel;
+                _albumToSearchIn = album.AlbumModel;
             }
             else if (sender is TrackViewModel)
             {
@@ -1228,7 +1228,7 @@ namespace SolraVio.UI.ViewModels
                 _albumToSearchIn = track.TrackModel.Album;
             }
 
-            if (tmpAlbum == _albumToSearchIn)
+            if (previousAlbum == _albumToSearchIn)
                 return;
 
             var viewObject = ViewRegistry.Instance.GetView(this);
@@ -1494,9 +1494,9 @@ namespace SolraVio.UI.ViewModels
             {
                 _albumToPlaylistTasks.Remove(targetTuple);
 
-                var albumModel = Albums.FirstOrDefault(item => item.AlbumModel == album);
-                if (albumModel != null)
-                    albumModel.IsAddToPlaylistBusy = false;
+                var albumViewModel = Albums.FirstOrDefault(item => item.AlbumModel == album);
+                if (albumViewModel != null)
+                    albumViewModel.IsAddToPlaylistBusy = false;
 
                 // The playlist is changed on the global dispatcher because this event can come
                 // from a loader thread.
@@ -1711,8 +1711,8 @@ namespace SolraVio.UI.ViewModels
 
         List<Interface.Common> FilterSuggestions(List<Interface.Common> suggestions, string query)
         {
-            List<Interface.Common> itemns = new List<Interface.Common>();
-            List<Interface.Common> doubles = new List<Interface.Common>();
+            List<Interface.Common> items = new List<Interface.Common>();
+            List<Interface.Common> uniqueTracks = new List<Interface.Common>();
             // An empty query skips the remote lookup, but the given suggestions are still filtered
             // and capped.
             if (query.Length >= 1)
@@ -1734,24 +1734,24 @@ namespace SolraVio.UI.ViewModels
                                             Uri.EscapeDataString(queryArtist));
                     var req = WebRequest.Create(url) as HttpWebRequest;
                     req.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/537.31 (KHTML, like Gecko) Chrome/26.0.1410.43 Safari/537.31";
-                    SharpJSON.JSONArray JSON;
+                    SharpJSON.JSONArray json;
                     using (WebResponse response = req.GetResponse())
                     {
                         using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                         {
                             string html = reader.ReadToEnd();
-                            JSON = new SharpJSON.JSONArray(html);
+                            json = new SharpJSON.JSONArray(html);
                         }
                     }
                     // Element 1 of the response array is read as the list of completions, and
                     // element 0 of each completion as its text. A response of any other shape
                     // throws, and the outer catch then leaves the suggestions unchanged.
-                    var c = JSON.GetJSONArray(1);
-                    for (int i = 0; i < c.Length; i++)
+                    var completions = json.GetJSONArray(1);
+                    for (int i = 0; i < completions.Length; i++)
                     {
                         try
                         {
-                            var item = c.GetJSONArray(i);
+                            var item = completions.GetJSONArray(i);
                             string itemValue = item.GetString(0);
                             // The text is split on every '-'. "A - B - C" yields artist "A" and
                             // title "B", and the rest is ignored. Text with no '-' makes the index
@@ -1763,19 +1763,19 @@ namespace SolraVio.UI.ViewModels
                             // alike for the similarity check.
                             var trackName = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(trimmedValues[1].ToLower());
                             var artistName = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(trimmedValues[0].ToLower());
-                            var rgx = new Regex(@"\[.*\]", RegexOptions.IgnoreCase);
+                            var bracketsRegex = new Regex(@"\[.*\]", RegexOptions.IgnoreCase);
                             // The patterns are greedy, so the first match runs from the first '('
                             // to the last ')' around a keyword. "Song (Live) (Remix)" loses
                             // "(Live) (Remix)" and becomes "Song".
-                            var rgx1 = new Regex(@"\(.*bonus.*\)|\(.*mix.*\)|\(.*explicit.*\)|\(.*album.*\)|\(.*clean.*\)|\(.*niverse.*\)|\(.*remaster.*\)", RegexOptions.IgnoreCase);
+                            var tagsRegex = new Regex(@"\(.*bonus.*\)|\(.*mix.*\)|\(.*explicit.*\)|\(.*album.*\)|\(.*clean.*\)|\(.*niverse.*\)|\(.*remaster.*\)", RegexOptions.IgnoreCase);
                             try
                             {
                                 // Bracketed text is removed before the parenthesised tags, and
                                 // each pattern removes only one match.
-                                var m = rgx.Match(trackName);
+                                var m = bracketsRegex.Match(trackName);
                                 if (m.Success)
                                     trackName = trackName.Replace(m.Value, string.Empty).Trim(new char[] { ' ' });
-                                m = rgx1.Match(trackName);
+                                m = tagsRegex.Match(trackName);
                                 if (m.Success)
                                     trackName = trackName.Replace(m.Value, string.Empty).Trim(new char[] { ' ' });
                             }
@@ -1812,23 +1812,23 @@ namespace SolraVio.UI.ViewModels
                         // artist name and a title more than 0.79 similar to it. Two entries
                         // differing by one character in a ten-letter name score about 0.9 and
                         // count as the same song, so only the first one seen survives.
-                        if (!doubles.Any(x => _levensteinMetric.GetSimilarity((x as Interface.Track).RelatedArtist.ArtistName, currentTrack.RelatedArtist.ArtistName) > SimilarityTreshold &&
-                                                _levensteinMetric.GetSimilarity((x as Interface.Track).TrackName, currentTrack.TrackName) > SimilarityTreshold))
-                            doubles.Add(item);
+                        if (!uniqueTracks.Any(x => _levensteinMetric.GetSimilarity((x as Interface.Track).RelatedArtist.ArtistName, currentTrack.RelatedArtist.ArtistName) > SimilarityThreshold &&
+                                                _levensteinMetric.GetSimilarity((x as Interface.Track).TrackName, currentTrack.TrackName) > SimilarityThreshold))
+                            uniqueTracks.Add(item);
                     }
                     else
-                        itemns.Add(item);
+                        items.Add(item);
                 }
             }
             // Non-track suggestions come first and de-duplicated tracks follow, so remote track
             // guesses never push artists out of the top slots.
-            itemns.AddRange(doubles);
+            items.AddRange(uniqueTracks);
             // At most 10 suggestions are shown. With 4 others and 9 tracks, the list is cut to the
             // 4 others plus the first 6 tracks.
-            if (itemns.Count > 10)
-                return itemns.GetRange(0, 10);
+            if (items.Count > 10)
+                return items.GetRange(0, 10);
 
-            return itemns;
+            return items;
         }
 
         void WindowIsLoaded()
