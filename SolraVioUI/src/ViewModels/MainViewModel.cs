@@ -1334,12 +1334,12 @@ namespace SolraVio.UI.ViewModels
                 if (PlayerViewModel.PlayerControlViewModel.IsPlayed)
                 {
                     PlayerViewModel.PlayerControlViewModel.Pause();
-                    SelectedTrack = sender as TrackViewModel;
+                    SelectedTrack = track;
                 }
                 else
                 {
                     PlayerViewModel.PlayerControlViewModel.Play(null);
-                    SelectedTrack = sender as TrackViewModel;
+                    SelectedTrack = track;
                 }
 
                 return;
@@ -1361,7 +1361,7 @@ namespace SolraVio.UI.ViewModels
             if ((currentTrack = PlayerViewModel.AutoPlaylist.Tracks.FirstOrDefault(item => item.MusicInfoTrack == track.TrackModel)) == null)
                 return;
 
-            SelectedTrack = sender as TrackViewModel;
+            SelectedTrack = track;
             PlayerViewModel.PlayerControlViewModel.Play(currentTrack);
 
 
@@ -1739,8 +1739,7 @@ namespace SolraVio.UI.ViewModels
                     {
                         using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                         {
-                            string html = reader.ReadToEnd();
-                            json = new SharpJSON.JSONArray(html);
+                            json = new SharpJSON.JSONArray(reader.ReadToEnd());
                         }
                     }
                     // Element 1 of the response array is read as the list of completions, and
@@ -1922,10 +1921,9 @@ namespace SolraVio.UI.ViewModels
         {
             try
             {
-                CultureInfo enUNCulture = CultureInfo.InvariantCulture;
                 // The release date must be in the form "dd/MM/yy", for example "05/03/14". If it
                 // does not parse, no release date label is shown.
-                var releaseDate = DateTime.ParseExact(AppUpdater.UpdateInformation.ReleaseDate, "dd/MM/yy", enUNCulture);
+                var releaseDate = DateTime.ParseExact(AppUpdater.UpdateInformation.ReleaseDate, "dd/MM/yy", CultureInfo.InvariantCulture);
                 LatestReleaseDate = DravotoCommon.WndLblReleaseDate + " " + string.Format(
                     DravotoCommon.WndIntroductionReleaseDate,
                     releaseDate.Year,
