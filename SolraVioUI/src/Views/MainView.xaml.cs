@@ -58,11 +58,8 @@ namespace SolraVio.UI.Views
 			//Load "more results" buttons, each button's visibility originally hidden, 
 			//we should find them and apply their styles
 
-			object buttonObject;
-
 			//1) albums
-			buttonObject = lbAlbums.Template.FindName("btnMoreResults", lbAlbums);
-			var btnMoreAlbums = buttonObject as Button;
+			var btnMoreAlbums = lbAlbums.Template.FindName("btnMoreResults", lbAlbums) as Button;
 
 			if (btnMoreAlbums != null)
 			{
@@ -72,8 +69,7 @@ namespace SolraVio.UI.Views
 			}
 
 			//2) artists
-			buttonObject = lbArtists.Template.FindName("btnMoreResults", lbArtists);
-			var btnMoreArtists = buttonObject as Button;
+			var btnMoreArtists = lbArtists.Template.FindName("btnMoreResults", lbArtists) as Button;
 
 			if (btnMoreArtists != null)
 			{
@@ -83,8 +79,7 @@ namespace SolraVio.UI.Views
 			}
 
 			//3) tracks
-			buttonObject = lbTracks.Template.FindName("btnMoreResults", lbTracks);
-			var btnMoreTracks = buttonObject as Button;
+			var btnMoreTracks = lbTracks.Template.FindName("btnMoreResults", lbTracks) as Button;
 
 			if (btnMoreTracks != null)
 			{
@@ -279,22 +274,22 @@ namespace SolraVio.UI.Views
 		{
 			// On hover both separator lines darken one step; MouseLeave restores the XAML colours
 			// #FFD9D9D9 and #FFE6E6E6.
-			var converter = ColorConverter.ConvertFromString("#FFB8B8B8");
-			if (converter != null)
-				darkGreySeparator.Fill = new SolidColorBrush((Color)converter);
-			var convertFromString = ColorConverter.ConvertFromString("#FFD9D9D9");
-			if (convertFromString != null)
-				greySeparator.Fill = new SolidColorBrush((Color)convertFromString);
+			var darkGreyColor = ColorConverter.ConvertFromString("#FFB8B8B8");
+			if (darkGreyColor != null)
+				darkGreySeparator.Fill = new SolidColorBrush((Color)darkGreyColor);
+			var greyColor = ColorConverter.ConvertFromString("#FFD9D9D9");
+			if (greyColor != null)
+				greySeparator.Fill = new SolidColorBrush((Color)greyColor);
 		}
 
 		private void GridSplitter_MouseLeave(object sender, MouseEventArgs e)
 		{
-			var converter = ColorConverter.ConvertFromString("#FFD9D9D9");
-			if (converter != null)
-				darkGreySeparator.Fill = new SolidColorBrush((Color)converter);
-			var convertFromString = ColorConverter.ConvertFromString("#FFE6E6E6");
-			if (convertFromString != null)
-				greySeparator.Fill = new SolidColorBrush((Color)convertFromString);
+			var darkGreyColor = ColorConverter.ConvertFromString("#FFD9D9D9");
+			if (darkGreyColor != null)
+				darkGreySeparator.Fill = new SolidColorBrush((Color)darkGreyColor);
+			var greyColor = ColorConverter.ConvertFromString("#FFE6E6E6");
+			if (greyColor != null)
+				greySeparator.Fill = new SolidColorBrush((Color)greyColor);
 		}
 
 		private void hlLogin_Click(object sender, RoutedEventArgs e)
