@@ -22,7 +22,7 @@ namespace SolraVio.UI.Views
 	{
 		private DelayedPlayerLoader _player;
 
-		private readonly DragDropManager<PlaylistTrackViewModel> _ListBoxManager;
+		private readonly DragDropManager<PlaylistTrackViewModel> _listBoxManager;
 
 		public PlayerView()
 		{
@@ -48,7 +48,7 @@ namespace SolraVio.UI.Views
 			);
 			// The playlist ListBox is both the constructor argument and the ListBox property, so
 			// drag-drop reordering works only within the active playlist.
-			_ListBoxManager = new DragDropManager<PlaylistTrackViewModel>(lbActivePlaylist) { ListBox = lbActivePlaylist };
+			_listBoxManager = new DragDropManager<PlaylistTrackViewModel>(lbActivePlaylist) { ListBox = lbActivePlaylist };
 		}
 
 		private void OnPlayerTargetRequest(object sender, out ITrackTokenPlayer target)
@@ -165,14 +165,14 @@ namespace SolraVio.UI.Views
 			{
 				// Showing restores a binding to IsWebPlayerActive rather than setting Visible, so
 				// the video stays collapsed while no web player is active.
-				var hideVideoButtonBinding = new Binding
+				var visibilityBinding = new Binding
 															{
 																Path = new PropertyPath("IsWebPlayerActive"),
 																Mode = BindingMode.OneWay,
 																Converter = FindResource("boolToVisibility") as IValueConverter,
 																ConverterParameter = "collapsed"
 															};
-				brPlayer.SetBinding(VisibilityProperty, hideVideoButtonBinding);
+				brPlayer.SetBinding(VisibilityProperty, visibilityBinding);
 
 				hideVideBtn.IsChecked = false;
 
@@ -196,14 +196,14 @@ namespace SolraVio.UI.Views
 			{
 				// Uses the inverse converter, so the cover shows exactly when the video player
 				// does not.
-				var hideVideoButtonBinding = new Binding
+				var visibilityBinding = new Binding
 																{
 																	Path = new PropertyPath("IsWebPlayerActive"),
 																	Mode = BindingMode.OneWay,
 																	Converter = FindResource("InverseBoolToVisibility") as IValueConverter,
 																	ConverterParameter = "collapsed"
 																};
-				CoverViewer.SetBinding(VisibilityProperty, hideVideoButtonBinding);
+				CoverViewer.SetBinding(VisibilityProperty, visibilityBinding);
 
 				hideVideBtn.IsChecked = false;
 
