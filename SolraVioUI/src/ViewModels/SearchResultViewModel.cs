@@ -49,7 +49,7 @@ namespace SolraVio.UI.ViewModels
     /// <summary>
     /// Every SearchResultType value must have an entry here, or Title throws KeyNotFoundException.
     /// </summary>
-    readonly Dictionary<SearchResultType, string> SearchResultTitles = new Dictionary<SearchResultType, string>
+    readonly Dictionary<SearchResultType, string> _searchResultTitles = new Dictionary<SearchResultType, string>
     {
       { SearchResultType.Artist, SolraVio_UI.textArtists },
       { SearchResultType.Album, SolraVio_UI.textAlbums },
@@ -113,7 +113,7 @@ namespace SolraVio.UI.ViewModels
     {
       get
       {
-        return SearchResultTitles[_resultType];
+        return _searchResultTitles[_resultType];
       }
     }
 
