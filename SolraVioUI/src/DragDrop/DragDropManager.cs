@@ -29,7 +29,7 @@ namespace SolraVio.UI.DragDrop
 
         private DragAdorner _dragAdorner;                       // Visual element that shadows the dragged data item
 
-        private DragAdorner _dragAdonerLine;                       // Line that marks the drop position
+        private DragAdorner _dragAdornerLine;                       // Line that marks the drop position
 
         private double _adornerOpacity;                         // Opacity of DragAdorner
 
@@ -293,7 +293,7 @@ namespace SolraVio.UI.DragDrop
             // When the drop lands within 24.5 units above or below the insertion line and moves
             // the item downward, the target is stepped back by one. For example, dragging index 1
             // onto the lower half of index 3 gives 4, then 3.
-            if (_dragAdonerLine != null && _dragAdonerLine.OffsetTop - 24.5 < mousePos.Y && mousePos.Y <  _dragAdonerLine.OffsetTop + 24.5)
+            if (_dragAdornerLine != null && _dragAdornerLine.OffsetTop - 24.5 < mousePos.Y && mousePos.Y <  _dragAdornerLine.OffsetTop + 24.5)
             {
                 if (newIndex > oldIndex)
                 {
@@ -338,9 +338,9 @@ namespace SolraVio.UI.DragDrop
                 {
                     _dragAdorner.Visibility = Visibility.Collapsed;
                 }
-                if (_dragAdonerLine != null)
+                if (_dragAdornerLine != null)
                 {
-                    _dragAdonerLine.Visibility = Visibility.Collapsed;
+                    _dragAdornerLine.Visibility = Visibility.Collapsed;
                 }
             }
         }
@@ -401,7 +401,7 @@ namespace SolraVio.UI.DragDrop
                     adornerLayer = (ShowDragAdornerResolved) ? InitializeAdornerLayer(itemToDrag) : null;
                 }
 
-                AdornerLayer adonerLayerLine = ShowDragAdornerResolved ? InitializeAdornerLayer() : null;
+                AdornerLayer adornerLayerLine = ShowDragAdornerResolved ? InitializeAdornerLayer() : null;
                 // perform drag drop operation once all the setup is done
                 InitializeDragOperation(itemToDrag);
                 // The thread is created, and the adorners positioned, before DoDragDrop blocks, so
@@ -425,7 +425,7 @@ namespace SolraVio.UI.DragDrop
                     if (adornerLayer!= null) FinishDragOperation(itemToDrag, adornerLayer);
                     else FinishDragOperation(itemToDrag, null);
 
-                    FinishDragOperation(adonerLayerLine);
+                    FinishDragOperation(adornerLayerLine);
                 }
             }
         }
@@ -572,11 +572,11 @@ namespace SolraVio.UI.DragDrop
 
             ImageBrush brush = new ImageBrush(bmi);
             // The line is as wide as the first selected item and as tall as the bitmap.
-            _dragAdonerLine= new DragAdorner(_listBox, new Size(itemBounds.Width, bmi.Height), brush);
-            _dragAdonerLine.Opacity = AdornerOpacity;
+            _dragAdornerLine= new DragAdorner(_listBox, new Size(itemBounds.Width, bmi.Height), brush);
+            _dragAdornerLine.Opacity = AdornerOpacity;
 
             AdornerLayer layer = AdornerLayer.GetAdornerLayer(_listBox);
-            layer.Add(_dragAdonerLine);
+            layer.Add(_dragAdornerLine);
 
             return layer;
         }
@@ -635,7 +635,7 @@ namespace SolraVio.UI.DragDrop
 
                 _dragAdorner.SetOffsets(leftOffset, topOffset);
             }
-            if (_dragAdonerLine != null)
+            if (_dragAdornerLine != null)
             {
                 Point currentPosition = MouseUtilities.GetMousePosition(ListBox);
                 double leftOffset = currentPosition.X - _mouseDownPosition.X;
@@ -646,7 +646,7 @@ namespace SolraVio.UI.DragDrop
                 Point initPosition = itemToDrag != null ? itemToDrag.TranslatePoint(new Point(0.0, 0.0), ListBox) : _mouseDownPosition;
                 double topOffset = initPosition.Y + currentPosition.Y -   _mouseDownPosition.Y;
 
-                _dragAdonerLine.SetOffsets(leftOffset, topOffset);
+                _dragAdornerLine.SetOffsets(leftOffset, topOffset);
             }
         }
 
@@ -728,7 +728,7 @@ namespace SolraVio.UI.DragDrop
                 if (_selectedIndex == null || _selectedIndex.Count == 0) return false;
                 // A drag only starts when the cursor is still over one of the selected items.
                 if (!IsMouseOver(_selectedIndex)) return false;
-                if (!HasCursorLeftDragTreshold) return false;
+                if (!HasCursorLeftDragThreshold) return false;
                 if (IntoTextBoxDrop) return false;
  
                 return true;
@@ -805,10 +805,10 @@ namespace SolraVio.UI.DragDrop
         }
         private void FinishDragOperation(AdornerLayer layer)
         {
-            if (layer != null && _dragAdonerLine != null)
+            if (layer != null && _dragAdornerLine != null)
             {
-                layer.Remove(_dragAdonerLine);
-                _dragAdonerLine = null;
+                layer.Remove(_dragAdornerLine);
+                _dragAdornerLine = null;
             }
         }
         /// <summary>
@@ -843,7 +843,7 @@ namespace SolraVio.UI.DragDrop
             }
         }
 
-        private bool HasCursorLeftDragTreshold
+        private bool HasCursorLeftDragThreshold
         {
             get
             {
@@ -867,11 +867,11 @@ namespace SolraVio.UI.DragDrop
                 // top give a height of 2. The rectangle then spans 1 unit above and below the
                 // press point.
                 double height = Math.Min(SystemParameters.MinimumVerticalDragDistance, vOffset) * 2;
-                Size szDragTreshold = new Size(width, height);
+                Size szDragThreshold = new Size(width, height);
 
-                Rect rect = new Rect(_mouseDownPosition, szDragTreshold);
+                Rect rect = new Rect(_mouseDownPosition, szDragThreshold);
                 // This centres the threshold rectangle on the mouse-down point.
-                rect.Offset(szDragTreshold.Width / -2, szDragTreshold.Height / -2);
+                rect.Offset(szDragThreshold.Width / -2, szDragThreshold.Height / -2);
                 Point p = MouseUtilities.GetMousePosition(_listBox);
                 return !rect.Contains(p);
             }
@@ -896,9 +896,9 @@ namespace SolraVio.UI.DragDrop
                     // The flags are reset on every pass so they only describe the current cursor
                     // position when the drop handler reads them.
                     IsDragToFirst = false; IsDragToNext = false;
-                    if (_dragAdonerLine != null)
+                    if (_dragAdornerLine != null)
                     {
-                        _dragAdonerLine.Visibility = Visibility.Collapsed;
+                        _dragAdornerLine.Visibility = Visibility.Collapsed;
                     }
                     Rect r = System.Windows.Media.VisualTreeHelper.GetDescendantBounds(_listBox);
                     Point mousePos = MouseUtilities.GetMousePosition(_listBox);
@@ -924,11 +924,11 @@ namespace SolraVio.UI.DragDrop
                         heightAdonerLine = bounds.Height;
 
                         bool IsMouseOutside = (mousePos.Y >= _listBox.ActualHeight || mousePos.X >= _listBox.ActualWidth || mousePos.Y <= 0 || mousePos.X <= 0);
-                        if (_dragAdonerLine != null)
+                        if (_dragAdornerLine != null)
                         {
                             if (IsMouseOutside || IsMouseoverScrollBar)
                             { 
-                                _dragAdonerLine.Visibility = Visibility.Collapsed;
+                                _dragAdornerLine.Visibility = Visibility.Collapsed;
                                 if (_dragAdorner != null) _dragAdorner.Visibility = Visibility.Collapsed;
                             }
                             else
@@ -942,7 +942,7 @@ namespace SolraVio.UI.DragDrop
                                 Point pointInTarget = _listBox.TranslatePoint(listBoxPos, lbi);
                                 Point curPos = MouseUtilities.GetMousePosition(lbi);
 
-                                _dragAdonerLine.Visibility = Visibility.Visible;
+                                _dragAdornerLine.Visibility = Visibility.Visible;
 
                                 if ((curIndex  == -1   || IndexUnderDragCursor == -1))
                                 {
@@ -951,12 +951,12 @@ namespace SolraVio.UI.DragDrop
                                     // otherwise below the last item.
                                     if (top <= 69)
                                     {
-                                        _dragAdonerLine.SetOffsets(listBoxPos.X - pointInTarget.X, listBoxPos.Y - pointInTarget.Y);
+                                        _dragAdornerLine.SetOffsets(listBoxPos.X - pointInTarget.X, listBoxPos.Y - pointInTarget.Y);
                                         IsDragToFirst = true;
                                     }
                                     else
                                     {
-                                        _dragAdonerLine.SetOffsets(listBoxPos.X - pointInTarget.X, listBoxPos.Y - pointInTarget.Y + heightAdonerLine);
+                                        _dragAdornerLine.SetOffsets(listBoxPos.X - pointInTarget.X, listBoxPos.Y - pointInTarget.Y + heightAdonerLine);
                                     }
                                 }
                                 else
@@ -967,10 +967,10 @@ namespace SolraVio.UI.DragDrop
                                     if (curPos.Y > heightAdonerLine / 2)
                                     {
                                         IsDragToNext = true;
-                                        _dragAdonerLine.SetOffsets(listBoxPos.X - pointInTarget.X, listBoxPos.Y - pointInTarget.Y + heightAdonerLine);
+                                        _dragAdornerLine.SetOffsets(listBoxPos.X - pointInTarget.X, listBoxPos.Y - pointInTarget.Y + heightAdonerLine);
                                     }
                                     else
-                                        _dragAdonerLine.SetOffsets(listBoxPos.X - pointInTarget.X, listBoxPos.Y - pointInTarget.Y);
+                                        _dragAdornerLine.SetOffsets(listBoxPos.X - pointInTarget.X, listBoxPos.Y - pointInTarget.Y);
                                 }
                             }
                         }

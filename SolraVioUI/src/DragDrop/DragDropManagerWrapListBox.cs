@@ -33,7 +33,7 @@ namespace SolraVio.UI.DragDrop
         /// Marker line showing where a drop will insert. It is separate from the ghost, so it also
         /// appears in multi-item and external drags where no ghost exists.
         /// </summary>
-        private DragAdorner _dragAdonerLine;
+        private DragAdorner _dragAdornerLine;
 
         /// <summary>
         /// Opacity of the adorner
@@ -428,9 +428,9 @@ namespace SolraVio.UI.DragDrop
                 {
                     _dragAdorner.Visibility = Visibility.Collapsed;
                 }
-                if (_dragAdonerLine != null)
+                if (_dragAdornerLine != null)
                 {
-                    _dragAdonerLine.Visibility = Visibility.Collapsed;
+                    _dragAdornerLine.Visibility = Visibility.Collapsed;
                 }
                 // Marks the dragged items for removal from this list after DoDragDrop returns,
                 // since they were taken out to another target. A later Drop on this list clears
@@ -463,9 +463,9 @@ namespace SolraVio.UI.DragDrop
                 {
                     IsDragToFirst = false;
                     IsDragToNext = false;
-                    if (_dragAdonerLine != null)
+                    if (_dragAdornerLine != null)
                     {
-                        _dragAdonerLine.Visibility = System.Windows.Visibility.Hidden;
+                        _dragAdornerLine.Visibility = System.Windows.Visibility.Hidden;
                     }
 
                     Rect bounds = VisualTreeHelper.GetDescendantBounds(_listBox);
@@ -502,11 +502,11 @@ namespace SolraVio.UI.DragDrop
                         heightLbi = boundsDragItem3.Height;
                         widthLbi = boundsDragItem3.Width;
 
-                        if (_dragAdonerLine != null)
+                        if (_dragAdornerLine != null)
                         {
                             if ((cursorTop < 0) || (cursorDown < 0) || (cursorLeft < 0) || (cursorRight < 0))
                             {
-                                _dragAdonerLine.Visibility = System.Windows.Visibility.Hidden;
+                                _dragAdornerLine.Visibility = System.Windows.Visibility.Hidden;
                                 // Leaves only this pass; the outer loop keeps running.
                                 return;
                             }
@@ -519,12 +519,12 @@ namespace SolraVio.UI.DragDrop
                             {
                                 if (cursorLeft <= 4)
                                 {
-                                    _dragAdonerLine.SetOffsets(pos3.X, pos3.Y - pos4.Y + 12);
+                                    _dragAdornerLine.SetOffsets(pos3.X, pos3.Y - pos4.Y + 12);
                                     IsDragToFirst = true;
                                 }
                                 else
                                 {
-                                    _dragAdonerLine.SetOffsets(
+                                    _dragAdornerLine.SetOffsets(
                                         pos3.X - pos4.X + widthLbi + 5,
                                         pos3.Y - pos4.Y + 12.0);
                                 }
@@ -532,19 +532,19 @@ namespace SolraVio.UI.DragDrop
                             else if (currentPositionElement.X > widthLbi / 2)
                             {
                                 IsDragToNext = true;
-                                _dragAdonerLine.SetOffsets(
+                                _dragAdornerLine.SetOffsets(
                                     pos3.X - pos4.X + widthLbi + 5,
                                     pos3.Y - pos4.Y + 12.0);
                             }
                             else
                             {
-                                _dragAdonerLine.SetOffsets(
+                                _dragAdornerLine.SetOffsets(
                                     pos3.X - pos4.X + 5,
                                     pos3.Y - pos4.Y + 12.0);
                             }
-                            if (_dragAdonerLine.Visibility != System.Windows.Visibility.Visible)
+                            if (_dragAdornerLine.Visibility != System.Windows.Visibility.Visible)
                             {
-                                _dragAdonerLine.Visibility = System.Windows.Visibility.Visible;
+                                _dragAdornerLine.Visibility = System.Windows.Visibility.Visible;
                             }
                         }
                     }
@@ -812,11 +812,11 @@ namespace SolraVio.UI.DragDrop
             memoryStream.Dispose();
             var brushImageEmbededInListBox = new ImageBrush(image);
 
-            _dragAdonerLine = new DragAdorner(_listBox, new Size(image.Width, image.Height), brushImageEmbededInListBox);
-            _dragAdonerLine.Visibility = Visibility.Hidden;
+            _dragAdornerLine = new DragAdorner(_listBox, new Size(image.Width, image.Height), brushImageEmbededInListBox);
+            _dragAdornerLine.Visibility = Visibility.Hidden;
 
             var layerLine = AdornerLayer.GetAdornerLayer(_listBox);
-            layerLine.Add(_dragAdonerLine);
+            layerLine.Add(_dragAdornerLine);
 
             return layerLine;
         }
@@ -998,7 +998,7 @@ namespace SolraVio.UI.DragDrop
                     return false;
                 }
 
-                if (HasCursorLeftDragTreshold == false)
+                if (HasCursorLeftDragThreshold == false)
                 {
                     return false;
                 }
@@ -1118,10 +1118,10 @@ namespace SolraVio.UI.DragDrop
 
         private void FinishDragOperation(AdornerLayer layer)
         {
-            if (layer != null && _dragAdonerLine != null)
+            if (layer != null && _dragAdornerLine != null)
             {
-                layer.Remove(_dragAdonerLine);
-                _dragAdonerLine = null;
+                layer.Remove(_dragAdornerLine);
+                _dragAdornerLine = null;
             }
         }
 
@@ -1171,7 +1171,7 @@ namespace SolraVio.UI.DragDrop
         /// with both distances 4 and a press 1 pixel below the item's top, the zone is 8 × 2 from
         /// (x − 4, y − 1), so moving off the item vertically starts a drag at once.
         /// </summary>
-        private bool HasCursorLeftDragTreshold
+        private bool HasCursorLeftDragThreshold
         {
             get
             {
@@ -1224,8 +1224,8 @@ namespace SolraVio.UI.DragDrop
                 {
                     IsDragToFirst = false;
                     IsDragToNext = false;
-                    if (_dragAdonerLine != null)
-                        _dragAdonerLine.Visibility = System.Windows.Visibility.Hidden;
+                    if (_dragAdornerLine != null)
+                        _dragAdornerLine.Visibility = System.Windows.Visibility.Hidden;
 
                     if (_dragAdorner != null)
                         _dragAdorner.Visibility = System.Windows.Visibility.Hidden;
@@ -1266,11 +1266,11 @@ namespace SolraVio.UI.DragDrop
                         heightLbi = boundsDragItem3.Height;
                         widthLbi = boundsDragItem3.Width;
 
-                        if (_dragAdonerLine != null)
+                        if (_dragAdornerLine != null)
                         {
                             if ((cursorTop < 0) || (cursorDown < 0) || (cursorLeft < 0) || (cursorRight < 0))
                             {
-                                _dragAdonerLine.Visibility = System.Windows.Visibility.Hidden;
+                                _dragAdornerLine.Visibility = System.Windows.Visibility.Hidden;
                             }
                             else
                             {
@@ -1285,12 +1285,12 @@ namespace SolraVio.UI.DragDrop
                                 {
                                     if (cursorLeft <= 2)
                                     {
-                                        _dragAdonerLine.SetOffsets(pos3.X, pos3.Y - pos4.Y + 12);
+                                        _dragAdornerLine.SetOffsets(pos3.X, pos3.Y - pos4.Y + 12);
                                         IsDragToFirst = true;
                                     }
                                     else
                                     {
-                                        _dragAdonerLine.SetOffsets(
+                                        _dragAdornerLine.SetOffsets(
                                             pos3.X - pos4.X + widthLbi + 5,
                                             pos3.Y - pos4.Y + 12.0);
                                     }
@@ -1300,19 +1300,19 @@ namespace SolraVio.UI.DragDrop
                                     // The right half of the hovered item means insert after it;
                                     // the left half means before it.
                                     IsDragToNext = true;
-                                    _dragAdonerLine.SetOffsets(
+                                    _dragAdornerLine.SetOffsets(
                                         pos3.X - pos4.X + widthLbi + 5,
                                         pos3.Y - pos4.Y + 12.0);
                                 }
                                 else
                                 {
-                                    _dragAdonerLine.SetOffsets(
+                                    _dragAdornerLine.SetOffsets(
                                         pos3.X - pos4.X + 5,
                                         pos3.Y - pos4.Y + 12.0);
                                 }
-                                if (_dragAdonerLine.Visibility != Visibility.Visible)
+                                if (_dragAdornerLine.Visibility != Visibility.Visible)
                                 {
-                                    _dragAdonerLine.Visibility = Visibility.Visible;
+                                    _dragAdornerLine.Visibility = Visibility.Visible;
                                 }
                             }
                         }

@@ -28,7 +28,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
 
         private bool _canDrag;
         private DragAdorner _dragAdorner;
-        private DragAdorner _dragAdonerLine;
+        private DragAdorner _dragAdornerLine;
         private double _adornerOpacity;
         private List<int> _selectedIndex;
         private ObservableCollection<TItemType> _selectedItems;
@@ -317,9 +317,9 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                     _dragAdorner.Visibility = Visibility.Collapsed;
                 }
 
-                if (_dragAdonerLine != null)
+                if (_dragAdornerLine != null)
                 {
-                    _dragAdonerLine.Visibility = Visibility.Collapsed;
+                    _dragAdornerLine.Visibility = Visibility.Collapsed;
                 }
             }
         }
@@ -596,11 +596,11 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
 
             // The line takes the width of the first visible target row and the height of the
             // image. It is placed over the source list.
-            _dragAdonerLine = new DragAdorner(_listBoxSource, new Size(draggedItem.ActualWidth, imageSource.Height), (Brush)brush);
-            _dragAdonerLine.Opacity = AdornerOpacity;
+            _dragAdornerLine = new DragAdorner(_listBoxSource, new Size(draggedItem.ActualWidth, imageSource.Height), (Brush)brush);
+            _dragAdornerLine.Opacity = AdornerOpacity;
 
             AdornerLayer layer = AdornerLayer.GetAdornerLayer(_listBoxSource);
-            layer.Add(_dragAdonerLine);
+            layer.Add(_dragAdornerLine);
 
             return layer;
         }
@@ -688,7 +688,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                 _dragAdorner.SetOffsets(left, top);
             }
 
-            if (_dragAdonerLine != null)
+            if (_dragAdornerLine != null)
             {
                 var currentPosition = MouseUtilities.GetMousePosition(ListBoxSource);
 
@@ -698,7 +698,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                 Point itemUnderCursorPosition = itemUnderCurosr.TranslatePoint(new Point(0, 0), ListBoxSource);
                 double top = itemUnderCursorPosition.Y + currentPosition.Y - _mouseDownPosition.Y;
 
-                _dragAdonerLine.SetOffsets(left, top);
+                _dragAdornerLine.SetOffsets(left, top);
             }
         }
 
@@ -900,10 +900,10 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
 
         private void FinishDragOperation(AdornerLayer layer)
         {
-            if (layer != null && _dragAdonerLine != null)
+            if (layer != null && _dragAdornerLine != null)
             {
-                layer.Remove(_dragAdonerLine);
-                _dragAdonerLine = null;
+                layer.Remove(_dragAdornerLine);
+                _dragAdornerLine = null;
             }
         }
 
@@ -997,9 +997,9 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                     // appending.
                     IsDragToFirst = false;
                     IsDragToNext = false;
-                    if (_dragAdonerLine != null)
+                    if (_dragAdornerLine != null)
                     {
-                        _dragAdonerLine.Visibility = Visibility.Hidden;
+                        _dragAdornerLine.Visibility = Visibility.Hidden;
                     }
 
                     Rect bounds = VisualTreeHelper.GetDescendantBounds(_listBoxSource);
@@ -1037,7 +1037,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                         Rect boundsUnderDragCursor = GetListBoxItemBounds(listBoxItemUnderCursor);
                         listBoxItemUnderCursorHeight = boundsUnderDragCursor.Height;
 
-                        if (_dragAdonerLine != null)
+                        if (_dragAdornerLine != null)
                         {
                             var cursorPosition = MouseUtilities.GetMousePosition(_listBoxTarget);
 
@@ -1045,7 +1045,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                             // bounds. Without this it would stay drawn at its last position.
                             if ((cursorPosition.Y >= _listBoxTarget.ActualHeight) || (cursorPosition.X >= _listBoxTarget.ActualWidth) || (cursorPosition.Y <= 0) || (cursorPosition.X <= 0))
                             {
-                                _dragAdonerLine.Visibility = Visibility.Hidden;
+                                _dragAdornerLine.Visibility = Visibility.Hidden;
                             }
                             else
                             {
@@ -1054,33 +1054,33 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                                 // position relative to the source, so the line is drawn on the
                                 // row's own edge.
                                 Point leftTopInSource = _listBoxSource.TranslatePoint(leftTop, listBoxItemUnderCursor);
-                                Point mousInItem = MouseUtilities.GetMousePosition(listBoxItemUnderCursor);
+                                Point mouseInItem = MouseUtilities.GetMousePosition(listBoxItemUnderCursor);
 
-                                _dragAdonerLine.Visibility = Visibility.Visible;
+                                _dragAdornerLine.Visibility = Visibility.Visible;
                                 if ((primIndexUnderDragCursor == -1) || (IndexUnderDragCursor(_listBoxTarget) == -1))
                                 {
                                     if (height <= 69)
                                     {
-                                        _dragAdonerLine.SetOffsets(leftTop.X - leftTopInSource.X,
+                                        _dragAdornerLine.SetOffsets(leftTop.X - leftTopInSource.X,
                                             leftTop.Y - leftTopInSource.Y);
                                         IsDragToFirst = true;
                                     }
                                     else
                                     {
-                                        _dragAdonerLine.SetOffsets(leftTop.X - leftTopInSource.X,
+                                        _dragAdornerLine.SetOffsets(leftTop.X - leftTopInSource.X,
                                             leftTop.Y - leftTopInSource.Y + listBoxItemUnderCursorHeight);
                                     }
                                 }
                                 else
-                                    if (mousInItem.Y > (listBoxItemUnderCursorHeight / 2))
+                                    if (mouseInItem.Y > (listBoxItemUnderCursorHeight / 2))
                                     {
                                         IsDragToNext = true;
-                                        _dragAdonerLine.SetOffsets(leftTop.X - leftTopInSource.X,
+                                        _dragAdornerLine.SetOffsets(leftTop.X - leftTopInSource.X,
                                             leftTop.Y - leftTopInSource.Y + listBoxItemUnderCursorHeight);
                                     }
                                     else
                                     {
-                                        _dragAdonerLine.SetOffsets(leftTop.X - leftTopInSource.X,
+                                        _dragAdornerLine.SetOffsets(leftTop.X - leftTopInSource.X,
                                             leftTop.Y - leftTopInSource.Y);
                                     }
                             }
