@@ -555,11 +555,11 @@ namespace SolraVio.UI.DragDrop
             // The line image is a GDI bitmap, so it is re-encoded as PNG into a stream that
             // BitmapImage can read.
             System.Drawing.Bitmap lineResource = Common.Properties.Resources.line_1;
-            System.Drawing.Bitmap bit = new System.Drawing.Bitmap(lineResource);
+            System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(lineResource);
             MemoryStream ms = new MemoryStream();
-            bit.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
             lineResource.Dispose();
-            bit.Dispose();
+            bitmap.Dispose();
              
             BitmapImage bmi= new BitmapImage();
             bmi.BeginInit();
@@ -917,11 +917,11 @@ namespace SolraVio.UI.DragDrop
                         else lbi = GetListBoxItem(_listBox.Items.Count - 1);
                     }
                     
-                    double heightAdonerLine=0;
+                    double heightLbi=0;
                     if (lbi != null)
                     {
                         Rect bounds = GetListBoxItemBounds(lbi);
-                        heightAdonerLine = bounds.Height;
+                        heightLbi = bounds.Height;
 
                         bool IsMouseOutside = (mousePos.Y >= _listBox.ActualHeight || mousePos.X >= _listBox.ActualWidth || mousePos.Y <= 0 || mousePos.X <= 0);
                         if (_dragAdornerLine != null)
@@ -956,7 +956,7 @@ namespace SolraVio.UI.DragDrop
                                     }
                                     else
                                     {
-                                        _dragAdornerLine.SetOffsets(listBoxPos.X - pointInTarget.X, listBoxPos.Y - pointInTarget.Y + heightAdonerLine);
+                                        _dragAdornerLine.SetOffsets(listBoxPos.X - pointInTarget.X, listBoxPos.Y - pointInTarget.Y + heightLbi);
                                     }
                                 }
                                 else
@@ -964,10 +964,10 @@ namespace SolraVio.UI.DragDrop
                                     // With the cursor in the lower half of the item, the line is
                                     // drawn at its bottom edge and the drop goes after it. With a
                                     // height of 30, a cursor at y 16 counts as lower.
-                                    if (curPos.Y > heightAdonerLine / 2)
+                                    if (curPos.Y > heightLbi / 2)
                                     {
                                         IsDragToNext = true;
-                                        _dragAdornerLine.SetOffsets(listBoxPos.X - pointInTarget.X, listBoxPos.Y - pointInTarget.Y + heightAdonerLine);
+                                        _dragAdornerLine.SetOffsets(listBoxPos.X - pointInTarget.X, listBoxPos.Y - pointInTarget.Y + heightLbi);
                                     }
                                     else
                                         _dragAdornerLine.SetOffsets(listBoxPos.X - pointInTarget.X, listBoxPos.Y - pointInTarget.Y);
@@ -980,7 +980,7 @@ namespace SolraVio.UI.DragDrop
                         double leftOffset = mousePos.X - _mouseDownPosition.X;
                         // The faded copy is centred vertically on the cursor, using the height of
                         // the item under it.
-                        _dragAdorner.SetOffsets(leftOffset, mousePos.Y - heightAdonerLine / 2);
+                        _dragAdorner.SetOffsets(leftOffset, mousePos.Y - heightLbi / 2);
                     }
 
 
@@ -995,7 +995,7 @@ namespace SolraVio.UI.DragDrop
                         {
                             if (IndexUnderDragCursor != -1) _listBox.ScrollIntoView(_listBox.Items[IndexUnderDragCursor + 1]);
                             else _listBox.ScrollIntoView(_listBox.Items[_listBox.Items.Count ]);
-                            if(_dragAdorner != null) _dragAdorner.SetOffsets(mousePos.X - _mouseDownPosition.X, mousePos.Y - heightAdonerLine / 2);
+                            if(_dragAdorner != null) _dragAdorner.SetOffsets(mousePos.X - _mouseDownPosition.X, mousePos.Y - heightLbi / 2);
                             System.Threading.Thread.Sleep(200);
                         }
                     }
@@ -1005,7 +1005,7 @@ namespace SolraVio.UI.DragDrop
                         { 
                             if (IndexUnderDragCursor != -1) _listBox.ScrollIntoView(_listBox.Items[IndexUnderDragCursor + 1]);
                             else _listBox.ScrollIntoView(_listBox.Items[_listBox.Items.Count]);
-                            if (_dragAdorner != null) _dragAdorner.SetOffsets(mousePos.X - _mouseDownPosition.X, mousePos.Y - heightAdonerLine / 2);
+                            if (_dragAdorner != null) _dragAdorner.SetOffsets(mousePos.X - _mouseDownPosition.X, mousePos.Y - heightLbi / 2);
                             System.Threading.Thread.Sleep(100);
                         }
                     }
@@ -1025,7 +1025,7 @@ namespace SolraVio.UI.DragDrop
                         if (IndexUnderDragCursor > 0 && IndexUnderDragCursor <= _listBox.Items.Count)
                         {
                             _listBox.ScrollIntoView(_listBox.Items[IndexUnderDragCursor - 1]);
-                            if (_dragAdorner != null) _dragAdorner.SetOffsets(mousePos.X - _mouseDownPosition.X, mousePos.Y - heightAdonerLine / 2);
+                            if (_dragAdorner != null) _dragAdorner.SetOffsets(mousePos.X - _mouseDownPosition.X, mousePos.Y - heightLbi / 2);
                             System.Threading.Thread.Sleep(100);
                         }
                     }
