@@ -88,33 +88,33 @@ namespace SolraVio.UI.DragDrop
         /// <summary>
         /// Initialize a new instance of the DragDropManager class.
         /// </summary>
-        public DragDropManagerWrapListBox(ListBox listBox, Window _parentWindow)
+        public DragDropManagerWrapListBox(ListBox listBox, Window parentWindow)
             : this()
         {
             ListBox = listBox;
-            ParentWindow = _parentWindow;
+            ParentWindow = parentWindow;
         }
 
         /// <summary>
         /// Initialize a new instance of the DragDropManager class.
         /// </summary>
         /// <param name="listBox">The listbox to manage.</param>
-        public DragDropManagerWrapListBox(ListBox listBox, double opacity, Window _parentWindow)
-            : this(listBox, _parentWindow)
+        public DragDropManagerWrapListBox(ListBox listBox, double opacity, Window parentWindow)
+            : this(listBox, parentWindow)
         {
             _adornerOpacity = opacity;
-            ParentWindow = _parentWindow;
+            ParentWindow = parentWindow;
         }
 
         /// <summary>
         /// Initialize a new instance of the DragDropManager class.
         /// </summary>
         /// <param name="listBox">The listbox to manage.</param>
-        public DragDropManagerWrapListBox(ListBox listBox, bool showAdorner, Window _parentWindow)
-            : this(listBox, _parentWindow)
+        public DragDropManagerWrapListBox(ListBox listBox, bool showAdorner, Window parentWindow)
+            : this(listBox, parentWindow)
         {
             _showAdorner = showAdorner;
-            ParentWindow = _parentWindow;
+            ParentWindow = parentWindow;
         }
 
         /// <summary>
@@ -356,13 +356,13 @@ namespace SolraVio.UI.DragDrop
                     // hence the clamp.
                     for (int i = 0; i < collection.Count; i++)
                     {
-                        int oldIndex2 = listBoxItemsSource.IndexOf(collection[i]);
+                        int itemIndex = listBoxItemsSource.IndexOf(collection[i]);
 
                         if (newIndex >= listBoxItemsSource.Count)
                         {
                             newIndex = listBoxItemsSource.Count - 1;
                         }
-                        listBoxItemsSource.Move(oldIndex2, newIndex);
+                        listBoxItemsSource.Move(itemIndex, newIndex);
 
                         // After an item moves backward, the next one must go one slot further to
                         // follow it. After an item moves forward, the earlier one has already
@@ -370,7 +370,7 @@ namespace SolraVio.UI.DragDrop
                         // at 2: 7 goes to 2, then 8 goes to 3.
                         if (newIndex > 0)
                         {
-                            if (newIndex < oldIndex2)
+                            if (newIndex < itemIndex)
                             {
                                 newIndex++; //необходиммо вставлять всегда вслед за последним элементом!
                             }
@@ -477,10 +477,10 @@ namespace SolraVio.UI.DragDrop
                     double cursorRight = bounds.Width - posDragAdorner.X;
 
                     ListBoxItem lbi;
-                    int index1 = IndexUnderDragCursor;
-                    if (index1 < _listBox.Items.Count && index1 > -1)
+                    int indexUnderCursor = IndexUnderDragCursor;
+                    if (indexUnderCursor < _listBox.Items.Count && indexUnderCursor > -1)
                     {
-                        lbi = GetListBoxItem(index1);
+                        lbi = GetListBoxItem(indexUnderCursor);
                     }
                     else
                     {
@@ -498,9 +498,9 @@ namespace SolraVio.UI.DragDrop
                     double widthLbi = 0;
                     if (lbi != null)
                     {
-                        var boundsDragItem3 = VisualTreeHelper.GetDescendantBounds((UIElement)lbi);
-                        heightLbi = boundsDragItem3.Height;
-                        widthLbi = boundsDragItem3.Width;
+                        var itemBounds = VisualTreeHelper.GetDescendantBounds((UIElement)lbi);
+                        heightLbi = itemBounds.Height;
+                        widthLbi = itemBounds.Width;
 
                         if (_dragAdornerLine != null)
                         {
@@ -511,36 +511,36 @@ namespace SolraVio.UI.DragDrop
                                 return;
                             }
 
-                            Point pos3 = boundsDragItem3.Location;
-                            Point pos4 = _listBox.TranslatePoint(pos3, (UIElement)lbi);
+                            Point leftTop = itemBounds.Location;
+                            Point leftTopInItem = _listBox.TranslatePoint(leftTop, (UIElement)lbi);
                             Point currentPositionElement = MouseUtilities.GetMousePosition((UIElement)lbi);
 
-                            if ((index1 == -1) || (IndexUnderDragCursor == -1))
+                            if ((indexUnderCursor == -1) || (IndexUnderDragCursor == -1))
                             {
                                 if (cursorLeft <= 4)
                                 {
-                                    _dragAdornerLine.SetOffsets(pos3.X, pos3.Y - pos4.Y + 12);
+                                    _dragAdornerLine.SetOffsets(leftTop.X, leftTop.Y - leftTopInItem.Y + 12);
                                     IsDragToFirst = true;
                                 }
                                 else
                                 {
                                     _dragAdornerLine.SetOffsets(
-                                        pos3.X - pos4.X + widthLbi + 5,
-                                        pos3.Y - pos4.Y + 12.0);
+                                        leftTop.X - leftTopInItem.X + widthLbi + 5,
+                                        leftTop.Y - leftTopInItem.Y + 12.0);
                                 }
                             }
                             else if (currentPositionElement.X > widthLbi / 2)
                             {
                                 IsDragToNext = true;
                                 _dragAdornerLine.SetOffsets(
-                                    pos3.X - pos4.X + widthLbi + 5,
-                                    pos3.Y - pos4.Y + 12.0);
+                                    leftTop.X - leftTopInItem.X + widthLbi + 5,
+                                    leftTop.Y - leftTopInItem.Y + 12.0);
                             }
                             else
                             {
                                 _dragAdornerLine.SetOffsets(
-                                    pos3.X - pos4.X + 5,
-                                    pos3.Y - pos4.Y + 12.0);
+                                    leftTop.X - leftTopInItem.X + 5,
+                                    leftTop.Y - leftTopInItem.Y + 12.0);
                             }
                             if (_dragAdornerLine.Visibility != System.Windows.Visibility.Visible)
                             {
@@ -588,13 +588,13 @@ namespace SolraVio.UI.DragDrop
                 return;
             }
 
-            var itemsToDelete = new ObservableCollection<ListBoxItem>();
+            var itemsToDrag = new ObservableCollection<ListBoxItem>();
             for (int i = 0; i < _selectedIndex.Count; i++)
             {
-                itemsToDelete.Add(GetListBoxItem(_selectedIndex[i]));
+                itemsToDrag.Add(GetListBoxItem(_selectedIndex[i]));
             }
 
-            if (itemsToDelete == null || itemsToDelete.Count == 0)
+            if (itemsToDrag == null || itemsToDrag.Count == 0)
             {
                 return;
             }
@@ -602,30 +602,30 @@ namespace SolraVio.UI.DragDrop
             AdornerLayer layer = null;
             // A ghost is built only for a single item; a multi-item drag shows just the marker
             // line.
-            if (itemsToDelete.Count == 1)
+            if (itemsToDrag.Count == 1)
             {
-                layer = ShowDragAdornerResolved ? InitializeAdornerLayer(itemsToDelete) : null;
+                layer = ShowDragAdornerResolved ? InitializeAdornerLayer(itemsToDrag) : null;
             }
 
             AdornerLayer layerLine = ShowDragAdornerResolved ? InitializeAdornerLayer() : null;
 
             // DoDragDrop does not return until the drag ends, so the scroll thread runs for
             // exactly the length of the drag and is aborted right after.
-            InitializeDragOperation(itemsToDelete);
-            th = new Thread(new ThreadStart(ListBoxScroll));
-            th.Start();
+            InitializeDragOperation(itemsToDrag);
+            _scrollWatchThread = new Thread(new ThreadStart(ListBoxScroll));
+            _scrollWatchThread.Start();
 
             _delayDropAction = DelayDropAction.None;
             PerformDragOperation();
-            th.Abort();
+            _scrollWatchThread.Abort();
 
             if (layer != null)
             {
-                FinishDragOperation(itemsToDelete, layer);
+                FinishDragOperation(itemsToDrag, layer);
             }
             else
             {
-                FinishDragOperation(itemsToDelete, null);
+                FinishDragOperation(itemsToDrag, null);
             }
 
             // The items were dragged out of the list and are removed here, except when they make
@@ -848,9 +848,9 @@ namespace SolraVio.UI.DragDrop
             if (System.Windows.DragDrop.DoDragDrop(_listBox, itemDrag, allowedEffects) != DragDropEffects.None)
             {
                 _listBox.SelectedItems.Clear();
-                foreach (TItemType x in itemDrag)
+                foreach (TItemType item in itemDrag)
                 {
-                    _listBox.SelectedItems.Add(x);
+                    _listBox.SelectedItems.Add(item);
                 }
             }
         }
@@ -1238,10 +1238,10 @@ namespace SolraVio.UI.DragDrop
                     double cursorRight = bounds.Width - currentPosition.X;
 
                     ListBoxItem lbi;
-                    int index1 = IndexUnderDragCursor;
-                    if (index1 < _listBox.Items.Count && index1 > -1)
+                    int indexUnderCursor = IndexUnderDragCursor;
+                    if (indexUnderCursor < _listBox.Items.Count && indexUnderCursor > -1)
                     {
-                        lbi = GetListBoxItem(index1);
+                        lbi = GetListBoxItem(indexUnderCursor);
                     }
                     else
                     {
@@ -1262,9 +1262,9 @@ namespace SolraVio.UI.DragDrop
                     double widthLbi = 0;
                     if (lbi != null)
                     {
-                        var boundsDragItem3 = VisualTreeHelper.GetDescendantBounds(lbi);
-                        heightLbi = boundsDragItem3.Height;
-                        widthLbi = boundsDragItem3.Width;
+                        var itemBounds = VisualTreeHelper.GetDescendantBounds(lbi);
+                        heightLbi = itemBounds.Height;
+                        widthLbi = itemBounds.Width;
 
                         if (_dragAdornerLine != null)
                         {
@@ -1274,25 +1274,25 @@ namespace SolraVio.UI.DragDrop
                             }
                             else
                             {
-                                Point pos3 = boundsDragItem3.Location;
-                                Point pos4 = _listBox.TranslatePoint(pos3, lbi);
+                                Point leftTop = itemBounds.Location;
+                                Point leftTopInItem = _listBox.TranslatePoint(leftTop, lbi);
                                 Point currentPositionElement = MouseUtilities.GetMousePosition(lbi);
 
                                 // With the cursor over no item, the marker goes before the first
                                 // item within 2 pixels of the left edge and the drop then goes to
                                 // the start. Otherwise it goes after the reference item.
-                                if ((index1 == -1) || (IndexUnderDragCursor == -1))
+                                if ((indexUnderCursor == -1) || (IndexUnderDragCursor == -1))
                                 {
                                     if (cursorLeft <= 2)
                                     {
-                                        _dragAdornerLine.SetOffsets(pos3.X, pos3.Y - pos4.Y + 12);
+                                        _dragAdornerLine.SetOffsets(leftTop.X, leftTop.Y - leftTopInItem.Y + 12);
                                         IsDragToFirst = true;
                                     }
                                     else
                                     {
                                         _dragAdornerLine.SetOffsets(
-                                            pos3.X - pos4.X + widthLbi + 5,
-                                            pos3.Y - pos4.Y + 12.0);
+                                            leftTop.X - leftTopInItem.X + widthLbi + 5,
+                                            leftTop.Y - leftTopInItem.Y + 12.0);
                                     }
                                 }
                                 else if (currentPositionElement.X > widthLbi / 2)
@@ -1301,14 +1301,14 @@ namespace SolraVio.UI.DragDrop
                                     // the left half means before it.
                                     IsDragToNext = true;
                                     _dragAdornerLine.SetOffsets(
-                                        pos3.X - pos4.X + widthLbi + 5,
-                                        pos3.Y - pos4.Y + 12.0);
+                                        leftTop.X - leftTopInItem.X + widthLbi + 5,
+                                        leftTop.Y - leftTopInItem.Y + 12.0);
                                 }
                                 else
                                 {
                                     _dragAdornerLine.SetOffsets(
-                                        pos3.X - pos4.X + 5,
-                                        pos3.Y - pos4.Y + 12.0);
+                                        leftTop.X - leftTopInItem.X + 5,
+                                        leftTop.Y - leftTopInItem.Y + 12.0);
                                 }
                                 if (_dragAdornerLine.Visibility != Visibility.Visible)
                                 {
@@ -1512,7 +1512,7 @@ namespace SolraVio.UI.DragDrop
         public bool IsDragToNext;
         public bool IsDragToFirst;
 
-        private System.Threading.Thread th;
+        private System.Threading.Thread _scrollWatchThread;
         Window ParentWindow;
 
         ////external drag drop
