@@ -37,7 +37,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
         private ListBox _listBoxTarget;
         private Point _mouseDownPosition;
         private bool _showAdorner;
-        private Thread th;
+        private Thread _scrollWatchThread;
         public DragDropTwoListsEventHandler DragDropeTwoListsEvent;
         private bool _delayClickAction;
         private bool IsDragToNext;
@@ -52,21 +52,21 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
             _showAdorner = true;
         }
 
-        public DragDropTwoListsManager(ListBox listBox, ListBox ListBoxTarget)
+        public DragDropTwoListsManager(ListBox listBox, ListBox listBoxTarget)
             : this()
         {
             ListBoxSource = listBox;
-            this.ListBoxTarget = ListBoxTarget;
+            ListBoxTarget = listBoxTarget;
         }
 
-        public DragDropTwoListsManager(ListBox listBox, ListBox ListBoxTarget, double opacity)
-            : this(listBox, ListBoxTarget)
+        public DragDropTwoListsManager(ListBox listBox, ListBox listBoxTarget, double opacity)
+            : this(listBox, listBoxTarget)
         {
             _adornerOpacity = opacity;
         }
 
-        public DragDropTwoListsManager(ListBox listBox, ListBox ListBoxTarget, bool showAdorner)
-            : this(listBox, ListBoxTarget)
+        public DragDropTwoListsManager(ListBox listBox, ListBox listBoxTarget, bool showAdorner)
+            : this(listBox, listBoxTarget)
         {
             _showAdorner = showAdorner;
         }
@@ -366,40 +366,40 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                 return;
             }
 
-            AdornerLayer lineAdornerLayer = null;
+            AdornerLayer adornerLayer = null;
 
             // We want to show the adorner for single selecion here
             if (itemToDrag.Count == 1)
             {
                 // Assigning the layer here keeps the faded copy in step: it is removed later only
                 // when a layer was returned.
-                lineAdornerLayer = ShowDragAdornerResolved
+                adornerLayer = ShowDragAdornerResolved
                     ? InitializeAdornerLayer(itemToDrag)
                     : null;
             }
 
-            AdornerLayer updowDragAdornerLayer = ShowDragAdornerResolved ? InitializeAdornerLayer() : null;
+            AdornerLayer adornerLayerLine = ShowDragAdornerResolved ? InitializeAdornerLayer() : null;
 
             InitializeDragOperation(itemToDrag);
 
             // The scroll thread starts before DoDragDrop because DoDragDrop blocks this handler
             // until the drop or cancel. The thread is stopped once that call ends, even by an
             // exception, since its loop never ends on its own.
-            th = new Thread(ListBoxScroll);
+            _scrollWatchThread = new Thread(ListBoxScroll);
             UpdateDragAdornerLocation();
-            th.Start();
+            _scrollWatchThread.Start();
             try
             {
                 PerformDragOperation();
             }
             finally
             {
-                th.Abort();
+                _scrollWatchThread.Abort();
             }
 
-            if (lineAdornerLayer != null)
+            if (adornerLayer != null)
             {
-                FinishDragOperation(itemToDrag, lineAdornerLayer);
+                FinishDragOperation(itemToDrag, adornerLayer);
             }
             else
             {
@@ -407,7 +407,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
             }
 
             // This will terminate the drag operation. No more data processing.
-            FinishDragOperation(updowDragAdornerLayer);
+            FinishDragOperation(adornerLayerLine);
         }
 
         private void ListBoxPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
@@ -584,10 +584,10 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                 }
             }
 
-            ListBoxItem draggedItem = GetListBoxItem(visibleIndex, _listBoxTarget);
+            ListBoxItem visibleItem = GetListBoxItem(visibleIndex, _listBoxTarget);
 
             // Without a target row container there is no width for the line, so no layer either
-            if (draggedItem == null)
+            if (visibleItem == null)
             {
                 return null;
             }
@@ -596,7 +596,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
 
             // The line takes the width of the first visible target row and the height of the
             // image. It is placed over the source list.
-            _dragAdornerLine = new DragAdorner(_listBoxSource, new Size(draggedItem.ActualWidth, imageSource.Height), (Brush)brush);
+            _dragAdornerLine = new DragAdorner(_listBoxSource, new Size(visibleItem.ActualWidth, imageSource.Height), (Brush)brush);
             _dragAdornerLine.Opacity = AdornerOpacity;
 
             AdornerLayer layer = AdornerLayer.GetAdornerLayer(_listBoxSource);
@@ -630,8 +630,8 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
             // pixels. Example: offset 10 and viewport 7 treat indices 10 through 17 as visible.
             // The upper bound is inclusive.
             int firstVisibleIndex = (int)itemsHost.VerticalOffset;
-            int lastVisibileIndex = (int)itemsHost.ViewportHeight;
-            if (index >= firstVisibleIndex && index <= firstVisibleIndex + lastVisibileIndex)
+            int visibleItemCount = (int)itemsHost.ViewportHeight;
+            if (index >= firstVisibleIndex && index <= firstVisibleIndex + visibleItemCount)
                 return true;
             return false;
         }
@@ -679,11 +679,11 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
 
                 double left = currentPosition.X - _mouseDownPosition.X;
 
-                ListBoxItem itemUnderCurosr = GetListBoxItem(_selectedIndex[0], _listBoxSource);
-                Point itemUnderCursorPosition = itemUnderCurosr.TranslatePoint(new Point(0, 0), ListBoxSource);
+                ListBoxItem itemToDrag = GetListBoxItem(_selectedIndex[0], _listBoxSource);
+                Point initPosition = itemToDrag.TranslatePoint(new Point(0, 0), ListBoxSource);
                 // The top of the dragged row plus the vertical mouse movement since the press
                 // keeps the copy under the cursor at the same relative spot.
-                double top = itemUnderCursorPosition.Y + currentPosition.Y - _mouseDownPosition.Y;
+                double top = initPosition.Y + currentPosition.Y - _mouseDownPosition.Y;
 
                 _dragAdorner.SetOffsets(left, top);
             }
@@ -694,9 +694,9 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
 
                 double left = currentPosition.X - _mouseDownPosition.X;
 
-                ListBoxItem itemUnderCurosr = GetListBoxItem(_selectedIndex[0], _listBoxSource);
-                Point itemUnderCursorPosition = itemUnderCurosr.TranslatePoint(new Point(0, 0), ListBoxSource);
-                double top = itemUnderCursorPosition.Y + currentPosition.Y - _mouseDownPosition.Y;
+                ListBoxItem itemToDrag = GetListBoxItem(_selectedIndex[0], _listBoxSource);
+                Point initPosition = itemToDrag.TranslatePoint(new Point(0, 0), ListBoxSource);
+                double top = initPosition.Y + currentPosition.Y - _mouseDownPosition.Y;
 
                 _dragAdornerLine.SetOffsets(left, top);
             }
@@ -842,9 +842,9 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                 {
                     if (resultObject is TextBox)
                     {
-                        TextBox user = (TextBox)resultObject;
+                        TextBox textBox = (TextBox)resultObject;
 
-                        if (user.IsEnabled)
+                        if (textBox.IsEnabled)
                         {
                             // A press in an enabled TextBox selects the row it sits in before the
                             // drag is blocked.
@@ -959,14 +959,14 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                 // starts a drag with less movement. Example: a vertical system distance of 4 and a
                 // press 1 unit below the row's top give a rect 2 high. A press in the middle of a
                 // 20-unit row gives a rect 8 high.
-                double absHeight1 = Math.Abs(ptInItem.Y);
-                double absHeight2 = Math.Abs(bounds.Height - ptInItem.Y);
-                double min = Math.Min(absHeight1, absHeight2);
+                double distanceToTop = Math.Abs(ptInItem.Y);
+                double distanceToBottom = Math.Abs(bounds.Height - ptInItem.Y);
+                double minDistance = Math.Min(distanceToTop, distanceToBottom);
 
-                double absWidth = SystemParameters.MinimumHorizontalDragDistance * 2;
-                double absHeight = (Math.Min(SystemParameters.MinimumVerticalDragDistance, min) * 2);
+                double width = SystemParameters.MinimumHorizontalDragDistance * 2;
+                double height = (Math.Min(SystemParameters.MinimumVerticalDragDistance, minDistance) * 2);
 
-                var size = new Size(absWidth, absHeight);
+                var size = new Size(width, height);
                 var dragRect = new Rect(_mouseDownPosition, size);
                 // The rect is centred on the press point. A drag starts once the cursor leaves it.
                 dragRect.Offset(size.Width / -2, size.Height / -2);
@@ -1004,23 +1004,23 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
 
                     Rect bounds = VisualTreeHelper.GetDescendantBounds(_listBoxSource);
                     Point ptInListControl = MouseUtilities.GetMousePosition(_listBoxSource);
-                    double height = ptInListControl.Y;
-                    double height2 = bounds.Height - ptInListControl.Y;
+                    double top = ptInListControl.Y;
+                    double bottom = bounds.Height - ptInListControl.Y;
 
                     ListBoxItem listBoxItemUnderCursor = null;
                     // This is one less than the row under the cursor, so the line is placed
                     // relative to the row above it. When the cursor is over row 0 or over no row,
                     // this is -1 or -2, and the first or last row is used instead.
-                    int primIndexUnderDragCursor = IndexUnderDragCursor(_listBoxTarget) - 1;
-                    if (primIndexUnderDragCursor < _listBoxTarget.Items.Count && primIndexUnderDragCursor > -1)
+                    int indexAboveDragCursor = IndexUnderDragCursor(_listBoxTarget) - 1;
+                    if (indexAboveDragCursor < _listBoxTarget.Items.Count && indexAboveDragCursor > -1)
                     {
-                        listBoxItemUnderCursor = GetListBoxItem(primIndexUnderDragCursor, _listBoxTarget);
+                        listBoxItemUnderCursor = GetListBoxItem(indexAboveDragCursor, _listBoxTarget);
                     }
                     else
                     {
                         // A cursor within 69 units of the top of the source list counts as "before
                         // the first item". Otherwise a missing row means past the end.
-                        if (height <= 69)
+                        if (top <= 69)
                         {
                             listBoxItemUnderCursor = GetListBoxItem(0, _listBoxTarget);
                         }
@@ -1057,9 +1057,9 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                                 Point mouseInItem = MouseUtilities.GetMousePosition(listBoxItemUnderCursor);
 
                                 _dragAdornerLine.Visibility = Visibility.Visible;
-                                if ((primIndexUnderDragCursor == -1) || (IndexUnderDragCursor(_listBoxTarget) == -1))
+                                if ((indexAboveDragCursor == -1) || (IndexUnderDragCursor(_listBoxTarget) == -1))
                                 {
-                                    if (height <= 69)
+                                    if (top <= 69)
                                     {
                                         _dragAdornerLine.SetOffsets(leftTop.X - leftTopInSource.X,
                                             leftTop.Y - leftTopInSource.Y);
@@ -1095,7 +1095,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
 
                     // Scrolling is skipped when no row is under the cursor or the cursor is on the
                     // first row.
-                    if ((IndexUnderDragCursor(_listBoxTarget) + 1 < 0) || (primIndexUnderDragCursor < 0))
+                    if ((IndexUnderDragCursor(_listBoxTarget) + 1 < 0) || (indexAboveDragCursor < 0))
                     {
                         return;
                     }
@@ -1103,7 +1103,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                     // Near the bottom edge, 25 to 50 units from it, the list scrolls one row down
                     // with a 200 ms pause. Closer than 25 units it scrolls with a 100 ms pause.
                     // The top edge is handled the same way, scrolling one row up.
-                    if (height2 < 50 && height2 > 25)
+                    if (bottom < 50 && bottom > 25)
                     {
                         if ((IndexUnderDragCursor(_listBoxTarget) < _listBoxTarget.Items.Count - 1) &&
                             IndexUnderDragCursor(_listBoxTarget) > -1)
@@ -1118,7 +1118,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                         }
                     }
                     else
-                        if (height2 < 25 && height2 > 0)
+                        if (bottom < 25 && bottom > 0)
                         {
                             if ((IndexUnderDragCursor(_listBoxTarget) < _listBoxTarget.Items.Count - 1) && IndexUnderDragCursor(_listBoxTarget) > -1)
                             {
@@ -1132,7 +1132,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                             }
                         }
                         else
-                            if (height < 50 && height > 25)
+                            if (top < 50 && top > 25)
                             {
                                 if (IndexUnderDragCursor(_listBoxTarget) > 0 && IndexUnderDragCursor(_listBoxTarget) <= _listBoxTarget.Items.Count)
                                 {
@@ -1142,7 +1142,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
                                 }
                             }
                             else
-                            if ((height < 25 && height > 0) && (IndexUnderDragCursor(_listBoxTarget) > 0) && (IndexUnderDragCursor(_listBoxTarget) <= _listBoxTarget.Items.Count))
+                            if ((top < 25 && top > 0) && (IndexUnderDragCursor(_listBoxTarget) > 0) && (IndexUnderDragCursor(_listBoxTarget) <= _listBoxTarget.Items.Count))
                             {
                                 _listBoxTarget.ScrollIntoView(_listBoxTarget.Items[IndexUnderDragCursor(_listBoxTarget) - 1]);
                                 Thread.Sleep(100);
