@@ -139,7 +139,7 @@ namespace SolraVio.UI.DragDrop
 
                 if ((value < 0.0) && (value > 1.0))
                 {
-                    throw new ArgumentOutOfRangeException("AdornerOpacity", (object)value,
+                    throw new ArgumentOutOfRangeException("AdornerOpacity", value,
                                                           "Value must be between 0 and 1");
                 }
 
@@ -498,7 +498,7 @@ namespace SolraVio.UI.DragDrop
                     double widthLbi = 0;
                     if (lbi != null)
                     {
-                        var itemBounds = VisualTreeHelper.GetDescendantBounds((UIElement)lbi);
+                        var itemBounds = VisualTreeHelper.GetDescendantBounds(lbi);
                         heightLbi = itemBounds.Height;
                         widthLbi = itemBounds.Width;
 
@@ -512,8 +512,8 @@ namespace SolraVio.UI.DragDrop
                             }
 
                             Point leftTop = itemBounds.Location;
-                            Point leftTopInItem = _listBox.TranslatePoint(leftTop, (UIElement)lbi);
-                            Point currentPositionElement = MouseUtilities.GetMousePosition((UIElement)lbi);
+                            Point leftTopInItem = _listBox.TranslatePoint(leftTop, lbi);
+                            Point currentPositionElement = MouseUtilities.GetMousePosition(lbi);
 
                             if ((indexUnderCursor == -1) || (IndexUnderDragCursor == -1))
                             {

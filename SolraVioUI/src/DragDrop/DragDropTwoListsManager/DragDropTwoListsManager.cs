@@ -537,7 +537,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
         {
             //Prepare for dradging
             var brushItemToDrag = new VisualBrush(itemToDrag[0]);
-            _dragAdorner = new DragAdorner(_listBoxSource, itemToDrag[0].RenderSize, (Brush)brushItemToDrag);
+            _dragAdorner = new DragAdorner(_listBoxSource, itemToDrag[0].RenderSize, brushItemToDrag);
             _dragAdorner.Opacity = AdornerOpacity;
 
             AdornerLayer layer = AdornerLayer.GetAdornerLayer(_listBoxSource);
@@ -596,7 +596,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
 
             // The line takes the width of the first visible target row and the height of the
             // image. It is placed over the source list.
-            _dragAdornerLine = new DragAdorner(_listBoxSource, new Size(visibleItem.ActualWidth, imageSource.Height), (Brush)brush);
+            _dragAdornerLine = new DragAdorner(_listBoxSource, new Size(visibleItem.ActualWidth, imageSource.Height), brush);
             _dragAdornerLine.Opacity = AdornerOpacity;
 
             AdornerLayer layer = AdornerLayer.GetAdornerLayer(_listBoxSource);
