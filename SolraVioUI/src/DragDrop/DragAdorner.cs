@@ -19,8 +19,7 @@ namespace SolraVio.UI.DragDrop {
         {
             // Turning hit testing off keeps the preview from catching the mouse and drop events
             // under the cursor.
-            var rect = new Rectangle {Fill = brush, Width = size.Width, Height = size.Height, IsHitTestVisible = false};
-            _child = rect;
+            _child = new Rectangle {Fill = brush, Width = size.Width, Height = size.Height, IsHitTestVisible = false};
         }
 
         /// <summary>

@@ -456,8 +456,7 @@ namespace SolraVio.UI.DragDrop
         /// </summary>
         private void ListBoxExternalDragLine()
         {
-            bool signal = true;
-            while (signal == true)
+            while (true)
             {
                 _listBox.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(delegate
                 {
@@ -1217,8 +1216,7 @@ namespace SolraVio.UI.DragDrop
                 return;
             }
 
-            bool signal = true;
-            while (signal == true)
+            while (true)
             {
                 _listBox.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(delegate
                 {

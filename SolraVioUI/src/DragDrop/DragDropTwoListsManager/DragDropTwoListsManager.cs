@@ -657,8 +657,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
             var allowedEffects = DragDropEffects.Copy | DragDropEffects.Move;
             // This blocks until the drop ends. A non-None result moves the selection to the first
             // dragged track.
-            var de = System.Windows.DragDrop.DoDragDrop(_listBoxTarget, dragCollection, allowedEffects);
-            if (de != DragDropEffects.None)
+            if (System.Windows.DragDrop.DoDragDrop(_listBoxTarget, dragCollection, allowedEffects) != DragDropEffects.None)
             {
                 _listBoxSource.SelectedItem = null;
                 _listBoxTarget.SelectedItem = dragCollection[0];
@@ -983,8 +982,7 @@ namespace SolraVio.UI.DragDrop.DragDropTwoListsManager
             {
                 return;
             }
-            bool flag = true;
-            while (flag)
+            while (true)
             {
                 // The loop runs off the UI thread, so every touch of a control stays inside this
                 // Invoke at Render priority. The Thread.Sleep calls below run inside the lambda,
