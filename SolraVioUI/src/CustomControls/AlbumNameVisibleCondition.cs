@@ -11,9 +11,9 @@ namespace SolraVio.UI.CustomControls
         protected override bool CheckIsSatisfied(object[] values)
         {
             // A null or non-string first value counts as not satisfied.
-            var musicAlbumItem = values[0] as String;
+            var albumName = values[0] as String;
 
-            if (!String.IsNullOrEmpty(musicAlbumItem))
+            if (!String.IsNullOrEmpty(albumName))
             {
                 return true;
             }

@@ -99,7 +99,7 @@ namespace SolraVio.UI.CustomControls
         {
             // Adds to Value, not ActualValue, so each change is read as the offset from where the
             // drag started.
-            double newVal = Value + Val(e.HorizontalChange);
+            double newVal = Value + PixelsToPercent(e.HorizontalChange);
             UpdateValue(newVal);
         }
 
@@ -107,9 +107,9 @@ namespace SolraVio.UI.CustomControls
         /// Converts pixels to percent of the track width: 50px on a 200px track gives 50/2=25. This
         /// gives the right units only when the range spans 100.
         /// </summary>
-        private double Val(double e)
+        private double PixelsToPercent(double pixels)
         {
-            double real = e / (_track.ActualWidth / 100);
+            double real = pixels / (_track.ActualWidth / 100);
             return real;
         }
 

@@ -58,7 +58,7 @@ namespace SolraVio.UI.CustomControls
 
                 // Current visibility bindings are saved because the local values set below replace
                 // them; they are restored on accept or cancel.
-                _oldIsPalyedBinding = BindingOperations.GetMultiBinding(IsPlayed, Image.VisibilityProperty);
+                _oldIsPlayedBinding = BindingOperations.GetMultiBinding(IsPlayed, Image.VisibilityProperty);
 
                 _oldPencilBinding = BindingOperations.GetBinding(pencil, Button.VisibilityProperty);
                 _oldBtnDeleteBinding = BindingOperations.GetBinding(btnDelete, Button.VisibilityProperty);
@@ -93,17 +93,17 @@ namespace SolraVio.UI.CustomControls
 
         private void acceptInputClick()
         {
-            string Tempstring = lblTitle.Text;
+            string newTitle = lblTitle.Text;
 
             // An empty title is not accepted; the previous title is kept.
-            if (Tempstring == "")
+            if (newTitle == "")
             {
-                Tempstring = oldTitle;
+                newTitle = oldTitle;
             }
 
-            if (Tempstring != lblTitle.Text)
+            if (newTitle != lblTitle.Text)
             {
-                lblTitle.Text = Tempstring;
+                lblTitle.Text = newTitle;
             }
 
             Border.Background = Brushes.Transparent;
@@ -118,7 +118,7 @@ namespace SolraVio.UI.CustomControls
             pencil.SetBinding(Button.VisibilityProperty, _oldPencilBinding);
             btnDelete.SetBinding(Button.VisibilityProperty, _oldBtnDeleteBinding);
             TracksNumber.SetBinding(Label.VisibilityProperty, _oldTracksNumberBinding);
-            IsPlayed.SetBinding(Image.VisibilityProperty, _oldIsPalyedBinding);
+            IsPlayed.SetBinding(Image.VisibilityProperty, _oldIsPlayedBinding);
 
             lblTitle.Margin = _oldThickness;
             lblTitle.OpacityMask = _oldOpacityMask;
@@ -145,7 +145,7 @@ namespace SolraVio.UI.CustomControls
             pencil.SetBinding(Button.VisibilityProperty, _oldPencilBinding);
             btnDelete.SetBinding(Button.VisibilityProperty, _oldBtnDeleteBinding);
             TracksNumber.SetBinding(Label.VisibilityProperty, _oldTracksNumberBinding);
-            IsPlayed.SetBinding(Image.VisibilityProperty, _oldIsPalyedBinding);
+            IsPlayed.SetBinding(Image.VisibilityProperty, _oldIsPlayedBinding);
 
             lblTitle.Margin = _oldThickness;
             lblTitle.OpacityMask = _oldOpacityMask;
@@ -260,7 +260,7 @@ namespace SolraVio.UI.CustomControls
 	    private BindingBase _oldPencilBinding;
 	    private BindingBase _oldBtnDeleteBinding;
 	    private BindingBase _oldTracksNumberBinding;
-	    private MultiBinding _oldIsPalyedBinding;
+	    private MultiBinding _oldIsPlayedBinding;
         private Thickness _oldThickness;
     	private Brush _oldOpacityMask;
 

@@ -29,25 +29,25 @@ namespace SolraVio.UI.CustomControls
 
         private void webViewer_BeginLoading(object sender, BeginLoadingEventArgs e)
         {
-            WebControl w = sender as WebControl;
+            WebControl webControl = sender as WebControl;
             // Keeps the earlier window title while the plain site title is showing, so it is never
             // displayed just before the window closes.
-            if (w.Title != "Facebook")
+            if (webControl.Title != "Facebook")
             {
-                this.Title = w.Title;
+                this.Title = webControl.Title;
             }
         }
 
         void webViewer_LoadCompleted(object sender, EventArgs e)
         {
-            WebControl w = sender as WebControl;
-            if (w.Title == "Facebook")
+            WebControl webControl = sender as WebControl;
+            if (webControl.Title == "Facebook")
             {
                 this.Close();
             }
             else
             {
-                this.Title = w.Title;
+                this.Title = webControl.Title;
             }
         }
 
@@ -55,9 +55,9 @@ namespace SolraVio.UI.CustomControls
         /// Returns the same window so that creating, loading and Show can be chained in one
         /// statement.
         /// </summary>
-        internal PopupFacebookLogin UrlToOpen(string urltoOpen)
+        internal PopupFacebookLogin UrlToOpen(string urlToOpen)
         {
-            webViewer.LoadURL(urltoOpen);
+            webViewer.LoadURL(urlToOpen);
             return this;
         }
     }
