@@ -65,7 +65,7 @@ namespace SolraVio.UI.Conditions
 
             var token = GetNextToken(condition, nextOffset, out nextOffset);
 
-            var isIndentifier = false;
+            var isIdentifierExpected = false;
 
             while (token != null)
             {
@@ -77,7 +77,7 @@ namespace SolraVio.UI.Conditions
                 {
                     // After "{", the next token must be an identifier, so a reserved token here is
                     // an error.
-                    if (isIndentifier)
+                    if (isIdentifierExpected)
                     {
                         throw new ArgumentException(string.Format("Invalid expression syntax. Identifier expected at {0}", index));
                     }
@@ -115,7 +115,7 @@ namespace SolraVio.UI.Conditions
                             break;
                         case "{":
                             stack.Insert(0, "{");
-                            isIndentifier = true;
+                            isIdentifierExpected = true;
                             break;
                         // "}" must close a "{" on top of the stack. A leading "}" finds an empty
                         // list, and indexing it throws ArgumentOutOfRangeException.
@@ -133,7 +133,7 @@ namespace SolraVio.UI.Conditions
                 }
                 else
                 {
-                    if (!isIndentifier)
+                    if (!isIdentifierExpected)
                     {
                         throw new ArgumentException(string.Format("Invalid expression syntax at {0}", index));
                     }
@@ -144,7 +144,7 @@ namespace SolraVio.UI.Conditions
                         throw new ArgumentException(string.Format("Invalid number format at {0}", index));
                     }
                     _expression.Add(id);
-                    isIndentifier = false;
+                    isIdentifierExpected = false;
                 }
 
                 index = nextOffset;
@@ -162,7 +162,7 @@ namespace SolraVio.UI.Conditions
             var resultKind = TokenKind.Unknown;
 
             newOffset = 0;
-            string[] tempTokens = null;
+            string[] candidateTokens = null;
             var subTokenOffset = 0;
 
             var firstLetter = true;
@@ -198,31 +198,31 @@ namespace SolraVio.UI.Conditions
                         {
                             // Candidates narrow one character at a time. For ">=", '>' keeps ">"
                             // and ">=", then '=' leaves only ">=", which is complete at length 2.
-                            tempTokens = reservedTokens.Where(item => subTokenOffset < item.Length && item[subTokenOffset] == symbol).ToArray();
+                            candidateTokens = reservedTokens.Where(item => subTokenOffset < item.Length && item[subTokenOffset] == symbol).ToArray();
                             subTokenOffset++;
                         }
                         else
                         {
                             // A character that continues no candidate ends the token before it, so
                             // ">{" is ">" and then "{".
-                            var nextTokens = tempTokens.Where(item => subTokenOffset < item.Length && item[subTokenOffset] == symbol).ToArray();
+                            var nextTokens = candidateTokens.Where(item => subTokenOffset < item.Length && item[subTokenOffset] == symbol).ToArray();
                             if (nextTokens.Length == 0)
                             {
                                 break;
                             }
-                            tempTokens = nextTokens;
+                            candidateTokens = nextTokens;
                             subTokenOffset++;
                         }
-                        if (tempTokens.Length == 1)
+                        if (candidateTokens.Length == 1)
                         {
-                            if (tempTokens[0].Length == subTokenOffset)
+                            if (candidateTokens[0].Length == subTokenOffset)
                             {
                                 resultToken += symbol;
                                 offset++;
                                 break;
                             }
                         }
-                        else if (tempTokens.Length == 0)
+                        else if (candidateTokens.Length == 0)
                         {
                             resultToken += symbol;
                             offset++;
@@ -258,8 +258,8 @@ namespace SolraVio.UI.Conditions
                 {
                     // The token stopped before completing, as ">" followed by a space does. The
                     // token counts as Reserved only if exactly one candidate has its full length.
-                    tempTokens = tempTokens.Where(item => item.Length == subTokenOffset).ToArray();
-                    if (tempTokens.Length == 1)
+                    candidateTokens = candidateTokens.Where(item => item.Length == subTokenOffset).ToArray();
+                    if (candidateTokens.Length == 1)
                     {
                         resultKind = TokenKind.Reserved;
                     }
