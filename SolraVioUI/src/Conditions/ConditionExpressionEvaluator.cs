@@ -48,9 +48,7 @@ namespace SolraVio.UI.Conditions
 
         public bool IsSatisfied(object[] values)
         {
-            var result = false;
-
-            return result;
+            return false;
         }
 
         /// <summary>

@@ -109,8 +109,7 @@ namespace SolraVio.UI.CustomControls
         /// </summary>
         private double PixelsToPercent(double pixels)
         {
-            double real = pixels / (_track.ActualWidth / 100);
-            return real;
+            return pixels / (_track.ActualWidth / 100);
         }
 
         void UpdateValue(double value)

@@ -126,8 +126,7 @@ namespace SolraVio.UI.CustomControls
 
             // The text is pushed to the source only here, on accept, so cancel leaves the bound
             // title untouched.
-            var btne = lblTitle.GetBindingExpression(TextBox.TextProperty);
-            btne.UpdateSource();
+            lblTitle.GetBindingExpression(TextBox.TextProperty).UpdateSource();
 
         }
 

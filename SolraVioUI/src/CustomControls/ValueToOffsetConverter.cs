@@ -18,8 +18,7 @@ namespace SolraVio.UI.CustomControls
 
             if (value is double)
             {
-                var o = (double) value;
-                return o/100;
+                return (double)value / 100;
             }
             return 0;
         }
