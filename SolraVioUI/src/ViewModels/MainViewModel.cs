@@ -2061,7 +2061,7 @@ namespace SolraVio.UI.ViewModels
             Mediator<ViewModelMessage>.Instance.Register(SelectionLost, ViewModelMessage.SelectionInPlaylist);
             Mediator<ViewModelMessage>.Instance.Register(StoreWindowBounds, ViewModelMessage.ApplicationClosing);
             PlayerViewModel.PlayerControlViewModel.PropertyChanged += OnPlayerPropertyChanged;
-            PlayerViewModel.AutoPlaylistFinsihed += OnAutoPlaylistFinished;
+            PlayerViewModel.AutoPlaylistFinished += OnAutoPlaylistFinished;
 
             // This runs before the first search, so automatic activation starts off.
             ActiveCollection = CollectionKind.None;

@@ -331,7 +331,7 @@ namespace SolraVio.UI.ViewModels
 
                 _usingAutoPlaylistAsSource = value;
                 // Looping is disabled for the auto playlist, so that its end reaches
-                // OnPlaylistFinished and is passed on through AutoPlaylistFinsihed.
+                // OnPlaylistFinished and is passed on through AutoPlaylistFinished.
                 if (_usingAutoPlaylistAsSource) {
                     _player.Playlist = AutoPlaylist;
                     PlayerControlViewModel.IsAllowLoopPlaylist = false;
@@ -507,7 +507,7 @@ namespace SolraVio.UI.ViewModels
 
         #region Events
 
-        public event PlaylistPlayer.PlaylistFinishedHandler AutoPlaylistFinsihed;
+        public event PlaylistPlayer.PlaylistFinishedHandler AutoPlaylistFinished;
 
         #endregion
 
@@ -1032,8 +1032,8 @@ namespace SolraVio.UI.ViewModels
         {
             // The end of the auto playlist is passed on to subscribers when there are any. Every
             // other finish resets the player.
-            if (_player.Playlist == AutoPlaylist && AutoPlaylist != null && AutoPlaylistFinsihed != null) {
-                AutoPlaylistFinsihed(this, isDirectionForward);
+            if (_player.Playlist == AutoPlaylist && AutoPlaylist != null && AutoPlaylistFinished != null) {
+                AutoPlaylistFinished(this, isDirectionForward);
             }
             else {
                 _player.Reset();
