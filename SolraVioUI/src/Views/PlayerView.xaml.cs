@@ -174,7 +174,7 @@ namespace SolraVio.UI.Views
 															};
 				brPlayer.SetBinding(VisibilityProperty, visibilityBinding);
 
-				hideVideBtn.IsChecked = false;
+				hideVideoBtn.IsChecked = false;
 
 				StatisticLog.LogValues("Action.Hide&ShowVideoButton", "Show");
 			}
@@ -184,7 +184,7 @@ namespace SolraVio.UI.Views
 				// ShowVideoPlayer(true) binds again.
 				brPlayer.Visibility = Visibility.Collapsed;
 
-				hideVideBtn.IsChecked = true;
+				hideVideoBtn.IsChecked = true;
 
 				StatisticLog.LogValues("Action.Hide&ShowVideoButton", "Hide");
 			}
@@ -205,7 +205,7 @@ namespace SolraVio.UI.Views
 																};
 				CoverViewer.SetBinding(VisibilityProperty, visibilityBinding);
 
-				hideVideBtn.IsChecked = false;
+				hideVideoBtn.IsChecked = false;
 
 				StatisticLog.LogValues("Action.Hide&ShowVideoButton", "Show");
 			}
@@ -214,7 +214,7 @@ namespace SolraVio.UI.Views
 				// A local value replaces the binding until ShowCoverViewer(true) binds again.
 				CoverViewer.Visibility = Visibility.Collapsed;
 
-				hideVideBtn.IsChecked = true;
+				hideVideoBtn.IsChecked = true;
 
 				StatisticLog.LogValues("Action.Hide&ShowVideoButton", "Hide");
 			}
