@@ -751,7 +751,7 @@ namespace SolraVio.UI.ViewModels
 
         void StartSearch(string searchText, bool appendToHistory = true)
         {
-            // ClearAll sets ActiveCollection to Unknown, and that setter turns automatic
+            // ClearAll sets ActiveCollection to None, and that setter turns automatic
             // collection activation off. The flag must therefore be set to true after ClearAll, or
             // the first results would not pick a collection.
             ClearAll();

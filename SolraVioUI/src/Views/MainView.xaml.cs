@@ -144,7 +144,7 @@ namespace SolraVio.UI.Views
 
 		private void BrowseTabPanel_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			// Stays Unknown when no tab is selected, so no statistic is logged but the change is
+			// Stays None when no tab is selected, so no statistic is logged but the change is
 			// still broadcast.
 			var newCollectionKind = default(CollectionKind);
 
